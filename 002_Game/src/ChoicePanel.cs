@@ -15,6 +15,8 @@ using System.Windows.Forms;
 using B;
 using D;
 using H;
+using ButtonBase = B.ButtonBase;
+using ColorPalette = D.ColorPalette;
 namespace Game
 {
     public class ChoicePanel : ControlBase

@@ -1,0 +1,11 @@
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace B
+{
+	public class ButtonBase : Control
+	{
+		public Image A;
+		public bool E;
+	}
+}

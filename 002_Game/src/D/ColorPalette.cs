@@ -1,0 +1,71 @@
+/*
+ * One card of the 32-card deck, and the table's colour palette. A card knows its suit P (1 to 4)
+ * and rank O (1 to 8, 8 the ace), whether it lies face up (N), where it stands (K), how far a click
+ * raised it (a) and the Line that holds it (C). B turns a ColorCode into a Color: the named codes
+ * are the table's own colours, every other code is read as an RGB value such as 0x5AD6D6.
+ */
+using System.Drawing;
+
+namespace D
+{
+	public class ColorPalette
+	{
+		/// <summary>
+		/// The named codes are negative so that they never meet an RGB value cast to the enum.
+		/// </summary>
+		public enum ColorCode
+		{
+			A = -1,
+			B = -2,
+			C = -3,
+			Highlight = -4,
+			Light = -5,
+			Accent = -6,
+		}
+
+		public int P;
+		public int O;
+		public bool N;
+		public Point K;
+		public int a;
+		public Line C;
+
+		public ColorPalette( int suit , int rank )
+		{
+			P = suit;
+			O = rank;
+		}
+
+		/// <summary>
+		/// The card's area on the table, raised by a.
+		/// </summary>
+		public Rectangle L
+		{
+			get
+			{
+				return new Rectangle( K.X , K.Y - a , GameState.a , GameState.b );
+			}
+		}
+
+		public static Color B( ColorCode code )
+		{
+			switch ( code )
+			{
+				case ColorCode.A:
+					return Color.White;
+				case ColorCode.B:
+					return Color.FromArgb( 0 , 40 , 24 );
+				case ColorCode.C:
+					return Color.FromArgb( 90 , 214 , 214 );
+				case ColorCode.Highlight:
+					return Color.Yellow;
+				case ColorCode.Light:
+					return Color.Salmon;
+				case ColorCode.Accent:
+					return Color.White;
+			}
+			int rgb = ( int ) code;
+			return Color.FromArgb( ( rgb >> 16 ) & 255 , ( rgb >> 8 ) & 255 , rgb & 255 );
+		}
+	}
+}

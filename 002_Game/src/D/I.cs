@@ -1,0 +1,701 @@
+/*
+ * The card table, base of PuzzleForm. It holds the deck m, the talon f, the trick d, the pile e of
+ * taken and discarded cards and one hand per seat in i, and it runs a game one step at a time:
+ * F's timer calls Step, and Step does what the flow state t asks. Started deals one card per step
+ * through UndoOrRemove, Playing hands the step to UpdateFrame, Declaring shows the talon and gives
+ * it away through ProcessTurnEnd, Exchanging waits for the person's two discards or lets a computer
+ * declarer discard through OnConfirm, and RoundEnded hands over to StartRound. A trick that is
+ * complete goes to its winner in X_; an empty hand ends the round through CanFinish, which shows
+ * the score sheet and either waits for a click to deal again or closes the game. Every card is
+ * drawn through 001_AppTiling's TileRenderer.
+ */
+using System;
+using System.Collections;
+using System.Drawing;
+using System.Windows.Forms;
+using App.Tiling;
+
+namespace D
+{
+	public abstract class I : UserControl
+	{
+		/// <summary>
+		/// The state of one round. A is the contract's trump (0 for none), b marks the exchange,
+		/// X is where the contract's suit is shown and Y where the turn marker stands.
+		/// </summary>
+		public class r
+		{
+			public int A;
+			public bool b;
+			public Point X;
+			public Point Y;
+			public Point a;
+
+			/// <summary>
+			/// The trump as the trick winner reads it.
+			/// </summary>
+			public int B
+			{
+				get
+				{
+					return A;
+				}
+			}
+		}
+
+		/// <summary>
+		/// The deck's figures: a cards in all, b ranks a suit (the ace), c the king, d the queen.
+		/// </summary>
+		public class Figures
+		{
+			public int a;
+			public int b;
+			public int c;
+			public int d;
+		}
+
+		/// <summary>
+		/// The trump the trick winner uses; SetCurrentStep sets it.
+		/// </summary>
+		public static int a;
+
+		private static Random random = new Random();
+		protected Line d = new Line();
+		protected Line e = new Line();
+		protected Line f = new Line();
+		protected Line m = new Line();
+		protected Line[] i;
+		protected int g;
+		protected int h;
+		protected int q;
+		protected ArrayList j;
+		protected Control k = new Control();
+		protected PlayerView[] n;
+		protected Figures o = new Figures();
+		protected int[] p;
+		protected F.Q t;
+		protected r v;
+		protected string w = "";
+		protected Point O_;
+		private System.Reflection.Module module;
+		private TileRenderer renderer = new TileRenderer();
+		private Hashtable faces = new Hashtable();
+		/// <summary>
+		/// The person's discards while it exchanges, and the button that confirms them.
+		/// </summary>
+		private ArrayList picked = new ArrayList();
+		private B.ButtonBase confirm = new B.ButtonBase();
+		/// <summary>
+		/// Set while the score sheet covers the table.
+		/// </summary>
+		private bool sheetShown;
+
+		protected I( PlayerView[] views , int firstHand , System.Reflection.Module module )
+		{
+			this.module = module;
+			n = views;
+			g = h = firstHand;
+			GameState.a = renderer.Width;
+			GameState.b = renderer.Height;
+			Size = new Size( 496 , 480 );
+			BackColor = Color.DarkGreen;
+			DoubleBuffered = true;
+			i = CreateSlots();
+			k.Size = new Size( 496 , R.i.Height + 4 );
+			k.BackColor = ColorPalette.B( ColorPalette.ColorCode.B );
+			k.Paint += new PaintEventHandler( OnBarPaint );
+			Controls.Add( k );
+			using ( E.ImageLoader loader = new E.ImageLoader() )
+				confirm.A = loader.G( 0 );
+			confirm.Size = confirm.A.Size;
+			confirm.Visible = false;
+			confirm.Click += new EventHandler( OnConfirmClick );
+			Controls.Add( confirm );
+			InitializeState();
+			t = F.Q.Started;
+		}
+
+		#region steps
+		/// <summary>
+		/// One step of the game; the next is scheduled through F.Y unless the table waits for the
+		/// person, a panel or a click on the score sheet.
+		/// </summary>
+		public void Step()
+		{
+			switch ( t )
+			{
+				case F.Q.Started:
+					if ( m.Count == o.a )
+						LayoutInitial();
+					UndoOrRemove();
+					break;
+				case F.Q.Playing:
+					UpdateFrame();
+					break;
+				case F.Q.Declaring:
+					if ( f.Count != 0 && !f[0].N )
+					{
+						foreach ( ColorPalette card in ( ArrayList ) f )
+							card.N = true;
+						Pause( 800 );
+					}
+					else
+						ProcessTurnEnd();
+					break;
+				case F.Q.Exchanging:
+					if ( v.b )
+						ProcessTurnEnd();
+					else if ( T_ )
+					{
+						picked.Clear();
+						i[q].S( new H.R( Pick ) );
+						t = F.Q.AwaitingPlayer;
+						A_( O_ );
+					}
+					else
+						OnConfirm();
+					break;
+				case F.Q.RoundEnded:
+					StartRound();
+					break;
+			}
+			Invalidate( true );
+			if ( !IsIdle )
+				F.Y.B();
+		}
+
+		private bool IsIdle
+		{
+			get
+			{
+				return t == F.Q.AwaitingPlayer || t == F.Q.AwaitingDialog || t == F.Q.Scoring || t == F.Q.Closed;
+			}
+		}
+
+		/// <summary>
+		/// Lets the person see the table for a moment; nothing waits when the table is not shown.
+		/// </summary>
+		private void Pause( int milliseconds )
+		{
+			if ( Parent != null && Parent.Visible )
+			{
+				Refresh();
+				System.Threading.Thread.Sleep( milliseconds );
+			}
+		}
+
+		/// <summary>
+		/// A new deal: the next seat leads the bidding and every count starts again.
+		/// </summary>
+		private void Deal()
+		{
+			sheetShown = false;
+			h = ( h + 1 ) % n.Length;
+			g = h;
+			p = new int[SlotCount];
+			foreach ( Line hand in i )
+				hand.S( null );
+			t = F.Q.Started;
+			F.Y.B();
+		}
+		#endregion
+
+		#region overridable steps
+		protected virtual void InitializeState()
+		{
+			if ( v == null )
+				v = new r();
+			o.a = ( int ) ( ( ArrayList ) InitialSlots[0] )[0];
+			o.b = o.a >> 2;
+			o.c = o.b - 1;
+			o.d = o.b - 2;
+			for ( int suit = 1 ; suit <= 4 ; suit++ )
+			{
+				for ( int rank = 1 ; rank <= o.b ; rank++ )
+					m.Add( new ColorPalette( suit , rank ) );
+			}
+			p = new int[SlotCount];
+			j = new ArrayList( PlayerCount );
+		}
+
+		protected abstract Line[] CreateSlots();
+
+		protected abstract ArrayList InitialSlots { get; }
+
+		protected abstract int SlotCount { get; }
+
+		protected abstract int PlayerCount { get; }
+
+		/// <summary>
+		/// The deal starts: the talon's place, and the turn marker's above seat 0's bar.
+		/// </summary>
+		protected virtual void LayoutInitial()
+		{
+			f.E( new Point( 496 - ( 2 + GameState.a << 1 ) , 2 ) , 1 , 0 , 0 );
+			O_ = new Point( ( Width >> 1 ) - 6 , k.Top - 14 );
+		}
+
+		protected virtual void LayoutControls()
+		{
+			confirm.Location = new Point( Width - confirm.Width - 8 , k.Top - confirm.Height - 4 );
+		}
+
+		/// <summary>
+		/// Called once the deck is empty: the hands take their places and the round starts.
+		/// </summary>
+		protected virtual void UndoOrRemove()
+		{
+			LayoutControls();
+			StartRound();
+		}
+
+		protected abstract void StartRound();
+
+		/// <summary>
+		/// Trick play: a computer seat leads or follows, then the turn passes. True while the
+		/// table waits for the person.
+		/// </summary>
+		protected virtual bool UpdateFrame()
+		{
+			if ( d.Count == 0 )
+			{
+				ApplyHint();
+				if ( d.Count == 0 )
+					ChooseGuess( false );
+			}
+			else
+				ComputeSelection();
+			AdvanceTurn();
+			return t == F.Q.AwaitingPlayer;
+		}
+
+		protected abstract void ApplyHint();
+
+		protected abstract void ChooseGuess( bool forced );
+
+		protected abstract void ComputeSelection();
+
+		/// <summary>
+		/// The led suit must be followed; a seat without it must play a trump when it holds one.
+		/// </summary>
+		protected virtual bool IsValidChoice( ColorPalette card )
+		{
+			if ( d.Count == 0 || card.P == d[0].P )
+				return true;
+			Line hand = card.C;
+			if ( hand.Q( d[0].P ) != 0 )
+				return false;
+			return card.P == a || hand.Q( a ) == 0;
+		}
+
+		protected virtual void AdvanceTurn()
+		{
+			if ( ++g == SlotCount )
+				g = 0;
+			if ( IsComplete )
+				X_();
+		}
+
+		protected virtual bool IsComplete
+		{
+			get
+			{
+				return d.Count == SlotCount;
+			}
+		}
+
+		/// <summary>
+		/// g led the trick; the highest trump, else the highest card of the led suit, takes it.
+		/// </summary>
+		protected virtual void AdvanceRound()
+		{
+			int best = 0;
+			for ( int index = 1 ; index < d.Count ; index++ )
+			{
+				ColorPalette card = d[index];
+				ColorPalette top = d[best];
+				if ( card.P == top.P && card.O > top.O || card.P == a && top.P != a )
+					best = index;
+			}
+			g = ( g + best ) % SlotCount;
+			CountGuess();
+		}
+
+		/// <summary>
+		/// The trick's cards go face down onto the pile of taken cards.
+		/// </summary>
+		protected virtual void CountGuess()
+		{
+			while ( d.Count != 0 )
+			{
+				ColorPalette card = d[0];
+				d.RemoveAt( 0 );
+				card.N = false;
+				e.Add( card );
+			}
+			Invalidate();
+		}
+
+		/// <summary>
+		/// True once the seat to act has no cards left.
+		/// </summary>
+		protected virtual bool TryFinishRound()
+		{
+			return i[g].Count == 0;
+		}
+
+		/// <summary>
+		/// The round is over and scored: the sheet is shown, and a click deals again while
+		/// IsWaiting; otherwise the game is closed.
+		/// </summary>
+		protected virtual bool CanFinish()
+		{
+			sheetShown = true;
+			A_( Point.Empty );
+			t = IsWaiting ? F.Q.Scoring : F.Q.Closed;
+			Invalidate();
+			return true;
+		}
+
+		protected abstract bool IsWaiting { get; }
+
+		/// <summary>
+		/// The shown talon joins the declarer's hand, and the exchange begins.
+		/// </summary>
+		protected virtual void ProcessTurnEnd()
+		{
+			while ( f.Count != 0 )
+				i[q].A( ref f , f.Count - 1 , q == 0 );
+			t = F.Q.Exchanging;
+		}
+
+		/// <summary>
+		/// The person confirmed its two discards: they go face down onto e.
+		/// </summary>
+		protected virtual void OnConfirm()
+		{
+			foreach ( ColorPalette card in picked )
+			{
+				i[q].Remove( card );
+				card.N = false;
+				card.a = 0;
+				e.Insert( B( e.Count ) , card );
+			}
+			picked.Clear();
+			confirm.Visible = false;
+			i[q].S( null );
+			U( i[q].Count , ref i[q] );
+			FinishGame();
+		}
+
+		protected abstract void FinishGame();
+
+		protected virtual bool HandleClick( MouseEventArgs e )
+		{
+			return i[0].J( e.X , e.Y ) != 0;
+		}
+
+		public abstract void DrawBoard( Graphics graphics );
+
+		/// <summary>
+		/// Darkens the sheet's area; a null graphics draws nothing.
+		/// </summary>
+		public virtual void DrawOverlay( Graphics graphics )
+		{
+			if ( graphics != null )
+				graphics.FillRectangle( Brushes.Black , GameState.n );
+		}
+
+		protected virtual void ReleaseResources()
+		{
+			foreach ( Bitmap face in faces.Values )
+				face.Dispose();
+			faces.Clear();
+		}
+
+		/// <summary>
+		/// Part of the hidden texts, which this table does not decode.
+		/// </summary>
+		protected abstract object CombineBytes( object first , object second );
+		#endregion
+
+		#region helpers
+		/// <summary>
+		/// The person acts in this exchange when it is the declarer.
+		/// </summary>
+		protected bool T_
+		{
+			get
+			{
+				return q == 0;
+			}
+		}
+
+		/// <summary>
+		/// A random number from 0 to count - 1, and 0 for 0.
+		/// </summary>
+		protected int B( int count )
+		{
+			return count > 0 ? random.Next( count ) : 0;
+		}
+
+		protected bool C( int suit )
+		{
+			return i[g].Q( suit ) != 0;
+		}
+
+		/// <summary>
+		/// Plays card from its line onto the trick, face up.
+		/// </summary>
+		protected void C( ColorPalette card , ref Line from )
+		{
+			from.Remove( card );
+			card.N = true;
+			d.Add( card );
+			U( d.Count , ref d );
+			U( from.Count , ref from );
+		}
+
+		/// <summary>
+		/// The suit seat discards from: its shortest, a trump only when avoidTrump is off or
+		/// nothing else is held.
+		/// </summary>
+		protected int F_( int seat , bool avoidTrump )
+		{
+			int best = 0;
+			for ( int suit = 1 ; suit <= 4 ; suit++ )
+			{
+				int count = i[seat].Q( suit );
+				if ( count != 0 && !( avoidTrump && suit == a ) && ( best == 0 || count < i[seat].Q( best ) ) )
+					best = suit;
+			}
+			return best != 0 ? best : i[seat][0].P;
+		}
+
+		/// <summary>
+		/// The table's texts are hidden; each one shows as a stand-in that names its id.
+		/// </summary>
+		protected string W( short id )
+		{
+			return "#" + id;
+		}
+
+		/// <summary>
+		/// Puts the first count cards of hand back in their places, none raised.
+		/// </summary>
+		protected void U( int count , ref Line hand )
+		{
+			for ( int index = 0 ; index < count ; index++ )
+			{
+				hand[index].K = hand.B( index );
+				hand[index].a = 0;
+			}
+			Invalidate();
+		}
+
+		/// <summary>
+		/// Gathers every card back into the deck, face down.
+		/// </summary>
+		protected void Q()
+		{
+			Line[] lines = new Line[i.Length + 3];
+			i.CopyTo( lines , 0 );
+			lines[i.Length] = d;
+			lines[i.Length + 1] = e;
+			lines[i.Length + 2] = f;
+			foreach ( Line line in lines )
+			{
+				foreach ( ColorPalette card in ( ArrayList ) line )
+				{
+					card.N = false;
+					m.Add( card );
+				}
+				line.Clear();
+			}
+			U( m.Count , ref m );
+		}
+
+		/// <summary>
+		/// Shuffles the deck.
+		/// </summary>
+		protected void J_()
+		{
+			for ( int index = m.Count - 1 ; index > 0 ; index-- )
+			{
+				int other = B( index + 1 );
+				ColorPalette card = m[index];
+				m[index] = m[other];
+				m[other] = card;
+			}
+			U( m.Count , ref m );
+		}
+
+		/// <summary>
+		/// Shows the turn marker at place; Point.Empty hides it.
+		/// </summary>
+		protected void A_( Point place )
+		{
+			Invalidate( MarkerBounds );
+			v.Y = place;
+			Invalidate( MarkerBounds );
+		}
+
+		private Rectangle MarkerBounds
+		{
+			get
+			{
+				return new Rectangle( v.Y , new Size( 12 , 12 ) );
+			}
+		}
+
+		/// <summary>
+		/// The trick is complete: it goes to its winner, and the round ends with the last card.
+		/// </summary>
+		protected void X_()
+		{
+			Pause( 400 );
+			AdvanceRound();
+			TryFinishRound();
+			CanFinish();
+			Invalidate();
+		}
+
+		/// <summary>
+		/// Draws the turn marker, the contract's suit, and the score sheet with the taken tricks
+		/// while the sheet is shown.
+		/// </summary>
+		protected void u( PaintEventArgs e )
+		{
+			Graphics graphics = e.Graphics;
+			if ( v.Y != Point.Empty )
+				graphics.FillEllipse( new SolidBrush( ColorPalette.B( ColorPalette.ColorCode.Highlight ) ) , MarkerBounds );
+			if ( t > F.Q.Started && t < F.Q.Scoring && v.X != Point.Empty )
+				graphics.DrawImage( Face( 5 , v.A ) , new Rectangle( v.X , new Size( 14 , 14 ) ) );
+			if ( sheetShown )
+			{
+				DrawOverlay( graphics );
+				DrawBoard( graphics );
+			}
+		}
+
+		/// <summary>
+		/// Draws each seat's taken tricks as a stack of backs, one step of offsets a trick.
+		/// </summary>
+		protected void E( int[] counts , Point[] origins , Point[] offsets , Graphics graphics )
+		{
+			Bitmap back = renderer.AlternateTile( 0 );
+			for ( int seat = 0 ; seat < origins.Length ; seat++ )
+			{
+				Point place = origins[seat];
+				for ( int trick = 0 ; trick < counts[seat] ; trick++ )
+				{
+					graphics.DrawImage( back , new Rectangle( place , new Size( GameState.a , GameState.b ) ) );
+					place.Offset( offsets[seat] );
+				}
+			}
+		}
+
+		/// <summary>
+		/// The width left after a margin on both sides and one card, in y + 1 steps.
+		/// </summary>
+		public static float A( int x , int y )
+		{
+			return ( float ) ( 496 - 2 * x - GameState.a ) / ( y + 1 );
+		}
+
+		/// <summary>
+		/// The list 1 to count.
+		/// </summary>
+		public static ArrayList K( int count )
+		{
+			ArrayList list = new ArrayList();
+			for ( int index = 1 ; index <= count ; index++ )
+				list.Add( index );
+			return list;
+		}
+		#endregion
+
+		#region drawing and input
+		/// <summary>
+		/// A face composed once and kept; ranks 7 to 10 are composed tiles, the jack to the ace
+		/// tiles 11 to 14.
+		/// </summary>
+		private Bitmap Face( int type , int index )
+		{
+			int key = type * 16 + index;
+			if ( !faces.ContainsKey( key ) )
+				faces[key] = renderer.ComposeTile( type , index );
+			return ( Bitmap ) faces[key];
+		}
+
+		protected override void OnPaint( PaintEventArgs e )
+		{
+			base.OnPaint( e );
+			Line[] lines = new Line[i.Length + 3];
+			lines[0] = m;
+			lines[1] = f;
+			i.CopyTo( lines , 2 );
+			lines[lines.Length - 1] = d;
+			foreach ( Line line in lines )
+			{
+				foreach ( ColorPalette card in ( ArrayList ) line )
+				{
+					Bitmap tile = card.N ? Face( card.P , card.O + 6 ) : renderer.AlternateTile( 0 );
+					e.Graphics.DrawImage( tile , card.L );
+				}
+			}
+		}
+
+		private void OnBarPaint( object sender , PaintEventArgs e )
+		{
+			using ( B.GraphicsWrapper wrapper = new B.GraphicsWrapper( e.Graphics ) )
+				wrapper.A( w , ColorPalette.B( ColorPalette.ColorCode.Highlight ) , R.i , k.ClientRectangle );
+		}
+
+		protected override void OnMouseDown( MouseEventArgs e )
+		{
+			base.OnMouseDown( e );
+			if ( t == F.Q.Scoring )
+				Deal();
+			else if ( t == F.Q.AwaitingPlayer && HandleClick( e ) )
+				Invalidate( true );
+		}
+
+		/// <summary>
+		/// The person's click on a card while it exchanges: up to two cards stay raised, a second
+		/// click lowers one again.
+		/// </summary>
+		private void Pick( ColorPalette card , P position )
+		{
+			if ( picked.Contains( card ) )
+			{
+				picked.Remove( card );
+				card.a = 0;
+			}
+			else if ( picked.Count < 2 )
+				picked.Add( card );
+			else
+				card.a = 0;
+			confirm.Visible = picked.Count == 2;
+			Invalidate();
+		}
+
+		private void OnConfirmClick( object sender , EventArgs e )
+		{
+			if ( picked.Count == 2 )
+			{
+				A_( Point.Empty );
+				OnConfirm();
+				Invalidate( true );
+			}
+		}
+
+		protected override void Dispose( bool disposing )
+		{
+			if ( disposing )
+				ReleaseResources();
+			base.Dispose( disposing );
+		}
+		#endregion
+	}
+}
