@@ -130,7 +130,8 @@ namespace D
 					UndoOrRemove();
 					break;
 				case F.Q.Playing:
-					UpdateFrame();
+					if ( !CanFinish() )
+						UpdateFrame();
 					break;
 				case F.Q.Declaring:
 					if ( f.Count != 0 && !f[0].N )
@@ -345,7 +346,8 @@ namespace D
 		}
 
 		/// <summary>
-		/// The round is over and scored: the sheet is shown, and a click deals again while
+		/// Asked before each step of play and at each click of the person; PuzzleForm scores the
+		/// round once it is played out and calls this. The round is over and scored: the sheet is shown, and a click deals again while
 		/// IsWaiting; otherwise the game is closed.
 		/// </summary>
 		protected virtual bool CanFinish()
@@ -549,14 +551,13 @@ namespace D
 		}
 
 		/// <summary>
-		/// The trick is complete: it goes to its winner, and the round ends with the last card.
+		/// The trick is complete: it goes to its winner, who acts next.
 		/// </summary>
 		protected void X_()
 		{
 			Pause( 400 );
 			AdvanceRound();
 			TryFinishRound();
-			CanFinish();
 			Invalidate();
 		}
 
@@ -657,7 +658,7 @@ namespace D
 			base.OnMouseDown( e );
 			if ( t == F.Q.Scoring )
 				Deal();
-			else if ( t == F.Q.AwaitingPlayer && HandleClick( e ) )
+			else if ( t == F.Q.AwaitingPlayer && ( CanFinish() || HandleClick( e ) ) )
 				Invalidate( true );
 		}
 

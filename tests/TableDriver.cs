@@ -1,0 +1,72 @@
+/*
+ * Drives the program's own table as a person would: steps the flow the window's timer would step,
+ * clicks cards, panel buttons and the score sheet. Used by the game tests.
+ */
+using System;
+using System.Collections;
+using System.Drawing;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using D;
+using Game;
+
+static class TableDriver
+{
+	const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.FlattenHierarchy;
+
+	public static object Get( object target , string name )
+	{
+		for ( Type type = target.GetType() ; type != null ; type = type.BaseType )
+		{
+			FieldInfo field = type.GetField( name , Any | BindingFlags.DeclaredOnly );
+			if ( field != null )
+				return field.GetValue( target );
+			PropertyInfo property = type.GetProperty( name , Any | BindingFlags.DeclaredOnly );
+			if ( property != null )
+				return property.GetValue( target );
+		}
+		throw new MissingMemberException( name );
+	}
+
+	public static void Set( object target , string name , object value )
+	{
+		for ( Type type = target.GetType() ; type != null ; type = type.BaseType )
+		{
+			FieldInfo field = type.GetField( name , Any | BindingFlags.DeclaredOnly );
+			if ( field != null )
+			{
+				field.SetValue( target , value );
+				return;
+			}
+		}
+		throw new MissingMemberException( name );
+	}
+
+	public static F.Q State( I table ) => ( F.Q ) Get( table , "t" );
+
+	public static Line[] Hands( I table ) => ( Line[] ) Get( table , "i" );
+
+	/// <summary>
+	/// Raises Click on a control the way a mouse click would.
+	/// </summary>
+	public static void Click( Control control )
+	{
+		typeof( Control ).GetMethod( "OnClick" , Any ).Invoke( control , new object[] { EventArgs.Empty } );
+	}
+
+	public static void ClickAt( I table , Point point )
+	{
+		typeof( Control ).GetMethod( "OnMouseDown" , Any ).Invoke( table , new object[] { new MouseEventArgs( MouseButtons.Left , 1 , point.X , point.Y , 0 ) } );
+	}
+
+	public static void ClickCard( I table , ColorPalette card )
+	{
+		Rectangle area = card.L;
+		ClickAt( table , new Point( area.Right - 3 , area.Top + 3 ) );
+	}
+
+	public static T Panel<T>( I table ) where T : Control => table.Controls.OfType<T>().FirstOrDefault( c => !c.IsDisposed );
+
+	public static Control Button( Control panel , string name ) => ( Control ) Get( panel , name );
+}
