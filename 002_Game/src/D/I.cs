@@ -194,6 +194,7 @@ namespace D
 			h = ( h + 1 ) % n.Length;
 			g = h;
 			p = new int[SlotCount];
+			a = v.B;
 			foreach ( Line hand in i )
 				hand.S( null );
 			t = F.Q.Started;
