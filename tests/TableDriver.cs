@@ -69,4 +69,29 @@ static class TableDriver
 	public static T Panel<T>( I table ) where T : Control => table.Controls.OfType<T>().FirstOrDefault( c => !c.IsDisposed );
 
 	public static Control Button( Control panel , string name ) => ( Control ) Get( panel , name );
+
+	public static object Invoke( object target , string name , params object[] arguments )
+	{
+		for ( Type type = target.GetType() ; type != null ; type = type.BaseType )
+		{
+			foreach ( MethodInfo method in type.GetMethods( Any | BindingFlags.DeclaredOnly ) )
+			{
+				if ( method.Name == name && method.GetParameters().Length == arguments.Length )
+					return method.Invoke( target , arguments );
+			}
+		}
+		throw new MissingMethodException( name );
+	}
+
+	/// <summary>
+	/// Opens the program's window and steps its table through the deal, up to the setup panel.
+	/// </summary>
+	public static PuzzleForm Dealt( bool twoSeats = false )
+	{
+		var window = new F( twoSeats );
+		I table = window.Table;
+		while ( State( table ) == F.Q.Started )
+			table.Step();
+		return ( PuzzleForm ) table;
+	}
 }

@@ -1701,7 +1701,7 @@ namespace Game {
 				&& hand.Count==State.MaxRounds) {
 				ColorPalette spare = State.Snapshots[g-1].SpareTile;
 				if (spare!=null) {
-					ColorPalette card = hand.X(spare.O,spare.P);
+					ColorPalette card = hand.X(spare.P,spare.O);
 					if (card!=null)
 						C(card,ref i[g]);
 				}
