@@ -345,7 +345,7 @@ namespace Game {
 		/// <summary>
 		/// In early play with more than two cards on d, the first card is skipped when the led
 		/// value is read. Matcher.W is told about g and led when the last card's P differs from it,
-		/// and about v.A too when the last card is not v.A and State has attempts. Unless seat 0
+		/// and then about v.A too when the last card is not v.A either and State has attempts. Unless seat 0
 		/// must act next, play continues after a 50 ms pause through D.F.Y.B().
 		/// </summary>
 		protected override void AdvanceTurn()
@@ -354,10 +354,11 @@ namespace Game {
 			if (d.Count!=1) {
 				int led = d[start].P,
 					last = d[d.Count-1].P;
-				if (led!=last)
+				if (led!=last) {
 					State.Matcher.W(g,led);
-				if (State.HasAttempts && last!=v.A)
-					State.Matcher.W(g,v.A);
+					if (State.HasAttempts && last!=v.A)
+						State.Matcher.W(g,v.A);
+				}
 			}
 			if (++g==SlotCount)
 				g = 0;
