@@ -94,4 +94,65 @@ static class TableDriver
 			table.Step();
 		return ( PuzzleForm ) table;
 	}
+
+	/// <summary>
+	/// Plays as the person until done: the setup panel takes target 10, answer handles the
+	/// choice panels, the person discards its first two cards and plays its first card that the
+	/// table takes, and a click goes on after each score sheet.
+	/// </summary>
+	public static void Run( I table , Func<bool> done , Action<ChoicePanel> answer , int steps = 20000 )
+	{
+		while ( !done() && State( table ) != F.Q.Closed && steps-- > 0 )
+		{
+			switch ( State( table ) )
+			{
+				case F.Q.AwaitingDialog:
+					var score = Panel<ScorePanel>( table );
+					var choice = Panel<ChoicePanel>( table );
+					if ( score != null )
+					{
+						Click( ( Control ) ( ( Array ) Get( score , "c" ) ).GetValue( 0 ) );
+						Click( Button( score , "confirmButton" ) );
+					}
+					else if ( choice != null )
+						answer( choice );
+					else
+						table.Step();
+					break;
+				case F.Q.AwaitingPlayer:
+					Line hand = Hands( table )[( int ) Get( table , "g" )];
+					if ( hand.Count == 0 )
+						ClickAt( table , new Point( 10 , 10 ) );
+					else if ( hand.Count == 12 )
+					{
+						ClickCard( table , hand[0] );
+						ClickCard( table , hand[1] );
+						Click( ( Control ) Get( table , "confirm" ) );
+					}
+					else
+					{
+						foreach ( ColorPalette card in new ArrayList( hand ) )
+						{
+							ClickCard( table , card );
+							if ( !hand.Contains( card ) )
+								break;
+						}
+					}
+					break;
+				case F.Q.Scoring:
+					ClickAt( table , new Point( 10 , 10 ) );
+					break;
+				default:
+					table.Step();
+					break;
+			}
+		}
+	}
+
+	/// <summary>
+	/// Button index of a choice panel: 0 to 4 the levels 6 to 10, 5 accept, 6 decline.
+	/// </summary>
+	public static Control Choice( ChoicePanel panel , int index ) => ( Control ) ( ( Array ) Get( panel , "buttons" ) ).GetValue( index );
+
+	public static void Pass( ChoicePanel panel ) => Click( Choice( panel , 5 ) );
 }

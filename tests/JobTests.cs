@@ -1,0 +1,144 @@
+/*
+ * One test a job of the program, each through the window and table as the program joins them.
+ */
+using System;
+using System.Collections;
+using System.Drawing;
+using System.Linq;
+using System.Windows.Forms;
+using D;
+using Game;
+using Xunit;
+using static TableDriver;
+
+public class JobTests
+{
+	[Fact]
+	public void StartOpensTheTableForThreeOrTwoSeats()
+	{
+		var window = new F( false );
+		Assert.IsType<PuzzleForm>( window.Table );
+		Assert.Equal( 3 , ( ( PlayerView[] ) Get( window.Table , "n" ) ).Length );
+		var twoSeats = new F( true );
+		Assert.Equal( 2 , ( ( PlayerView[] ) Get( twoSeats.Table , "n" ) ).Length );
+		Assert.Equal( "#2" , twoSeats.Text );
+	}
+
+	[Fact]
+	public void SetupTakesTheTargetAndToggleThenPlayGoesOn()
+	{
+		PuzzleForm table = Dealt();
+		var panel = Panel<ScorePanel>( table );
+		Assert.NotNull( panel );
+		Click( ( Control ) ( ( Array ) Get( panel , "c" ) ).GetValue( 3 ) );
+		Invoke( panel , "OnPanelMouseDown" , null , new MouseEventArgs( MouseButtons.Left , 1 , 10 , 33 , 0 ) );
+		Click( Button( panel , "confirmButton" ) );
+		Assert.Equal( 30 , Scoreboard.CurrentTotal );
+		Assert.False( ScorePanel.FirstToggleOn );
+		Assert.True( panel.IsDisposed );
+		Assert.Equal( F.Q.Playing , State( table ) );
+	}
+
+	[Fact]
+	public void DealGivesTenCardsEachAndTwoToTheTalon()
+	{
+		PuzzleForm table = Dealt();
+		Line[] hands = Hands( table );
+		Assert.All( hands , hand => Assert.Equal( 10 , hand.Count ) );
+		Assert.Equal( 2 , ( ( Line ) Get( table , "f" ) ).Count );
+		Assert.Empty( ( Line ) Get( table , "m" ) );
+		Assert.All( hands[0].Cast<ColorPalette>() , card => Assert.True( card.N ) );
+		Assert.All( hands[1].Cast<ColorPalette>() , card => Assert.False( card.N ) );
+		Assert.Equal( 32 , hands.SelectMany( hand => hand.Cast<ColorPalette>() ).Concat( ( ( Line ) Get( table , "f" ) ).Cast<ColorPalette>() ).Select( card => card.P * 10 + card.O ).Distinct().Count() );
+	}
+
+	[Fact]
+	public void PersonPlaysOnlyWhatTheRulesAllow()
+	{
+		PuzzleForm table = Dealt();
+		Run( table , () => State( table ) == F.Q.AwaitingPlayer && ( ( Line ) Get( table , "d" ) ).Count != 0 && ( int ) Get( table , "g" ) == 0 , panel => Click( Choice( panel , panel.Controls.Count > 2 ? 6 : 5 ) ) );
+		Line hand = Hands( table )[0];
+		Line trick = ( Line ) Get( table , "d" );
+		int led = trick[0].P;
+		ColorPalette wrong = hand.Cast<ColorPalette>().FirstOrDefault( card => card.P != led && hand.Q( led ) != 0 );
+		if ( wrong != null )
+		{
+			ClickCard( table , wrong );
+			Assert.True( hand.Contains( wrong ) );
+			Assert.Equal( F.Q.AwaitingPlayer , State( table ) );
+		}
+		ColorPalette right = hand.Cast<ColorPalette>().First( card => card.P == led || hand.Q( led ) == 0 );
+		int before = hand.Count;
+		ClickCard( table , right );
+		Assert.False( hand.Contains( right ) );
+		Assert.Equal( before - 1 , hand.Count );
+	}
+
+	[Fact]
+	public void AllPassRoundLetsTheTalonLeadAndRaisesTheStage()
+	{
+		PuzzleForm table = Dealt();
+		Run( table , () => State( table ) == F.Q.RoundEnded && table.State.Focus == -1 , Pass );
+		for ( int seat = 0 ; seat < 3 ; seat++ )
+			table.State.Sequence.SetSlot( seat , TileMask.None );
+		Line talon = ( Line ) Get( table , "f" );
+		ColorPalette first = talon[0];
+		table.Step();
+		Assert.Equal( TileMask.All , ( TileMask ) Get( table.State , "Phase" ) );
+		Assert.Equal( 1 , PuzzleForm.SessionState.Stage );
+		Run( table , () => ( ( Line ) Get( table , "d" ) ).Contains( first ) , Pass );
+		Assert.Same( first , ( ( Line ) Get( table , "d" ) )[0] );
+		Run( table , () => State( table ) == F.Q.Scoring , Pass );
+		int[] tricks = ( int[] ) Get( table , "p" );
+		Assert.Equal( 10 , tricks.Sum() );
+	}
+
+	[Fact]
+	public void RoundEndShowsTheScoreSheetOverTheTable()
+	{
+		PuzzleForm table = Dealt();
+		Run( table , () => State( table ) == F.Q.Scoring , panel => Click( Choice( panel , panel.Controls.Count > 2 ? 6 : 5 ) ) );
+		using ( var bitmap = new Bitmap( table.Width , table.Height ) )
+		{
+			table.DrawToBitmap( bitmap , new Rectangle( Point.Empty , table.Size ) );
+			Assert.Equal( Color.FromArgb( 0 , 5 , 51 ).ToArgb() , bitmap.GetPixel( 20 , 20 ).ToArgb() );
+		}
+		ClickAt( table , new Point( 10 , 10 ) );
+		Assert.Equal( F.Q.Started , State( table ) );
+	}
+
+	[Fact]
+	public void GameEndsOnceEverySeatReachesTheTarget()
+	{
+		PuzzleForm table = Dealt();
+		Run( table , () => false , panel => Click( Choice( panel , panel.Controls.Count > 2 ? 6 : 5 ) ) );
+		Assert.Equal( F.Q.Closed , State( table ) );
+		Assert.True( Scoreboard.AreAllFinished() );
+	}
+
+	[Fact]
+	public void TwoSeatGameRunsToItsEnd()
+	{
+		PuzzleForm table = Dealt( true );
+		Run( table , () => false , panel => Click( Choice( panel , panel.Controls.Count > 2 ? 6 : 5 ) ) );
+		Assert.Equal( F.Q.Closed , State( table ) );
+	}
+
+	[Fact]
+	public void CardsAreDrawnThroughTheTileRenderer()
+	{
+		PuzzleForm table = Dealt();
+		var renderer = new App.Tiling.TileRenderer();
+		Line[] hands = Hands( table );
+		using ( var bitmap = new Bitmap( table.Width , table.Height ) )
+		{
+			table.DrawToBitmap( bitmap , new Rectangle( Point.Empty , table.Size ) );
+			ColorPalette face = hands[0][hands[0].Count - 1];
+			ColorPalette back = hands[1][hands[1].Count - 1];
+			Point inFace = new Point( face.L.X + face.L.Width / 2 , face.L.Y + face.L.Height / 2 );
+			Point inBack = new Point( back.L.X + back.L.Width / 2 , back.L.Bottom - 4 );
+			Assert.Equal( renderer.ComposeTile( face.P , face.O + 6 ).GetPixel( face.L.Width / 2 , face.L.Height / 2 ).ToArgb() , bitmap.GetPixel( inFace.X , inFace.Y ).ToArgb() );
+			Assert.Equal( renderer.AlternateTile( 0 ).GetPixel( back.L.Width / 2 , back.L.Height - 4 ).ToArgb() , bitmap.GetPixel( inBack.X , inBack.Y ).ToArgb() );
+		}
+	}
+}
