@@ -56,7 +56,7 @@ public class JobTests
 	public void PersonPlaysOnlyWhatTheRulesAllow()
 	{
 		PuzzleForm table = Dealt();
-		Run( table , () => State( table ) == F.Q.AwaitingPlayer && ( ( Line ) Get( table , "d" ) ).Count != 0 && ( int ) Get( table , "g" ) == 0 , panel => Click( Choice( panel , panel.Controls.Count > 2 ? 6 : 5 ) ) );
+		Run( table , () => State( table ) == F.Q.AwaitingPlayer && ( ( Line ) Get( table , "d" ) ).Count != 0 && ( int ) Get( table , "g" ) == 0 , Answer );
 		Line hand = Hands( table )[0];
 		Line trick = ( Line ) Get( table , "d" );
 		int led = trick[0].P;
@@ -97,7 +97,7 @@ public class JobTests
 	public void RoundEndShowsTheScoreSheetOverTheTable()
 	{
 		PuzzleForm table = Dealt();
-		Run( table , () => State( table ) == F.Q.Scoring , panel => Click( Choice( panel , panel.Controls.Count > 2 ? 6 : 5 ) ) );
+		Run( table , () => State( table ) == F.Q.Scoring , Answer );
 		using ( var bitmap = new Bitmap( table.Width , table.Height ) )
 		{
 			table.DrawToBitmap( bitmap , new Rectangle( Point.Empty , table.Size ) );
@@ -111,7 +111,7 @@ public class JobTests
 	public void GameEndsOnceEverySeatReachesTheTarget()
 	{
 		PuzzleForm table = Dealt();
-		Run( table , () => false , panel => Click( Choice( panel , panel.Controls.Count > 2 ? 6 : 5 ) ) );
+		Run( table , () => false , Answer );
 		Assert.Equal( F.Q.Closed , State( table ) );
 		Assert.True( Scoreboard.AreAllFinished() );
 	}
@@ -120,7 +120,7 @@ public class JobTests
 	public void TwoSeatGameRunsToItsEnd()
 	{
 		PuzzleForm table = Dealt( true );
-		Run( table , () => false , panel => Click( Choice( panel , panel.Controls.Count > 2 ? 6 : 5 ) ) );
+		Run( table , () => false , Answer );
 		Assert.Equal( F.Q.Closed , State( table ) );
 	}
 

@@ -104,7 +104,7 @@ static class TableDriver
 	{
 		while ( !done() && State( table ) != F.Q.Closed && steps-- > 0 )
 		{
-			switch ( State( table ) )
+			switch ( Panel<ChoicePanel>( table ) != null || Panel<ScorePanel>( table ) != null ? F.Q.AwaitingDialog : State( table ) )
 			{
 				case F.Q.AwaitingDialog:
 					var score = Panel<ScorePanel>( table );
@@ -155,4 +155,27 @@ static class TableDriver
 	public static Control Choice( ChoicePanel panel , int index ) => ( Control ) ( ( Array ) Get( panel , "buttons" ) ).GetValue( index );
 
 	public static void Pass( ChoicePanel panel ) => Click( Choice( panel , 5 ) );
+
+	/// <summary>
+	/// Passes where the panel lets it, else names the lowest contract it offers.
+	/// </summary>
+	public static void Answer( ChoicePanel panel )
+	{
+		if ( Choice( panel , 5 ).Enabled )
+		{
+			Pass( panel );
+			return;
+		}
+		for ( int level = 0 ; level < 5 && !panel.IsDisposed ; level++ )
+		{
+			if ( Choice( panel , level ) == null || !Choice( panel , level ).Enabled )
+				continue;
+			Click( Choice( panel , level ) );
+			var denominations = ( Array ) Get( panel , "c" );
+			for ( int suit = 0 ; suit < 5 && !panel.IsDisposed ; suit++ )
+				Click( ( Control ) denominations.GetValue( suit ) );
+		}
+		if ( !panel.IsDisposed )
+			Click( Choice( panel , 6 ) );
+	}
 }

@@ -122,6 +122,7 @@ namespace D
 		/// </summary>
 		public void Step()
 		{
+			F.Q state = t;
 			switch ( t )
 			{
 				case F.Q.Started:
@@ -130,7 +131,7 @@ namespace D
 					UndoOrRemove();
 					break;
 				case F.Q.Playing:
-					if ( !CanFinish() )
+					if ( !IsPlayedOut )
 						UpdateFrame();
 					break;
 				case F.Q.Declaring:
@@ -161,7 +162,8 @@ namespace D
 					break;
 			}
 			Invalidate( true );
-			if ( !IsIdle )
+			// StartRound schedules the next step itself, or leaves it to the panel it opened.
+			if ( state != F.Q.RoundEnded && !IsIdle )
 				F.Y.B();
 		}
 
@@ -182,6 +184,17 @@ namespace D
 			{
 				Refresh();
 				System.Threading.Thread.Sleep( milliseconds );
+			}
+		}
+
+		/// <summary>
+		/// Between two tricks, CanFinish scores the round once it is played out.
+		/// </summary>
+		private bool IsPlayedOut
+		{
+			get
+			{
+				return d.Count == 0 && CanFinish();
 			}
 		}
 
@@ -347,8 +360,8 @@ namespace D
 		}
 
 		/// <summary>
-		/// Asked before each step of play and at each click of the person; PuzzleForm scores the
-		/// round once it is played out and calls this. The round is over and scored: the sheet is shown, and a click deals again while
+		/// Asked between tricks; PuzzleForm scores the round once it is played out and calls
+		/// this. The round is over and scored: the sheet is shown, and a click deals again while
 		/// IsWaiting; otherwise the game is closed.
 		/// </summary>
 		protected virtual bool CanFinish()
@@ -659,7 +672,7 @@ namespace D
 			base.OnMouseDown( e );
 			if ( t == F.Q.Scoring )
 				Deal();
-			else if ( t == F.Q.AwaitingPlayer && ( CanFinish() || HandleClick( e ) ) )
+			else if ( t == F.Q.AwaitingPlayer && ( IsPlayedOut || HandleClick( e ) ) )
 				Invalidate( true );
 		}
 
