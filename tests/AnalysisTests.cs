@@ -55,7 +55,7 @@ public class AnalysisTests
 	}
 
 	[Theory]
-	// Honours in suits 2 to 4 make 8, 11 and 11; a tie with the rival is not leading.
+	// Honours make 8, 12 and 13; a seat behind its rival is not leading.
 	[InlineData( 1 , true , true )]
 	[InlineData( 1 , false , false )]
 	[InlineData( 2 , true , true )]
@@ -63,6 +63,13 @@ public class AnalysisTests
 	{
 		Line[] hands = Deal( "14 13 12 11 28 27 25 24 23 22" , "15 26 21 38 36 34 33 32 31 47" , "16 37 35 48 46 45 44 43 42 41" );
 		Assert.Equal( leading , HandAnalyzer.IsLeadingSeat( hands , seat , first ) );
+	}
+
+	[Fact]
+	public void LeadingSeatCountsTheFirstSuitToo()
+	{
+		Line[] hands = Deal( "24 23 22 21 34 33 32 31 44 43" , "18 17 16 15 14 13 12 11 42 41" , "28 27 26 25 38 37 36 35 48 47" );
+		Assert.True( HandAnalyzer.IsLeadingSeat( hands , 1 , true ) );
 	}
 
 	[Theory]

@@ -550,9 +550,9 @@ namespace Game {
             foreach (D.Line hand in hands) {
                 totals[index] = 0;
                 int carry = 0;
-                int suit = 1;
-                // The post-increment test calls W with 2, 3, 4 and 5.
-                while (suit++ < 5) {
+                int suit = 0;
+                // The post-increment test calls W with 1, 2, 3 and 4.
+                while (suit++ < 4) {
                     totals[index] += hand.W(suit, ref carry);
                 }
                 index++;
