@@ -141,4 +141,100 @@ public class JobTests
 			Assert.Equal( renderer.AlternateTile( 0 ).GetPixel( back.L.Width / 2 , back.L.Height - 4 ).ToArgb() , bitmap.GetPixel( inBack.X , inBack.Y ).ToArgb() );
 		}
 	}
+
+	static ChoicePanel BiddingPanel( PuzzleForm table )
+	{
+		Run( table , () => Panel<ChoicePanel>( table ) != null && !( bool ) Get( Panel<ChoicePanel>( table ) , "compact" ) , Pass );
+		return Panel<ChoicePanel>( table );
+	}
+
+	static Control Denomination( ChoicePanel panel , int index ) => ( Control ) ( ( Array ) Get( panel , "c" ) ).GetValue( index );
+
+	[Fact]
+	public void PersonBidsThroughThePanelWhichRefusesAnIncompleteChoice()
+	{
+		PuzzleForm table = Dealt();
+		ChoicePanel panel = BiddingPanel( table );
+		Click( Denomination( panel , 0 ) );
+		Assert.Equal( "#8" , Get( table , "w" ) );
+		Assert.False( panel.IsDisposed );
+		Click( Choice( panel , 4 ) );
+		Click( Denomination( panel , 4 ) );
+		Assert.True( panel.IsDisposed );
+		Assert.Equal( TileMask.OneTwentyEight , table.State.Sequence.GetSlot( 0 ) );
+		Assert.Equal( "10" , table.State.Message );
+		Assert.Equal( 0 , table.State.A );
+	}
+
+	[Fact]
+	public void DeclarerTakesTheTalonDiscardsTwoAndNamesTheContract()
+	{
+		PuzzleForm table = Dealt();
+		ChoicePanel panel = BiddingPanel( table );
+		Click( Choice( panel , 4 ) );
+		Click( Denomination( panel , 4 ) );
+		Line hand = Hands( table )[0];
+		Run( table , () => State( table ) == F.Q.AwaitingPlayer && hand.Count == 12 , Answer );
+		Assert.Equal( 0 , Get( table , "q" ) );
+		Assert.Empty( ( Line ) Get( table , "f" ) );
+		ColorPalette first = hand[0] , second = hand[5];
+		ClickCard( table , first );
+		ClickCard( table , second );
+		Click( ( Control ) Get( table , "confirm" ) );
+		Assert.Equal( 10 , hand.Count );
+		Assert.True( ( ( Line ) Get( table , "e" ) ).Contains( first ) && ( ( Line ) Get( table , "e" ) ).Contains( second ) );
+		Run( table , () => Panel<ChoicePanel>( table ) != null , Answer );
+		panel = Panel<ChoicePanel>( table );
+		Assert.False( Choice( panel , 5 ).Enabled );
+		Click( Choice( panel , 4 ) );
+		Click( Denomination( panel , 4 ) );
+		Assert.True( panel.IsDisposed );
+		Assert.True( table.State.IsWaiting );
+	}
+
+	/// <summary>
+	/// Passes in the bidding until a computer seat declares, then whists.
+	/// </summary>
+	static PuzzleForm Whisting()
+	{
+		PuzzleForm table = Dealt();
+		Run( table , () => Panel<ChoicePanel>( table ) != null && ( bool ) Get( Panel<ChoicePanel>( table ) , "compact" ) , Pass );
+		Click( Choice( Panel<ChoicePanel>( table ) , 6 ) );
+		return table;
+	}
+
+	[Fact]
+	public void PersonAnswersTheDeclarerWithAWhist()
+	{
+		PuzzleForm table = Whisting();
+		Assert.Equal( TileMask.One , table.State.Sequence.GetSlot( 0 ) );
+		Run( table , () => ( ( Line ) Get( table , "d" ) ).Count != 0 , Pass );
+		Assert.NotEqual( 0 , Get( table , "q" ) );
+	}
+
+	[Fact]
+	public void WhistOpensThePassersHandForThePerson()
+	{
+		PuzzleForm table = Whisting();
+		Run( table , () => table.State.Rounds > 0 && !table.State.NeedsRedraw && State( table ) == F.Q.AwaitingPlayer && ( int ) Get( table , "g" ) == table.State.Rounds , Pass , 3000 );
+		Assert.True( table.State.Rounds > 0 );
+		Line passer = Hands( table )[table.State.Rounds];
+		Assert.All( passer.Cast<ColorPalette>() , card => Assert.True( card.N ) );
+		int before = passer.Count;
+		Run( table , () => passer.Count < before , Pass );
+		Assert.Equal( before - 1 , passer.Count );
+	}
+
+	[Fact]
+	public void PersonsMisereIsPlayedThroughAndScored()
+	{
+		PuzzleForm table = Dealt();
+		ChoicePanel panel = BiddingPanel( table );
+		Click( Choice( panel , 6 ) );
+		Assert.Equal( TileMask.Sixteen , table.State.Sequence.GetSlot( 0 ) );
+		Run( table , () => ( ( Line ) Get( table , "d" ) ).Count != 0 , Answer );
+		Assert.Equal( TileMask.Sixteen , ( TileMask ) Get( table.State , "Phase" ) );
+		Run( table , () => State( table ) == F.Q.Scoring , Answer );
+		Assert.Equal( 0 , Hands( table )[0].Count + Hands( table )[1].Count + Hands( table )[2].Count );
+	}
 }

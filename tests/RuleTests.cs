@@ -37,4 +37,53 @@ public class RuleTests
 		Invoke( table , "AdvanceTurn" );
 		Assert.NotEmpty( table.State.Matcher.K( 0 , 2 , trump ) );
 	}
+
+	/// <summary>
+	/// Gives each seat the cards named as suit * 10 + rank.
+	/// </summary>
+	static Line[] Holding( PuzzleForm table , params int[][] cards )
+	{
+		Line[] hands = Hands( table );
+		for ( int seat = 0 ; seat < 3 ; seat++ )
+		{
+			hands[seat].Clear();
+			foreach ( int card in cards[seat] )
+			{
+				var source = new Line { new ColorPalette( card / 10 , card % 10 ) };
+				hands[seat].A( ref source , 0 , true );
+			}
+		}
+		return hands;
+	}
+
+	[Fact]
+	public void VoidSeatMustTrumpWhenItHoldsOne()
+	{
+		PuzzleForm table = Dealt();
+		Line[] hands = Holding( table , new[] { 18 , 27 } , new[] { 31 , 22 , 43 } , new[] { 12 , 35 } );
+		table.SetCurrentStep( 2 , TileMask.Two );
+		Invoke( table , "C" , hands[0][0] , hands[0] );
+		Assert.False( ( bool ) Invoke( table , "IsValidChoice" , hands[1].X( 3 ) ) );
+		Assert.True( ( bool ) Invoke( table , "IsValidChoice" , hands[1].X( 2 ) ) );
+		Assert.False( ( bool ) Invoke( table , "IsValidChoice" , hands[2].X( 3 ) ) );
+		Assert.True( ( bool ) Invoke( table , "IsValidChoice" , hands[2].X( 1 ) ) );
+	}
+
+	[Theory]
+	[InlineData( 2 , 2 , 1 )]
+	[InlineData( 0 , 2 , 0 )]
+	public void TrumpTakesTheTrickElseTheHighestOfTheLedSuit( int trump , int leader , int winner )
+	{
+		PuzzleForm table = Dealt();
+		Line[] hands = Holding( table , new[] { 17 , 41 } , new[] { 22 , 42 } , new[] { 14 , 43 } );
+		table.SetCurrentStep( trump , TileMask.Two );
+		for ( int seat = leader , played = 0 ; played < 3 ; played++ , seat = ( seat + 1 ) % 3 )
+			Invoke( table , "C" , hands[seat][0] , hands[seat] );
+		Set( table , "g" , leader );
+		int[] tricks = ( int[] ) Get( table , "p" );
+		Invoke( table , "AdvanceRound" );
+		Assert.Equal( winner , Get( table , "g" ) );
+		Assert.Equal( 1 , tricks[winner] );
+		Assert.Empty( ( Line ) Get( table , "d" ) );
+	}
 }

@@ -84,12 +84,17 @@ static class TableDriver
 	}
 
 	/// <summary>
-	/// Opens the program's window and steps its table through the deal, up to the setup panel.
+	/// Opens the program's window and steps its table through a deal from seed, seat 0 first,
+	/// up to the setup panel.
 	/// </summary>
-	public static PuzzleForm Dealt( bool twoSeats = false )
+	public static PuzzleForm Dealt( bool twoSeats = false , int seed = 1 )
 	{
 		var window = new F( twoSeats );
 		I table = window.Table;
+		typeof( I ).GetField( "random" , BindingFlags.NonPublic | BindingFlags.Static ).SetValue( null , new Random( seed ) );
+		typeof( Line ).GetField( "random" , BindingFlags.NonPublic | BindingFlags.Static ).SetValue( null , new Random( seed ) );
+		Set( table , "g" , 0 );
+		Set( table , "h" , 0 );
 		while ( State( table ) == F.Q.Started )
 			table.Step();
 		return ( PuzzleForm ) table;
