@@ -208,6 +208,7 @@ namespace D
 			g = h;
 			p = new int[SlotCount];
 			a = v.B;
+			v.X = Point.Empty;
 			foreach ( Line hand in i )
 				hand.S( null );
 			t = F.Q.Started;
