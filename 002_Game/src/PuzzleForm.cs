@@ -345,8 +345,8 @@ namespace Game {
 		/// <summary>
 		/// In early play with more than two cards on d, the first card is skipped when the led
 		/// value is read. Matcher.W is told about g and led when the last card's P differs from it,
-		/// and then about v.A too when the last card is not v.A either and State has attempts. Unless seat 0
-		/// must act next, play continues after a 50 ms pause through D.F.Y.B().
+		/// and then about v.A too when that card is not v.A either and State has attempts. Unless
+		/// seat 0 must act next, play continues after a 50 ms pause through D.F.Y.B().
 		/// </summary>
 		protected override void AdvanceTurn()
 		{
