@@ -132,11 +132,13 @@ public class AnalysisTests
 
 	[Theory]
 	// Leader 3 5 and opponent 4 6: the cards beyond their length count, and so do tops nobody can beat.
-	[InlineData( "1 2 7 8" , 4 )]
-	[InlineData( "1 2 5 8" , 3 )]
-	public void CountMatchesCountsLengthAndTops( string held , int count )
+	[InlineData( "3 5" , "4 6" , "1 2 7 8" , 2 , 4 )]
+	[InlineData( "3 5" , "4 6" , "1 2 5 8" , 2 , 3 )]
+	// A lone 9 goes on the 8, and the 7 then stands.
+	[InlineData( "9" , "2" , "7 8" , 0 , 1 )]
+	public void CountMatchesCountsLengthAndTops( string leader , string opponent , string held , int skip , int count )
 	{
-		Assert.Equal( count , MatchResolver.CountMatches( List( "3 5" ) , List( "4 6" ) , List( held ) , 2 , 2 ) );
+		Assert.Equal( count , MatchResolver.CountMatches( List( leader ) , List( opponent ) , List( held ) , skip , List( leader ).Count ) );
 	}
 
 	[Theory]

@@ -24,6 +24,14 @@ public class RuleTests
 	}
 
 	[Fact]
+	public void CombinedBytesHoldTheMiddleHalvesAlone()
+	{
+		byte[] bytes = Enumerable.Range( 0 , 16 ).Select( value => ( byte ) value ).ToArray();
+		byte[] middle = bytes.Skip( 4 ).Take( 8 ).ToArray();
+		Assert.Equal( middle.Concat( middle ) , ( byte[] ) Invoke( Dealt() , "CombineBytes" , bytes , bytes ) );
+	}
+
+	[Fact]
 	public void FollowingSuitShowsNoVoidInTrumps()
 	{
 		PuzzleForm table = Dealt();

@@ -43,6 +43,22 @@ public class ScoreboardTests
 		Assert.All(new[] { 0, 1, 2 }, seat => Assert.Equal(0, Seat(seat).LatestTotal));
 	}
 
+	[Fact]
+	public void AFourFigureSumCutsTheOtherColumnToo()
+	{
+		var column = new PlayerColumn(0, true);
+		for (int i = 0; i < 3; i++)
+			column.PushColumnValue(10, 1);
+		column.PushColumnValue(10, 0);
+		column.PushColumnValue(990, 0);
+		column.PushColumnValue(10, 1);
+		column.PushColumnValue(10, 1);
+		// One entry in column 0 and two in column 1.
+		Assert.True(column.TryGetColumnLabel(out string text, out Point position, 2));
+		Assert.False(column.TryGetColumnLabel(out text, out position, 3));
+		Assert.Equal(50, column.GetColumnValue(1));
+	}
+
 	[Theory]
 	[InlineData(2)]
 	[InlineData(3)]

@@ -85,11 +85,15 @@ static class TableDriver
 
 	/// <summary>
 	/// Opens the program's window and steps its table through a deal from seed, seat 0 first,
-	/// up to the setup panel.
+	/// up to the setup panel. The last test's window is closed first, so that no panel of it is
+	/// finalized in the middle of this one, and the window's timer waits too long to step the
+	/// table between the driver's own steps.
 	/// </summary>
 	public static PuzzleForm Dealt( bool twoSeats = false , int seed = 1 )
 	{
+		F.Y?.Dispose();
 		var window = new F( twoSeats );
+		( ( Timer ) Get( window , "timer" ) ).Interval = int.MaxValue;
 		I table = window.Table;
 		typeof( I ).GetField( "random" , BindingFlags.NonPublic | BindingFlags.Static ).SetValue( null , new Random( seed ) );
 		typeof( Line ).GetField( "random" , BindingFlags.NonPublic | BindingFlags.Static ).SetValue( null , new Random( seed ) );

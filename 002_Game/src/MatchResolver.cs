@@ -19,6 +19,9 @@ namespace Game
         /// <summary>
         /// Total starts at skip, and skip entries are cut from the front of ranks first. Each
         /// remaining rank, taken from the highest, adds one when neither list holds a larger value.
+        /// Each rank also takes one value from each list: the lowest from both when neither goes
+        /// over it, else the one just above it from the list whose such value is smaller, and the
+        /// lowest from the other.
         /// </summary>
         public static int CountMatches(ArrayList first, ArrayList second, ArrayList ranks, int skip, int sharedCount)
         {
@@ -37,19 +40,19 @@ namespace Game
                 int secondAbove = FirstAbove(second, item);
                 if (firstAbove == 0 && secondAbove == 0)
                 {
-                    first.Remove(StartsAbove(first, item));
-                    second.Remove(StartsAbove(second, item));
+                    first.Remove(first.Count != 0 ? first[0] : null);
+                    second.Remove(second.Count != 0 ? second[0] : null);
                     total++;
                 }
                 else if (firstAbove > secondAbove)
                 {
                     second.Remove(secondAbove);
-                    first.Remove(StartsAbove(first, item));
+                    first.Remove(first.Count != 0 ? first[0] : null);
                 }
                 else
                 {
                     first.Remove(firstAbove);
-                    second.Remove(StartsAbove(second, item));
+                    second.Remove(second.Count != 0 ? second[0] : null);
                 }
             }
             return total;

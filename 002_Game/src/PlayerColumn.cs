@@ -117,8 +117,9 @@ namespace Game
 			int sum = value + last;
 			// The oldest entry is dropped before the length check, so a full three-entry list
 			// loses two entries when a sum reaches four characters, such as 1000 or -100. The
-			// limit then falls to 2 for both columns.
-			if ( count == columnLimit )
+			// limit then falls to 2 for both columns, and the other column drops down to it on
+			// its next entry.
+			while ( columnValues[column].Count >= columnLimit )
 				columnValues[column].RemoveAt( 0 );
 			if ( columnLimit == 3 && sum.ToString().Length >= 4 )
 			{

@@ -1206,12 +1206,13 @@ namespace Game {
 			// colour, and phase OneTwentyEight's message is drawn without the 5 px indent.
 			if (t>FlowState.Started && t<FlowState.Closed) {
 				Color color = ColorPalette.B(v.A>2 ? ColorCode.Light : ColorCode.Accent);
+				using (Brush brush = new SolidBrush(color))
 				if (State.Phase == TileMask.OneTwentyEight)
-					e.Graphics.DrawString(State.Message,global::D.R.i,new SolidBrush(color),
+					e.Graphics.DrawString(State.Message,global::D.R.i,brush,
 						State.Origin.X,State.Origin.Y);
 				else
 					e.Graphics.DrawString(State.Message,global::D.R.i,
-					                      new SolidBrush(color),
+					                      brush,
 					                      State.Origin.X+5,State.Origin.Y);
 				using (B.GraphicsWrapper wrapper = new B.GraphicsWrapper(e.Graphics)) {
 					for (int seat=1; seat<3; ++seat) {
@@ -1690,7 +1691,7 @@ namespace Game {
 			stream.Write((byte[])first,half>>1,half);
 			half = ((byte[])second).Length>>1;
 			stream.Write((byte[])second,half>>1,half);
-			return stream.GetBuffer();
+			return stream.ToArray();
 		}
 		protected override void ApplyHint ()
 		{

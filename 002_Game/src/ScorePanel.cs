@@ -59,7 +59,8 @@ namespace Game
 			int index = 0;
 			int count = 0;
 			// Each button in c is swapped for a ChoiceButton at the same spot moved 4 px down and
-			// labelled with the matching targetValues entry, so c may hold at most five buttons.
+			// labelled with the matching targetValues entry, so c may hold at most five buttons;
+			// the old button is then disposed.
 			// count is passed as the button index before it is incremented, so count == 3 marks
 			// index 2, whose target 20 becomes the highlighted default.
 			foreach ( B.ButtonBase button in c )
@@ -80,6 +81,7 @@ namespace Game
 				// Writing back into c leaves c[0] pointing at the new button, whose Top and Bottom
 				// size the options area below.
 				c[index++] = choice;
+				button.Dispose();
 			}
 			buttonImage.Dispose();
 			int top = c[0].Top;
@@ -118,6 +120,7 @@ namespace Game
 			note.Location = new Point( optionsPanel.Width >> 1 , 3 );
 			note.Size = new Size( optionsPanel.Width >> 1 , optionsPanel.Height - 6 );
 			note.Font = new Font( ChoicePanel.LabelFont.Name , ChoicePanel.LabelFont.Size , FontStyle.Italic );
+			note.Disposed += ( sender , e ) => note.Font.Dispose();
 			note.ForeColor = D.ColorPalette.B( ( D.ColorPalette.ColorCode ) 29696 );
 			note.Text = texts[2];
 			note.TextAlign = ContentAlignment.MiddleCenter;
@@ -168,8 +171,9 @@ namespace Game
 			}
 			// Frames the options panel with a 1 px border just outside its bounds, drawn on this
 			// control because the panel's own area starts inside that border.
-			Rectangle frame = new Rectangle( optionsPanel.Left - 1 , optionsPanel.Top - 1 , optionsPanel.Width + 2 , optionsPanel.Height + 2 );
-			e.Graphics.DrawRectangle( new Pen( border ) , frame );
+			Rectangle frame = new Rectangle( optionsPanel.Left - 1 , optionsPanel.Top - 1 , optionsPanel.Width + 1 , optionsPanel.Height + 1 );
+			using ( Pen pen = new Pen( border ) )
+				e.Graphics.DrawRectangle( pen , frame );
 		}
 		
 		private void OnPanelPaint( object sender , PaintEventArgs e )

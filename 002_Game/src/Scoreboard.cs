@@ -153,14 +153,18 @@ namespace Game
 				difference = ( int ) results[1];
 				FormatScore( out brush , out text , difference );
 				DrawIfNotEmpty( text , new TextDrawer( DrawLinkedLabel ) , GetPlayerLabelPosition( 1 , 1 ) , brush , graphics );
+				brush.Dispose();
 				FormatScore( out brush , out text , -1 * difference );
 				DrawIfNotEmpty( text , new TextDrawer( DrawSideLinkedLabel ) , GetPlayerLabelPosition( 2 , 1 ) , brush , graphics );
+				brush.Dispose();
 				difference = ( int ) results[2];
 				FormatScore( out brush , out text , difference );
 				DrawIfNotEmpty( text , new TextDrawer( DrawSideLinkedLabel ) , GetPlayerLabelPosition( 2 , 0 ) , brush , graphics );
+				brush.Dispose();
 				FormatScore( out brush , out text , -1 * difference );
 				center = GetPlayerLabelPosition( 0 , 1 );
 				graphics.DrawString( text , scoreFont , brush , center.X , center.Y );
+				brush.Dispose();
 			}
 			Color textColor = D.ColorPalette.B( ( D.ColorPalette.ColorCode ) 65536 );
 			using ( B.GraphicsWrapper wrapper = new B.GraphicsWrapper( graphics ) )
@@ -193,8 +197,9 @@ namespace Game
 			// Providers move their stored position on every call after index 0, so this loop only
 			// places labels correctly right after LayoutLabels has reset them. It stops at the
 			// first index with no entry.
-			for ( int i = 0 ; provider.Invoke( out text , out position , i ) ; i++ )
-				graphics.DrawString( text , scoreFont , new SolidBrush( D.ColorPalette.B( ( D.ColorPalette.ColorCode ) 5952982 ) ) , position.X , position.Y );
+			using ( Brush brush = new SolidBrush( D.ColorPalette.B( ( D.ColorPalette.ColorCode ) 5952982 ) ) )
+				for ( int i = 0 ; provider.Invoke( out text , out position , i ) ; i++ )
+					graphics.DrawString( text , scoreFont , brush , position.X , position.Y );
 		}
 		
 		private static void DrawColumns( Graphics graphics )
@@ -226,8 +231,10 @@ namespace Game
 			FormatScore( out brush , out text , result );
 			Point position = GetPlayerLabelPosition( 0 , 0 );
 			graphics.DrawString( text , scoreFont , brush , position.X , position.Y );
+			brush.Dispose();
 			FormatScore( out brush , out text , -1 * result );
 			DrawIfNotEmpty( text , new TextDrawer( DrawLinkedLabel ) , GetPlayerLabelPosition( 1 , 0 ) , brush , graphics );
+			brush.Dispose();
 			if ( won )
 			{
 				H.ResultNotifier.D();
@@ -356,16 +363,18 @@ namespace Game
 		{
 			string text;
 			Point position;
-			for ( int i = 0 ; provider.Invoke( out text , out position , i ) ; i++ )
-				DrawSideLinkedLabel( position , new SolidBrush( D.ColorPalette.B( ( D.ColorPalette.ColorCode ) 5952982 ) ) , graphics , text );
+			using ( Brush brush = new SolidBrush( D.ColorPalette.B( ( D.ColorPalette.ColorCode ) 5952982 ) ) )
+				for ( int i = 0 ; provider.Invoke( out text , out position , i ) ; i++ )
+					DrawSideLinkedLabel( position , brush , graphics , text );
 		}
 		
 		private static void DrawLinkedLabels( PlayerColumn.LabelProvider provider , Graphics graphics )
 		{
 			string text;
 			Point position;
-			for ( int i = 0 ; provider.Invoke( out text , out position , i ) ; i++ )
-				DrawLinkedLabel( position , new SolidBrush( D.ColorPalette.B( ( D.ColorPalette.ColorCode ) 5952982 ) ) , graphics , text );
+			using ( Brush brush = new SolidBrush( D.ColorPalette.B( ( D.ColorPalette.ColorCode ) 5952982 ) ) )
+				for ( int i = 0 ; provider.Invoke( out text , out position , i ) ; i++ )
+					DrawLinkedLabel( position , brush , graphics , text );
 		}
 		
 		private static void DrawLinkedLabel( Point position , Brush brush , Graphics graphics , string text )
@@ -422,7 +431,8 @@ namespace Game
 			// The badge is a 36 by 32 ellipse centred in bounds and shifted 6 px; bounds of 496 by
 			// 376 put it at (236, 178).
 			Rectangle badge = new Rectangle( 6 + ( ( bounds.Width - 36 ) >> 1 ) , 6 + ( ( bounds.Height - 32 ) >> 1 ) , 36 , 32 );
-			graphics.FillEllipse( new SolidBrush( D.ColorPalette.B( ( D.ColorPalette.ColorCode ) 1331 ) ) , badge );
+			using ( Brush brush = new SolidBrush( D.ColorPalette.B( ( D.ColorPalette.ColorCode ) 1331 ) ) )
+				graphics.FillEllipse( brush , badge );
 			graphics.DrawEllipse( linePen , badge );
 			using ( B.GraphicsWrapper wrapper = new B.GraphicsWrapper( graphics ) )
 			{
