@@ -16,12 +16,15 @@ public class JobTests
 	[Fact]
 	public void StartOpensTheTableForThreeOrTwoSeats()
 	{
-		var window = new F( false );
-		Assert.IsType<PuzzleForm>( window.Table );
-		Assert.Equal( 3 , ( ( PlayerView[] ) Get( window.Table , "n" ) ).Length );
-		var twoSeats = new F( true );
-		Assert.Equal( 2 , ( ( PlayerView[] ) Get( twoSeats.Table , "n" ) ).Length );
-		Assert.Equal( "#2" , twoSeats.Text );
+		// Closed at the end, so that their running timers step no table in a later test.
+		using ( var window = new F( false ) )
+		using ( var twoSeats = new F( true ) )
+		{
+			Assert.IsType<PuzzleForm>( window.Table );
+			Assert.Equal( 3 , ( ( PlayerView[] ) Get( window.Table , "n" ) ).Length );
+			Assert.Equal( 2 , ( ( PlayerView[] ) Get( twoSeats.Table , "n" ) ).Length );
+			Assert.Equal( "#2" , twoSeats.Text );
+		}
 	}
 
 	[Fact]

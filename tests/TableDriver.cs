@@ -85,13 +85,11 @@ static class TableDriver
 
 	/// <summary>
 	/// Opens the program's window and steps its table through a deal from seed, seat 0 first,
-	/// up to the setup panel. The last test's window is closed first, so that no panel of it is
-	/// finalized in the middle of this one, and the window's timer waits too long to step the
-	/// table between the driver's own steps.
+	/// up to the setup panel. The window's timer is set never to elapse, so that no event pumped
+	/// by a click (ChoiceButton runs DoEvents) steps the table behind the driver.
 	/// </summary>
 	public static PuzzleForm Dealt( bool twoSeats = false , int seed = 1 )
 	{
-		F.Y?.Dispose();
 		var window = new F( twoSeats );
 		( ( Timer ) Get( window , "timer" ) ).Interval = int.MaxValue;
 		I table = window.Table;

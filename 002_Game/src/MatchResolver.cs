@@ -40,19 +40,19 @@ namespace Game
                 int secondAbove = FirstAbove(second, item);
                 if (firstAbove == 0 && secondAbove == 0)
                 {
-                    first.Remove(first.Count != 0 ? first[0] : null);
-                    second.Remove(second.Count != 0 ? second[0] : null);
+                    first.Remove(Lowest(first));
+                    second.Remove(Lowest(second));
                     total++;
                 }
                 else if (firstAbove > secondAbove)
                 {
                     second.Remove(secondAbove);
-                    first.Remove(first.Count != 0 ? first[0] : null);
+                    first.Remove(Lowest(first));
                 }
                 else
                 {
                     first.Remove(firstAbove);
-                    second.Remove(second.Count != 0 ? second[0] : null);
+                    second.Remove(Lowest(second));
                 }
             }
             return total;
@@ -70,6 +70,19 @@ namespace Game
                 {
                     return item;
                 }
+            }
+            return 0;
+        }
+
+        /// <summary>
+        /// The first value, the lowest of an ascending list; 0 for an empty list, as FirstAbove
+        /// gives for none.
+        /// </summary>
+        private static int Lowest(ArrayList list)
+        {
+            if (list.Count != 0)
+            {
+                return (int)list[0];
             }
             return 0;
         }

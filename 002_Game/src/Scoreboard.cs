@@ -31,6 +31,9 @@ namespace Game
 		private static Font scoreFont = new Font( FontFamily.GenericSansSerif , 11f , FontStyle.Italic );
 		private static Pen linePen = new Pen( D.ColorPalette.B( ( D.ColorPalette.ColorCode ) 5952982 ) );
 		private static SolidBrush backgroundBrush = new SolidBrush( D.ColorPalette.B( ( D.ColorPalette.ColorCode ) 1331 ) );
+		private static SolidBrush labelBrush = new SolidBrush( D.ColorPalette.B( ( D.ColorPalette.ColorCode ) 5952982 ) );
+		private static SolidBrush plusBrush = new SolidBrush( D.ColorPalette.B( ( D.ColorPalette.ColorCode ) 65536 ) );
+		private static SolidBrush minusBrush = new SolidBrush( D.ColorPalette.B( ( D.ColorPalette.ColorCode ) 16776961 ) );
 		/// <summary>
 		/// Y positions of the five horizontal grid lines; index 2 is the middle line that both
 		/// layouts split on.
@@ -97,7 +100,7 @@ namespace Game
 		/// </summary>
 		private static void FormatScore( out Brush brush , out string text , int value )
 		{
-			brush = new SolidBrush( D.ColorPalette.B( value >= 0 ? ( D.ColorPalette.ColorCode ) 65536 : ( D.ColorPalette.ColorCode ) 16776961 ) );
+			brush = value >= 0 ? plusBrush : minusBrush;
 			text = value.ToString();
 			if ( value > 0 )
 			{
@@ -153,18 +156,14 @@ namespace Game
 				difference = ( int ) results[1];
 				FormatScore( out brush , out text , difference );
 				DrawIfNotEmpty( text , new TextDrawer( DrawLinkedLabel ) , GetPlayerLabelPosition( 1 , 1 ) , brush , graphics );
-				brush.Dispose();
 				FormatScore( out brush , out text , -1 * difference );
 				DrawIfNotEmpty( text , new TextDrawer( DrawSideLinkedLabel ) , GetPlayerLabelPosition( 2 , 1 ) , brush , graphics );
-				brush.Dispose();
 				difference = ( int ) results[2];
 				FormatScore( out brush , out text , difference );
 				DrawIfNotEmpty( text , new TextDrawer( DrawSideLinkedLabel ) , GetPlayerLabelPosition( 2 , 0 ) , brush , graphics );
-				brush.Dispose();
 				FormatScore( out brush , out text , -1 * difference );
 				center = GetPlayerLabelPosition( 0 , 1 );
 				graphics.DrawString( text , scoreFont , brush , center.X , center.Y );
-				brush.Dispose();
 			}
 			Color textColor = D.ColorPalette.B( ( D.ColorPalette.ColorCode ) 65536 );
 			using ( B.GraphicsWrapper wrapper = new B.GraphicsWrapper( graphics ) )
@@ -197,9 +196,8 @@ namespace Game
 			// Providers move their stored position on every call after index 0, so this loop only
 			// places labels correctly right after LayoutLabels has reset them. It stops at the
 			// first index with no entry.
-			using ( Brush brush = new SolidBrush( D.ColorPalette.B( ( D.ColorPalette.ColorCode ) 5952982 ) ) )
-				for ( int i = 0 ; provider.Invoke( out text , out position , i ) ; i++ )
-					graphics.DrawString( text , scoreFont , brush , position.X , position.Y );
+			for ( int i = 0 ; provider.Invoke( out text , out position , i ) ; i++ )
+				graphics.DrawString( text , scoreFont , labelBrush , position.X , position.Y );
 		}
 		
 		private static void DrawColumns( Graphics graphics )
@@ -231,10 +229,8 @@ namespace Game
 			FormatScore( out brush , out text , result );
 			Point position = GetPlayerLabelPosition( 0 , 0 );
 			graphics.DrawString( text , scoreFont , brush , position.X , position.Y );
-			brush.Dispose();
 			FormatScore( out brush , out text , -1 * result );
 			DrawIfNotEmpty( text , new TextDrawer( DrawLinkedLabel ) , GetPlayerLabelPosition( 1 , 0 ) , brush , graphics );
-			brush.Dispose();
 			if ( won )
 			{
 				H.ResultNotifier.D();
@@ -363,18 +359,16 @@ namespace Game
 		{
 			string text;
 			Point position;
-			using ( Brush brush = new SolidBrush( D.ColorPalette.B( ( D.ColorPalette.ColorCode ) 5952982 ) ) )
-				for ( int i = 0 ; provider.Invoke( out text , out position , i ) ; i++ )
-					DrawSideLinkedLabel( position , brush , graphics , text );
+			for ( int i = 0 ; provider.Invoke( out text , out position , i ) ; i++ )
+				DrawSideLinkedLabel( position , labelBrush , graphics , text );
 		}
 		
 		private static void DrawLinkedLabels( PlayerColumn.LabelProvider provider , Graphics graphics )
 		{
 			string text;
 			Point position;
-			using ( Brush brush = new SolidBrush( D.ColorPalette.B( ( D.ColorPalette.ColorCode ) 5952982 ) ) )
-				for ( int i = 0 ; provider.Invoke( out text , out position , i ) ; i++ )
-					DrawLinkedLabel( position , brush , graphics , text );
+			for ( int i = 0 ; provider.Invoke( out text , out position , i ) ; i++ )
+				DrawLinkedLabel( position , labelBrush , graphics , text );
 		}
 		
 		private static void DrawLinkedLabel( Point position , Brush brush , Graphics graphics , string text )
@@ -431,8 +425,7 @@ namespace Game
 			// The badge is a 36 by 32 ellipse centred in bounds and shifted 6 px; bounds of 496 by
 			// 376 put it at (236, 178).
 			Rectangle badge = new Rectangle( 6 + ( ( bounds.Width - 36 ) >> 1 ) , 6 + ( ( bounds.Height - 32 ) >> 1 ) , 36 , 32 );
-			using ( Brush brush = new SolidBrush( D.ColorPalette.B( ( D.ColorPalette.ColorCode ) 1331 ) ) )
-				graphics.FillEllipse( brush , badge );
+			graphics.FillEllipse( backgroundBrush , badge );
 			graphics.DrawEllipse( linePen , badge );
 			using ( B.GraphicsWrapper wrapper = new B.GraphicsWrapper( graphics ) )
 			{
