@@ -1,8 +1,8 @@
 /*
- * A button drawn from its image A, stretched to its size; Click is Control's own. While the mouse
+ * A button drawn from its Image, stretched to its size; Click is Control's own. While the mouse
  * holds it down it is drawn pressed (one pixel down and right), and while disabled it is drawn
- * dimmed. E says it is drawn either way, so ChoiceButton leaves out its highlight then. The button
- * owns A and disposes it with itself.
+ * dimmed. Muted says it is drawn either way, so ChoiceButton leaves out its highlight then. The
+ * button owns Image and disposes it with itself.
  */
 using System.Drawing;
 using System.Windows.Forms;
@@ -11,23 +11,23 @@ namespace B
 {
 	public class ButtonBase : Control
 	{
-		public Image A;
+		public Image Image;
 		/// <summary>
 		/// True while the button is drawn pressed or disabled.
 		/// </summary>
-		public bool E;
+		public bool Muted;
 		private bool pressed;
 
 		protected override void OnPaint( PaintEventArgs e )
 		{
 			base.OnPaint( e );
-			E = pressed || !Enabled;
-			if ( A == null )
+			Muted = pressed || !Enabled;
+			if ( Image == null )
 				return;
 			Rectangle bounds = ClientRectangle;
 			if ( pressed )
 				bounds.Offset( 1 , 1 );
-			e.Graphics.DrawImage( A , bounds );
+			e.Graphics.DrawImage( Image , bounds );
 			if ( !Enabled )
 			{
 				using ( SolidBrush dim = new SolidBrush( Color.FromArgb( 128 , BackColor ) ) )
@@ -50,7 +50,7 @@ namespace B
 		protected override void OnEnabledChanged( System.EventArgs e )
 		{
 			base.OnEnabledChanged( e );
-			E = pressed || !Enabled;
+			Muted = pressed || !Enabled;
 			Invalidate();
 		}
 
@@ -59,14 +59,14 @@ namespace B
 			if ( pressed == value )
 				return;
 			pressed = value;
-			E = pressed || !Enabled;
+			Muted = pressed || !Enabled;
 			Invalidate();
 		}
 
 		protected override void Dispose( bool disposing )
 		{
-			if ( disposing && A != null )
-				A.Dispose();
+			if ( disposing && Image != null )
+				Image.Dispose();
 			base.Dispose( disposing );
 		}
 	}

@@ -1,10 +1,11 @@
 /*
  * The selection mark, and the turning of the score sheet's figures toward seats 1 and 2.
  *
- * F tints the given rectangle of a control with a see-through highlight, drawn through the
- * control's CreateGraphics. X and Y copy what the caller has just drawn inside box on a Graphics,
- * clear box with the brush, and draw the copy turned: X half a turn (seat 1, across the sheet)
- * with the turned box's top-left corner at to; Y a quarter turn anticlockwise (seat 2, at the
+ * Mark tints the given rectangle of a control with a see-through highlight, drawn through the
+ * control's CreateGraphics. TurnHalf and TurnQuarter copy what the caller has just drawn inside
+ * box on a Graphics, clear box with the brush, and draw the copy turned: TurnHalf half a turn
+ * (seat 1, across the sheet) with the turned box's top-left corner at to; TurnQuarter a quarter
+ * turn anticlockwise (seat 2, at the
  * right), so the text reads upward, with the box's first column standing above to. These
  * placements fit the start points and the steps that PlayerColumn.LayoutLabels and AdvancePosition
  * give (seat 1's labels step left, seat 2's step up). Box is cleared before the copy is drawn, so
@@ -16,7 +17,7 @@
  * Under Mono every Graphics wraps a libgdiplus GpGraphics whose cairo backend keeps its cairo_t
  * right after the backend field; cairo_get_target gives the surface it draws on, whatever its
  * kind, and cairo copies box from it into an image surface that becomes a Bitmap. Elsewhere (no
- * libgdiplus, another backend) X and Y leave the text where it was drawn, in box, unturned. The
+ * libgdiplus, another backend) TurnHalf and TurnQuarter leave the text where it was drawn, in box, unturned. The
  * box is moved to device coordinates by the Graphics' transform; a scaling one is not followed.
  */
 using System;
@@ -38,7 +39,7 @@ namespace B
 		private static FieldInfo nativeGraphics = typeof( Graphics ).GetField( "nativeObject" , BindingFlags.Instance | BindingFlags.NonPublic );
 		private SolidBrush mark = new SolidBrush( Color.FromArgb( 110 , Color.Yellow ) );
 
-		public void F( Rectangle bounds , IntPtr handle )
+		public void Mark( Rectangle bounds , IntPtr handle )
 		{
 			Control control = Control.FromHandle( handle );
 			if ( control == null || bounds.IsEmpty )
@@ -47,12 +48,12 @@ namespace B
 				graphics.FillRectangle( mark , bounds );
 		}
 
-		public static void X( Rectangle box , Point to , Graphics graphics , Brush brush )
+		public static void TurnHalf( Rectangle box , Point to , Graphics graphics , Brush brush )
 		{
 			Turn( box , new Rectangle( to , box.Size ) , RotateFlipType.Rotate180FlipNone , graphics , brush );
 		}
 
-		public static void Y( Rectangle box , Point to , Graphics graphics , Brush brush )
+		public static void TurnQuarter( Rectangle box , Point to , Graphics graphics , Brush brush )
 		{
 			Turn( box , new Rectangle( to.X , to.Y - box.Width , box.Height , box.Width ) , RotateFlipType.Rotate270FlipNone , graphics , brush );
 		}

@@ -1,7 +1,7 @@
 /*
- * Text and boxes drawn on a Graphics it does not own. A draws text centred in a rectangle on both
- * axes, on one line and clipped to the rectangle; B draws a filled box with a border, 1 px, or
- * 2 px when asked for a thick one. Dispose frees the string format it made, not the Graphics.
+ * Text and boxes drawn on a Graphics it does not own. DrawText draws text centred in a rectangle on
+ * both axes, on one line and clipped to the rectangle; DrawBox draws a filled box with a border,
+ * 1 px, or 2 px when asked for a thick one. Dispose frees the string format it made, not the Graphics.
  */
 using System;
 using System.Drawing;
@@ -20,7 +20,7 @@ namespace B
 			format.LineAlignment = StringAlignment.Center;
 		}
 
-		public void A( string text , Color color , Font font , Rectangle bounds )
+		public void DrawText( string text , Color color , Font font , Rectangle bounds )
 		{
 			if ( string.IsNullOrEmpty( text ) )
 				return;
@@ -32,7 +32,7 @@ namespace B
 		/// Fills bounds, then draws the border on its edges, as DrawRectangle does; a thick
 		/// border adds a second line just inside the first.
 		/// </summary>
-		public void B( Rectangle bounds , Color border , Color fill , bool thick )
+		public void DrawBox( Rectangle bounds , Color border , Color fill , bool thick )
 		{
 			using ( SolidBrush brush = new SolidBrush( fill ) )
 				graphics.FillRectangle( brush , bounds );

@@ -1,7 +1,7 @@
 /*
- * One card of the 32-card deck, and the table's colour palette. A card knows its suit P (1 to 4)
- * and rank O (1 to 8, 8 the ace), whether it lies face up (N), where it stands (K), how far a click
- * raised it (a) and the Line that holds it (C). B turns a ColorCode into a Color: the named codes
+ * One card of the 32-card deck, and the table's colour palette. A card knows its Suit (1 to 4) and
+ * Rank (1 to 8, 8 the ace), whether it lies FaceUp, its Place, how far a click Raised it and the
+ * Line that holds it. ToColor turns a ColorCode into a Color: the named codes
  * are the table's own colours, every other code is read as an RGB value such as 0x5AD6D6.
  */
 using System.Drawing;
@@ -23,31 +23,31 @@ namespace D
 			Accent = -6,
 		}
 
-		public int P;
-		public int O;
-		public bool N;
-		public Point K;
-		public int a;
-		public Line C;
+		public int Suit;
+		public int Rank;
+		public bool FaceUp;
+		public Point Place;
+		public int Raised;
+		public Line Line;
 
 		public ColorPalette( int suit , int rank )
 		{
-			P = suit;
-			O = rank;
+			Suit = suit;
+			Rank = rank;
 		}
 
 		/// <summary>
-		/// The card's area on the table, raised by a.
+		/// The card's area on the table, raised by Raised.
 		/// </summary>
-		public Rectangle L
+		public Rectangle Bounds
 		{
 			get
 			{
-				return new Rectangle( K.X , K.Y - a , GameState.a , GameState.b );
+				return new Rectangle( Place.X , Place.Y - Raised , GameState.CardWidth , GameState.CardHeight );
 			}
 		}
 
-		public static Color B( ColorCode code )
+		public static Color ToColor( ColorCode code )
 		{
 			switch ( code )
 			{

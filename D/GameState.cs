@@ -1,6 +1,6 @@
 /*
- * Settings the whole table shares: the card size (a by b), the score sheet's area (n) and the
- * toggle mark ScorePanel draws (o). K is ScorePanel's confirm: the table takes the new settings.
+ * Settings the whole table shares: the card size, the score sheet's area and the toggle
+ * Mark ScorePanel draws. Apply is ScorePanel's confirm: the table takes the new settings.
  */
 using System.Drawing;
 
@@ -8,18 +8,18 @@ namespace D
 {
 	public class GameState
 	{
-		public static int a;
-		public static int b;
-		public static Rectangle n;
+		public static int CardWidth;
+		public static int CardHeight;
+		public static Rectangle SheetBounds;
 		/// <summary>
 		/// The mark is a hidden image: a blank placeholder stands in for it.
 		/// </summary>
-		public static Icon o = Icon.FromHandle( new Bitmap( 16 , 16 ).GetHicon() );
+		public static Icon Mark = Icon.FromHandle( new Bitmap( 16 , 16 ).GetHicon() );
 
-		public static void K()
+		public static void Apply()
 		{
-			if ( F.Y != null )
-				F.Y.Invalidate( true );
+			if ( MainForm.Current != null )
+				MainForm.Current.Invalidate( true );
 		}
 	}
 }

@@ -1,8 +1,9 @@
 /*
  * An ordered list of cards: a hand, the trick, the taken pile, the talon or the deck. Cards that
- * come in through A are kept by suit, and by falling rank within a suit, so a suit's cards stand
- * together with the highest first. E sets where the line stands on the table and B gives each
- * card's place under that layout. S sets the handler that J calls for a clicked card.
+ * come in through Take are kept by suit, and by falling rank within a suit, so a suit's cards
+ * stand together with the highest first. Arrange sets where the line stands on the table and
+ * PlaceOf gives each card's place under that layout. SetHandler sets the handler that Click calls
+ * for a clicked card.
  */
 using System;
 using System.Collections;
@@ -17,15 +18,15 @@ namespace D
 		private int direction = 1;
 		private float step;
 		private int shift;
-		private H.R handler;
+		private H.CardClick handler;
 		/// <summary>
 		/// How far a card picked by a click is raised.
 		/// </summary>
-		public int b = 10;
+		public int Lift = 10;
 		/// <summary>
 		/// Cards the line holds at most; the talon's is 2.
 		/// </summary>
-		public int Y;
+		public int Limit;
 
 		public new ColorPalette this[int index]
 		{
@@ -42,7 +43,7 @@ namespace D
 		/// <summary>
 		/// A random figure below Count, so it is below 9 for sure once nine cards or fewer remain.
 		/// </summary>
-		public int Z
+		public int RandomIndex
 		{
 			get
 			{
@@ -50,12 +51,12 @@ namespace D
 			}
 		}
 
-		public int Q( int suit )
+		public int CountOf( int suit )
 		{
 			int count = 0;
 			foreach ( ColorPalette card in ( ArrayList ) this )
 			{
-				if ( card.P == suit )
+				if ( card.Suit == suit )
 					count++;
 			}
 			return count;
@@ -64,12 +65,12 @@ namespace D
 		/// <summary>
 		/// The highest card of suit, or null.
 		/// </summary>
-		public ColorPalette X( int suit )
+		public ColorPalette Highest( int suit )
 		{
 			ColorPalette best = null;
 			foreach ( ColorPalette card in ( ArrayList ) this )
 			{
-				if ( card.P == suit && ( best == null || card.O > best.O ) )
+				if ( card.Suit == suit && ( best == null || card.Rank > best.Rank ) )
 					best = card;
 			}
 			return best;
@@ -78,46 +79,46 @@ namespace D
 		/// <summary>
 		/// The lowest card of suit, or null.
 		/// </summary>
-		public ColorPalette P( int suit )
+		public ColorPalette Lowest( int suit )
 		{
 			ColorPalette best = null;
 			foreach ( ColorPalette card in ( ArrayList ) this )
 			{
-				if ( card.P == suit && ( best == null || card.O < best.O ) )
+				if ( card.Suit == suit && ( best == null || card.Rank < best.Rank ) )
 					best = card;
 			}
 			return best;
 		}
 
-		public ColorPalette X( int suit , int rank )
+		public ColorPalette Find( int suit , int rank )
 		{
 			foreach ( ColorPalette card in ( ArrayList ) this )
 			{
-				if ( card.P == suit && card.O == rank )
+				if ( card.Suit == suit && card.Rank == rank )
 					return card;
 			}
 			return null;
 		}
 
-		public bool O( int suit , int rank )
+		public bool Holds( int suit , int rank )
 		{
-			return X( suit , rank ) != null;
+			return Find( suit , rank ) != null;
 		}
 
 		/// <summary>
 		/// Strength of suit: the jack counts 1, the queen 2, the king 3 and the ace 4. extra grows
 		/// by the suit's length, so a caller can sum both over several suits. Suit 5 adds nothing.
 		/// </summary>
-		public int W( int suit , ref int extra )
+		public int Strength( int suit , ref int extra )
 		{
 			int strength = 0;
 			foreach ( ColorPalette card in ( ArrayList ) this )
 			{
-				if ( card.P == suit )
+				if ( card.Suit == suit )
 				{
 					extra++;
-					if ( card.O > 4 )
-						strength += card.O - 4;
+					if ( card.Rank > 4 )
+						strength += card.Rank - 4;
 				}
 			}
 			return strength;
@@ -126,14 +127,14 @@ namespace D
 		/// <summary>
 		/// Moves from[index] into its sorted place in this line, face up or down.
 		/// </summary>
-		public void A( ref Line from , int index , bool faceUp )
+		public void Take( ref Line from , int index , bool faceUp )
 		{
 			ColorPalette card = from[index];
 			from.RemoveAt( index );
-			card.N = faceUp;
-			card.a = 0;
+			card.FaceUp = faceUp;
+			card.Raised = 0;
 			int place = 0;
-			while ( place < Count && ( this[place].P < card.P || this[place].P == card.P && this[place].O > card.O ) )
+			while ( place < Count && ( this[place].Suit < card.Suit || this[place].Suit == card.Suit && this[place].Rank > card.Rank ) )
 				place++;
 			Insert( place , card );
 			Lay();
@@ -143,7 +144,7 @@ namespace D
 		/// direction 1 runs right, 2 runs down and 8 runs down and right together; with 8, 1 &lt;&lt; x
 		/// cards share each step. The cards the line holds move to their new places.
 		/// </summary>
-		public void E( Point origin , int direction , float step , int x )
+		public void Arrange( Point origin , int direction , float step , int x )
 		{
 			this.origin = origin;
 			this.direction = direction;
@@ -152,7 +153,7 @@ namespace D
 			Lay();
 		}
 
-		public Point B( int index )
+		public Point PlaceOf( int index )
 		{
 			int offset = ( int ) ( step * ( direction == 8 ? index >> shift : index ) );
 			return new Point( origin.X + ( direction == 2 ? 0 : offset ) , origin.Y + ( direction == 1 ? 0 : offset ) );
@@ -162,31 +163,31 @@ namespace D
 		{
 			for ( int index = 0 ; index < Count ; index++ )
 			{
-				this[index].K = B( index );
-				this[index].C = this;
+				this[index].Place = PlaceOf( index );
+				this[index].Line = this;
 			}
 		}
 
-		public void S( H.R handler )
+		public void SetHandler( H.CardClick handler )
 		{
 			this.handler = handler;
 		}
 
 		/// <summary>
-		/// The topmost card at x, y is raised by b and handed to the handler; 0 when no card is
+		/// The topmost card at x, y is raised by Lift and handed to the handler; 0 when no card is
 		/// there or no handler is set.
 		/// </summary>
-		public int J( int x , int y )
+		public int Click( int x , int y )
 		{
 			for ( int index = Count - 1 ; index >= 0 ; index-- )
 			{
 				ColorPalette card = this[index];
-				if ( card.L.Contains( x , y ) )
+				if ( card.Bounds.Contains( x , y ) )
 				{
 					if ( handler == null )
 						return 0;
-					card.a = b;
-					handler( card , new global::D.P( x , y ) );
+					card.Raised = Lift;
+					handler( card , new global::D.ClickPoint( x , y ) );
 					return index + 1;
 				}
 			}

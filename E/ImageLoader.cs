@@ -11,10 +11,10 @@ namespace E
 	public class ImageLoader : IDisposable
 	{
 		/// <summary>
-		/// Button image index, 32 by 32 whatever the index (G(0) is the confirm button); the caller
+		/// Button image index, 32 by 32 whatever the index (ButtonImage(0) is the confirm button); the caller
 		/// owns it.
 		/// </summary>
-		public Bitmap G( int index )
+		public Bitmap ButtonImage( int index )
 		{
 			return Blank( 32 , 32 , Color.SeaGreen , Color.Honeydew );
 		}

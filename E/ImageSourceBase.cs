@@ -1,8 +1,8 @@
 /*
- * Base of TileRenderer: the card sheet and the tiles cut from it. Q sets the tile size from the
- * size choice e, U looks for the sheet's image resource and P is the fallback when it is absent.
- * The sheet is a hidden resource the program does not hold and never decodes, so U always throws
- * and P draws a blank sheet: 25 columns by 2 rows of tiles, faces (columns 0 to 19) plain white
+ * Base of TileRenderer: the card sheet and the tiles cut from it. SetScale sets the tile size from
+ * the size choice scale, OpenSheet looks for the sheet's image resource and DrawBlankSheet is the
+ * fallback when it is absent. The sheet is a hidden resource the program does not hold and never
+ * decodes, so OpenSheet always throws and DrawBlankSheet draws a blank sheet: 25 columns by 2 rows of tiles, faces (columns 0 to 19) plain white
  * with a grey border, backs (columns 20 to 24, GetAlternateTile) flat steel blue with a border.
  */
 using System;
@@ -16,42 +16,42 @@ namespace E
 	public abstract class ImageSourceBase
 	{
 		/// <summary>
-		/// The size choice; Q makes tiles of 21 * e by 29 * e.
+		/// The size choice; SetScale makes tiles of 21 * scale by 29 * scale.
 		/// </summary>
-		protected int e;
+		protected int scale;
 		/// <summary>
 		/// Tile width and height.
 		/// </summary>
-		protected int E;
-		protected int F;
+		protected int tileWidth;
+		protected int tileHeight;
 		/// <summary>
-		/// The sheet, the loaded overlay (U's second bitmap) and the overlay the composites use.
+		/// The sheet, the loaded overlay (OpenSheet's second bitmap) and the overlay the composites use.
 		/// </summary>
-		protected Bitmap h;
-		protected Bitmap g;
-		protected Bitmap l;
+		protected Bitmap sheet;
+		protected Bitmap overlay;
+		protected Bitmap tileOverlay;
 		/// <summary>
 		/// One tile's destination rectangle, at 0, 0.
 		/// </summary>
-		protected Rectangle n;
-		protected ImageAttributes i = new ImageAttributes();
+		protected Rectangle tileBounds;
+		protected ImageAttributes attributes = new ImageAttributes();
 		/// <summary>
-		/// Tiles already cut by R.
+		/// Tiles already cut by Tile.
 		/// </summary>
-		protected Hashtable s = new Hashtable();
+		protected Hashtable tiles = new Hashtable();
 
-		protected void Q( int size )
+		protected void SetScale( int size )
 		{
-			E = 21 * size;
-			F = 29 * size;
-			n = new Rectangle( 0 , 0 , E , F );
+			tileWidth = 21 * size;
+			tileHeight = 29 * size;
+			tileBounds = new Rectangle( 0 , 0 , tileWidth , tileHeight );
 		}
 
 		/// <summary>
 		/// Returns the stream of the assembly's image resource whose name has resource as one of
 		/// its dot-separated parts, undecoded. There is none, so it throws.
 		/// </summary>
-		protected Stream U( int resource , int columns , int rows , ref Bitmap sheet , ref Bitmap overlay )
+		protected Stream OpenSheet( int resource , int columns , int rows , ref Bitmap sheet , ref Bitmap overlay )
 		{
 			string id = resource.ToString();
 			foreach ( string name in GetType().Assembly.GetManifestResourceNames() )
@@ -65,16 +65,16 @@ namespace E
 		/// <summary>
 		/// The blank sheet and a transparent overlay of one tile.
 		/// </summary>
-		protected void P()
+		protected void DrawBlankSheet()
 		{
-			h = new Bitmap( E * 25 , F * 2 );
-			using ( Graphics graphics = Graphics.FromImage( h ) )
+			sheet = new Bitmap( tileWidth * 25 , tileHeight * 2 );
+			using ( Graphics graphics = Graphics.FromImage( sheet ) )
 			{
 				for ( int column = 0 ; column < 25 ; column++ )
 				{
 					for ( int row = 0 ; row < 2 ; row++ )
 					{
-						Rectangle tile = new Rectangle( E * column , F * row , E , F );
+						Rectangle tile = new Rectangle( tileWidth * column , tileHeight * row , tileWidth , tileHeight );
 						if ( column < 20 )
 							ImageLoader.Frame( graphics , tile , Color.White , Color.Gray );
 						else
@@ -82,21 +82,21 @@ namespace E
 					}
 				}
 			}
-			l = new Bitmap( E , F );
+			tileOverlay = new Bitmap( tileWidth , tileHeight );
 		}
 
 		/// <summary>
-		/// The E by F tile at ( E * column , y ) of the sheet, cut once and then kept in cache.
+		/// The tileWidth by tileHeight tile at ( tileWidth * column , y ) of the sheet, cut once and then kept in cache.
 		/// </summary>
-		protected Bitmap R( int column , int y , ref Hashtable cache )
+		protected Bitmap Tile( int column , int y , ref Hashtable cache )
 		{
 			long key = ( ( long ) y << 32 ) | ( uint ) column;
 			Bitmap tile = ( Bitmap ) cache[key];
 			if ( tile == null )
 			{
-				tile = new Bitmap( E , F );
+				tile = new Bitmap( tileWidth , tileHeight );
 				using ( Graphics graphics = Graphics.FromImage( tile ) )
-					graphics.DrawImage( h , n , new Rectangle( E * column , y , E , F ) , GraphicsUnit.Pixel );
+					graphics.DrawImage( sheet , tileBounds , new Rectangle( tileWidth * column , y , tileWidth , tileHeight ) , GraphicsUnit.Pixel );
 				cache[key] = tile;
 			}
 			return tile;
@@ -118,7 +118,7 @@ namespace E
 		{
 			get
 			{
-				return E;
+				return tileWidth;
 			}
 		}
 
@@ -126,7 +126,7 @@ namespace E
 		{
 			get
 			{
-				return F;
+				return tileHeight;
 			}
 		}
 	}

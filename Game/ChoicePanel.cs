@@ -45,12 +45,12 @@ namespace Game
         /// </summary>
         private ChoiceButton[] buttons = new ChoiceButton[7];
 
-        public ChoicePanel(TileMask current, int level, bool compact, bool strict, bool allowAccept, string acceptText, string declineText) : base(new Point(), new Size((GameState.a << 2) - 14, GameState.b), ColorPalette.B(ColorPalette.ColorCode.C), ColorPalette.B(ColorPalette.ColorCode.B))
+        public ChoicePanel(TileMask current, int level, bool compact, bool strict, bool allowAccept, string acceptText, string declineText) : base(new Point(), new Size((GameState.CardWidth << 2) - 14, GameState.CardHeight), ColorPalette.ToColor(ColorPalette.ColorCode.C), ColorPalette.ToColor(ColorPalette.ColorCode.B))
         {
             this.level = level;
             this.compact = compact;
             this.allowAccept = allowAccept;
-            Image image = this.c[4].A;
+            Image image = this.suitButtons[4].Image;
             int width = image.Width;
             int height = image.Height;
             // The panel is five images wide and three high. For example, a 90 by 40 image gives a
@@ -59,9 +59,9 @@ namespace Game
             Height = height * 3;
             // Shift binds looser than minus, so this is (496 - Width) halved, which centres the
             // panel across 496 pixels. A Width of 450 puts the left edge at 23.
-            Location = new Point(496 - Width >> 1, 4 + GameState.b);
+            Location = new Point(496 - Width >> 1, 4 + GameState.CardHeight);
             int i = 0;
-            foreach (ButtonBase control in this.c)
+            foreach (ButtonBase control in this.suitButtons)
             {
                 // Each control in c goes one image width further right, with its bottom edge on
                 // the panel's bottom edge.
@@ -72,7 +72,7 @@ namespace Game
             if (compact)
             {
                 Height = image.Height;
-                Top = Top - 2 + (GameState.b - image.Height >> 1);
+                Top = Top - 2 + (GameState.CardHeight - image.Height >> 1);
             }
             this.current = current;
             // Compact mode starts at 5, so only accept and decline are built.
@@ -111,7 +111,7 @@ namespace Game
                     case 5:
                     {
                         text = acceptText;
-                        image = B();
+                        image = Accept();
                         // A disabled accept or decline button gets no handler at all, not just a
                         // greyed look.
                         if (enabled)
@@ -123,7 +123,7 @@ namespace Game
                     case 6:
                     {
                         text = declineText;
-                        image = q;
+                        image = decline;
                         if (enabled)
                         {
                             button.Click += DeclineClick;
@@ -146,7 +146,7 @@ namespace Game
                     button.Location = new Point((i - 5) * button.Width, 0);
                 }
                 // Only the button at index 4 narrows its text box by a pixel.
-                button.A = RenderLabelImage(text, image, new Rectangle(0, 0, button.Width, button.Height), i == 4);
+                button.Image = RenderLabelImage(text, image, new Rectangle(0, 0, button.Width, button.Height), i == 4);
                 button.Enabled = enabled;
                 Controls.Add(buttons[i++]);
             }
@@ -162,7 +162,7 @@ namespace Game
             // Rank counts from 1 along c, and the fifth control maps to 0. A sender not found in c
             // ends one past the count.
             int rank = 1;
-            foreach (ButtonBase control in c)
+            foreach (ButtonBase control in suitButtons)
             {
                 if (control.Equals(sender))
                 {
@@ -293,7 +293,7 @@ namespace Game
                         // the already drawn background or the bitmap size.
                         bounds.Width -= 1;
                     }
-                    wrapper.A(text, ColorPalette.B(ColorPalette.ColorCode.A), LabelFont, bounds);
+                    wrapper.DrawText(text, ColorPalette.ToColor(ColorPalette.ColorCode.A), LabelFont, bounds);
                 }
             }
             return bitmap;
@@ -377,7 +377,7 @@ namespace Game
             protected override void OnPaint(PaintEventArgs e)
             {
                 base.OnPaint(e);
-                if (highlighted && !E)
+                if (highlighted && !Muted)
                 {
                     Rectangle rectangle = new Rectangle(2, 2, Width - 5, Height - 5);
                     rectangle.Intersect(e.ClipRectangle);
@@ -385,7 +385,7 @@ namespace Game
                     {
                         using (DrawHelper helper = new DrawHelper())
                         {
-                            helper.F(rectangle, Handle);
+                            helper.Mark(rectangle, Handle);
                         }
                     }
                 }

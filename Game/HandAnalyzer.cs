@@ -47,7 +47,7 @@ namespace Game {
         /// </summary>
         public int BestSeat;
         /// <summary>
-        /// Returns four lists of tile O values, bucket P - 1, each sorted ascending; later code
+        /// Returns four lists of tile Rank values, bucket Suit - 1, each sorted ascending; later code
         /// relies on index 0 being the lowest value and the last the highest.
         /// </summary>
         private static System.Collections.ArrayList GroupBySuit(D.Line first, D.Line second) {
@@ -76,7 +76,7 @@ namespace Game {
                         top = value;
                     }
                 }
-                if (best == null || best.O < top) {
+                if (best == null || best.Rank < top) {
                     best = new D.ColorPalette(i, top);
                 }
             }
@@ -84,19 +84,19 @@ namespace Game {
         }
         private static void AddToSuits(D.Line line, ref System.Collections.ArrayList suits) {
             foreach (D.ColorPalette tile in (System.Collections.ArrayList)line) {
-                ((System.Collections.ArrayList)suits[tile.P - 1]).Add(tile.O);
+                ((System.Collections.ArrayList)suits[tile.Suit - 1]).Add(tile.Rank);
             }
         }
         /// <summary>
-        /// Compares line.X(i) for each i where line.Q(i) is non-zero, keeps the first largest O,
+        /// Compares line.Highest(i) for each i where line.CountOf(i) is non-zero, keeps the first largest Rank,
         /// removes it from the line and returns it; null when no i qualifies.
         /// </summary>
         private static D.ColorPalette TakeHighest(ref D.Line line) {
             D.ColorPalette best = null;
             for (int i = 1; i <= 4; i++) {
-                if (line.Q(i) != 0) {
-                    D.ColorPalette candidate = line.X(i);
-                    if (best == null || candidate.O > best.O) {
+                if (line.CountOf(i) != 0) {
+                    D.ColorPalette candidate = line.Highest(i);
+                    if (best == null || candidate.Rank > best.Rank) {
                         best = candidate;
                     }
                 }
@@ -117,7 +117,7 @@ namespace Game {
         /// With duplicate values, only the first match is removed.
         /// </summary>
         private static void RemoveFromSuits(ref System.Collections.ArrayList suits, D.ColorPalette tile) {
-            ((System.Collections.ArrayList)suits[tile.P - 1]).Remove(tile.O);
+            ((System.Collections.ArrayList)suits[tile.Suit - 1]).Remove(tile.Rank);
         }
         /// <summary>
         /// Walks each own suit from the lowest value up, measuring it against the longer opponent
@@ -177,7 +177,7 @@ namespace Game {
                                         // this suit also goes to held and the rest of the suit is
                                         // skipped.
                                         if (led && (int)suit[1] == 3) {
-                                            ((System.Collections.ArrayList)held).Add(new D.ColorPalette(tile.P, 3));
+                                            ((System.Collections.ArrayList)held).Add(new D.ColorPalette(tile.Suit, 3));
                                             break;
                                         }
                                     }
@@ -208,7 +208,7 @@ namespace Game {
                     }
                     // Opponents are exhausted; the rest of the suit is accepted unless the last
                     // pooled tile came from this suit.
-                    if (pooled <= 0 || this.Pool[pooled - 1].P != j + 1) {
+                    if (pooled <= 0 || this.Pool[pooled - 1].Suit != j + 1) {
                         break;
                     }
                     // That case allows only a two-card suit to pool this card too, while fewer
@@ -442,19 +442,19 @@ namespace Game {
                     }
                     suitIndex++;
                 }
-                // Above two kept tiles, the highest candidate found through kept.X returns to the
+                // Above two kept tiles, the highest candidate found through kept.Highest returns to the
                 // front of its suit; >= lets a later index win ties.
                 while (((System.Collections.ArrayList)kept).Count > 2) {
                     D.ColorPalette highest = new D.ColorPalette(1, 1);
                     int idx = 0;
                     while (idx++ < 4) {
-                        D.ColorPalette candidate = kept.X(idx);
-                        if (candidate != null && candidate.O >= highest.O) {
+                        D.ColorPalette candidate = kept.Highest(idx);
+                        if (candidate != null && candidate.Rank >= highest.Rank) {
                             highest = candidate;
                         }
                     }
                     ((System.Collections.ArrayList)kept).Remove(highest);
-                    ((System.Collections.ArrayList)own[highest.P - 1]).Insert(0, highest.O);
+                    ((System.Collections.ArrayList)own[highest.Suit - 1]).Insert(0, highest.Rank);
                 }
                 int u = 0;
                 while (u < 4 && ((System.Collections.ArrayList)kept).Count < 2) {
@@ -539,7 +539,7 @@ namespace Game {
             }
         }
         /// <summary>
-        /// Sums hand.W per hand into totals, with carry reset to 0 for each hand, so hands holds at
+        /// Sums hand.Strength per hand into totals, with carry reset to 0 for each hand, so hands holds at
         /// most three entries. With first, seat is compared to hands[0] only, else to the larger of
         /// hands[0] and the other seat; equal totals return false.
         /// </summary>
@@ -553,7 +553,7 @@ namespace Game {
                 int suit = 0;
                 // The post-increment test calls W with 1, 2, 3 and 4.
                 while (suit++ < 4) {
-                    totals[index] += hand.W(suit, ref carry);
+                    totals[index] += hand.Strength(suit, ref carry);
                 }
                 index++;
             }

@@ -1,5 +1,5 @@
 /*
- * Works on sorted lists of O values grouped by P. Split and RanksOf build one list for lines[0],
+ * Works on sorted lists of Rank values grouped by Suit. Split and RanksOf build one list for lines[0],
  * one for the OtherSeat line and one for the acting seat, and the lists are sorted ascending so
  * index 0 is lowest and the last index is highest. TryConsume, DropFirst, DropLastAndFirst,
  * TryDropHigher and RemoveLastBelow trim those lists as each own value is matched against the
@@ -117,7 +117,7 @@ namespace Game
                     }
                     // The stored value is the entry's index within line viewed as an ArrayList,
                     // not the rank itself.
-                    picks.Add(((ArrayList)line).IndexOf(line.X(suit, item)));
+                    picks.Add(((ArrayList)line).IndexOf(line.Find(suit, item)));
                 }
             }
             return true;
@@ -208,7 +208,7 @@ namespace Game
         /// <summary>
         /// Candidates are zero-based and returned one-based. From the front, ones below limit are
         /// removed when skipLower is set, and ones equal to it too when skipEqual is also set. The
-        /// first survivor is kept unless a later one scores higher on line.W without a lower extra
+        /// first survivor is kept unless a later one scores higher on line.Strength without a lower extra
         /// output. Returns -1 when none survive.
         /// </summary>
         public static int PickNext(ArrayList candidates, Line line, int limit, bool skipLower, bool skipEqual)
@@ -230,8 +230,8 @@ namespace Game
                     candidate = (int)candidates[i] + 1;
                     int candidateExtra = 0;
                     int resultExtra = 0;
-                    int candidateScore = line.W(candidate, ref candidateExtra);
-                    int resultScore = line.W(result, ref resultExtra);
+                    int candidateScore = line.Strength(candidate, ref candidateExtra);
+                    int resultScore = line.Strength(result, ref resultExtra);
                     if (candidateScore > resultScore && candidateExtra >= resultExtra)
                     {
                         result = candidate;
@@ -252,7 +252,7 @@ namespace Game
         }
 
         /// <summary>
-        /// Returns own.X for the first suit, outside excludedSuit, where some own value passes
+        /// Returns own.Highest for the first suit, outside excludedSuit, where some own value passes
         /// TryConsume against both other lists; returns null if no suit qualifies. The lists keep
         /// shrinking across the values of one suit.
         /// </summary>
@@ -268,7 +268,7 @@ namespace Game
                 {
                     if (TryConsume(ref leadRanks, rank, ref partnerRanks) && TryConsume(ref partnerRanks, rank, ref leadRanks))
                     {
-                        return own.X(suit);
+                        return own.Highest(suit);
                     }
                 }
             }
@@ -276,16 +276,16 @@ namespace Game
         }
 
         /// <summary>
-        /// O values of line's entries whose P equals suit, ascending.
+        /// Rank values of line's entries whose Suit equals suit, ascending.
         /// </summary>
         private static ArrayList RanksOf(Line line, int suit)
         {
             ArrayList ranks = new ArrayList();
             foreach (ColorPalette item in (ArrayList)line)
             {
-                if (item.P == suit)
+                if (item.Suit == suit)
                 {
-                    ranks.Add(item.O);
+                    ranks.Add(item.Rank);
                 }
             }
             ranks.Sort();
@@ -293,16 +293,16 @@ namespace Game
         }
 
         /// <summary>
-        /// For each suit outside excludedSuit where first.Q is at least second.Q, pairs the sorted
+        /// For each suit outside excludedSuit where first.CountOf is at least second.CountOf, pairs the sorted
         /// values lowest with lowest. The first pair in which first's value is smaller returns
-        /// second.X for that suit.
+        /// second.Highest for that suit.
         /// </summary>
         public static ColorPalette FindOpposingNode(Line first, Line second, int excludedSuit)
         {
             ArrayList suits = SuitsExcept(second, excludedSuit);
             foreach (int suit in suits)
             {
-                if (first.Q(suit) >= second.Q(suit))
+                if (first.CountOf(suit) >= second.CountOf(suit))
                 {
                     ArrayList firstRanks = RanksOf(first, suit);
                     ArrayList secondRanks = RanksOf(second, suit);
@@ -310,7 +310,7 @@ namespace Game
                     {
                         if ((int)firstRanks[0] < (int)secondRanks[0])
                         {
-                            return second.X(suit);
+                            return second.Highest(suit);
                         }
                         firstRanks.RemoveAt(0);
                         secondRanks.RemoveAt(0);
@@ -321,7 +321,7 @@ namespace Game
         }
 
         /// <summary>
-        /// Distinct P values in order of first appearance. Remove matches the boxed int by value
+        /// Distinct Suit values in order of first appearance. Remove matches the boxed int by value
         /// and does nothing when excluded is absent.
         /// </summary>
         private static ArrayList SuitsExcept(Line line, int excluded)
@@ -329,9 +329,9 @@ namespace Game
             ArrayList suits = new ArrayList();
             foreach (ColorPalette item in (ArrayList)line)
             {
-                if (!suits.Contains(item.P))
+                if (!suits.Contains(item.Suit))
                 {
-                    suits.Add(item.P);
+                    suits.Add(item.Suit);
                 }
             }
             suits.Remove(excluded);
@@ -339,9 +339,9 @@ namespace Game
         }
 
         /// <summary>
-        /// Walks suits from the back and drops those where lines[0].P is null. It returns own's P
-        /// at once when Wins holds. Otherwise it drops suits where lines[0].Q is 1, or where own's
-        /// Q is 1 and the other seat's Q is below 2. Each kept suit has its ownHigher flag inserted
+        /// Walks suits from the back and drops those where lines[0].Lowest is null. It returns own's Lowest
+        /// at once when Wins holds. Otherwise it drops suits where lines[0].CountOf is 1, or where own's
+        /// CountOf is 1 and the other seat's CountOf is below 2. Each kept suit has its ownHigher flag inserted
         /// at the front, so flags[k] stays aligned with suits[k] after the removals.
         /// </summary>
         private static bool TryResolveDirect(ref Line[] lines, int seat, ref ColorPalette result, int other, ref ArrayList suits, out ArrayList flags)
@@ -351,19 +351,19 @@ namespace Game
             while (position != 0)
             {
                 int suit = (int)suits[--position];
-                ColorPalette lead = lines[0].P(suit);
+                ColorPalette lead = lines[0].Lowest(suit);
                 if (lead == null)
                 {
                     suits.RemoveAt(position);
                     continue;
                 }
-                ColorPalette own = lines[seat].P(suit);
-                if (Wins(lead, lines[other].P(suit), own, out var ownHigher))
+                ColorPalette own = lines[seat].Lowest(suit);
+                if (Wins(lead, lines[other].Lowest(suit), own, out var ownHigher))
                 {
                     result = own;
                     return true;
                 }
-                if (lines[0].Q(suit) == 1 || (lines[seat].Q(suit) == 1 && lines[other].Q(suit) < 2))
+                if (lines[0].CountOf(suit) == 1 || (lines[seat].CountOf(suit) == 1 && lines[other].CountOf(suit) < 2))
                 {
                     suits.RemoveAt(position);
                 }
@@ -422,14 +422,14 @@ namespace Game
                         otherRanks.RemoveAt(0);
                     }
                 }
-                ColorPalette leadCard = lines[0].X(suit, (int)leadRanks[0]);
-                ColorPalette otherCard = ((otherRanks.Count == 0) ? null : lines[other].X(suit, (int)otherRanks[0]));
-                ColorPalette ownCard = ((ownRanks.Count == 0) ? null : lines[seat].X(suit, (int)ownRanks[0]));
+                ColorPalette leadCard = lines[0].Find(suit, (int)leadRanks[0]);
+                ColorPalette otherCard = ((otherRanks.Count == 0) ? null : lines[other].Find(suit, (int)otherRanks[0]));
+                ColorPalette ownCard = ((ownRanks.Count == 0) ? null : lines[seat].Find(suit, (int)ownRanks[0]));
                 // After the first round is removed, the remaining lowest values are compared
-                // again. A win for lines[0] over either ordering returns own's P for that suit.
+                // again. A win for lines[0] over either ordering returns own's Lowest for that suit.
                 if ((ownCard != null && Wins(leadCard, otherCard, ownCard, out ownHigher)) || (otherCard != null && Wins(leadCard, ownCard, otherCard, out ownHigher)))
                 {
-                    result = lines[seat].P(suit);
+                    result = lines[seat].Lowest(suit);
                     return true;
                 }
             }
@@ -437,21 +437,21 @@ namespace Game
         }
 
         /// <summary>
-        /// True only when lead's O is strictly above own's and, if present, other's. Otherwise
-        /// ownHigher says whether own's O is strictly above other's or other is null. For example,
+        /// True only when lead's Rank is strictly above own's and, if present, other's. Otherwise
+        /// ownHigher says whether own's Rank is strictly above other's or other is null. For example,
         /// 9, 4 and 6 return true; 5, 4 and 6 return false with ownHigher true.
         /// </summary>
         private static bool Wins(ColorPalette lead, ColorPalette other, ColorPalette own, out bool ownHigher)
         {
             ownHigher = false;
-            if (lead.O > own.O)
+            if (lead.Rank > own.Rank)
             {
-                if (other == null || lead.O > other.O)
+                if (other == null || lead.Rank > other.Rank)
                 {
                     return true;
                 }
             }
-            if (other == null || own.O > other.O)
+            if (other == null || own.Rank > other.Rank)
             {
                 ownHigher = true;
             }
@@ -476,9 +476,9 @@ namespace Game
         }
 
         /// <summary>
-        /// Needs first a suit where seat has Q 0 and lines[0]'s P beats the other seat's P on O.
-        /// Then it returns seat's P in the first suit, held by all three, whose O is below other's
-        /// X. It returns false if either step finds nothing.
+        /// Needs first a suit where seat has CountOf 0 and lines[0]'s Lowest beats the other seat's Lowest on Rank.
+        /// Then it returns seat's Lowest in the first suit, held by all three, whose Rank is below other's
+        /// Highest. It returns false if either step finds nothing.
         /// </summary>
         public static bool TryFindSingle(ref Line[] lines, int seat, ref ColorPalette result)
         {
@@ -486,7 +486,7 @@ namespace Game
             bool found = false;
             for (int suit = 1; suit < 5; suit++)
             {
-                if (lines[seat].Q(suit) == 0 && lines[0].Q(suit) != 0 && lines[other].Q(suit) != 0 && lines[0].P(suit).O > lines[other].P(suit).O)
+                if (lines[seat].CountOf(suit) == 0 && lines[0].CountOf(suit) != 0 && lines[other].CountOf(suit) != 0 && lines[0].Lowest(suit).Rank > lines[other].Lowest(suit).Rank)
                 {
                     found = true;
                     break;
@@ -498,8 +498,8 @@ namespace Game
             }
             for (int suit = 1; suit < 5; suit++)
             {
-                ColorPalette card = lines[seat].P(suit);
-                if (card != null && lines[0].Q(suit) != 0 && lines[other].Q(suit) != 0 && card.O < lines[other].X(suit).O)
+                ColorPalette card = lines[seat].Lowest(suit);
+                if (card != null && lines[0].CountOf(suit) != 0 && lines[other].CountOf(suit) != 0 && card.Rank < lines[other].Highest(suit).Rank)
                 {
                     result = card;
                     return found;
@@ -547,7 +547,7 @@ namespace Game
         /// First pass: for long suits it counts own values, taken from the highest, that top both
         /// other seats' highest remaining values. Second pass: each suit with a nonzero count adds
         /// such values from every other suit. bestSuit gets the largest total, with ties going to
-        /// the longer Q and then the higher suit. Zero-count suits can add own entry indices to
+        /// the longer CountOf and then the higher suit. Zero-count suits can add own entry indices to
         /// picks.
         /// </summary>
         public static void ScoreCandidates(ref Line[] lines, int seat, ref Line played, out int bestCount, out int bestSuit, ref ArrayList picks)
@@ -561,10 +561,10 @@ namespace Game
             for (int suit = 1; suit < 5; suit++)
             {
                 int count = 0;
-                int length = lines[seat].Q(suit);
-                // Only suits where seat's Q exceeds 5, or exceeds 3 with O(suit, 8) or O(suit, 7)
+                int length = lines[seat].CountOf(suit);
+                // Only suits where seat's CountOf exceeds 5, or exceeds 3 with Holds(suit, 8) or Holds(suit, 7)
                 // true, are counted.
-                if (length > 5 || (length > 3 && (lines[seat].O(suit, 8) || lines[seat].O(suit, 7))))
+                if (length > 5 || (length > 3 && (lines[seat].Holds(suit, 8) || lines[seat].Holds(suit, 7))))
                 {
                     Split(out leadRanks, out otherRanks, out var ownRanks, ref lines, suit, other, seat);
                     CollectInto(played, ref ownRanks, hasPlayed, suit);
@@ -649,12 +649,12 @@ namespace Game
             bestSuit = 4;
             bestCount = (int)counts[3];
             // The scan runs from suit 3 down to suit 1, and only a strictly larger count or an
-            // equal count with a longer Q replaces the current best. For example, counts 3, 5, 5,
-            // 2 with Q 4 for suits 2 and 3 pick suit 3.
+            // equal count with a longer CountOf replaces the current best. For example, counts 3, 5, 5,
+            // 2 with CountOf 4 for suits 2 and 3 pick suit 3.
             for (int index = 2; index >= 0; index--)
             {
                 int count = (int)counts[index];
-                if (bestCount < count || (bestCount == count && lines[seat].Q(bestSuit) < lines[seat].Q(index + 1)))
+                if (bestCount < count || (bestCount == count && lines[seat].CountOf(bestSuit) < lines[seat].CountOf(index + 1)))
                 {
                     bestSuit = index + 1;
                     bestCount = count;
@@ -668,22 +668,22 @@ namespace Game
                 {
                     continue;
                 }
-                int length = lines[seat].Q(suit);
-                // Suits where O(suit, 7) and O(suit, 6) both hold are skipped. A P whose O is 8 is
-                // never picked, and a P above 6 is skipped when the suit's Q is exactly 2.
-                if (length > 0 && (!lines[seat].O(suit, 7) || !lines[seat].O(suit, 6)))
+                int length = lines[seat].CountOf(suit);
+                // Suits where Holds(suit, 7) and Holds(suit, 6) both hold are skipped. A Lowest whose Rank is 8 is
+                // never picked, and a Lowest above 6 is skipped when the suit's CountOf is exactly 2.
+                if (length > 0 && (!lines[seat].Holds(suit, 7) || !lines[seat].Holds(suit, 6)))
                 {
-                    ColorPalette card = lines[seat].P(suit);
-                    if ((card.O <= 6 || length != 2) && card.O != 8)
+                    ColorPalette card = lines[seat].Lowest(suit);
+                    if ((card.Rank <= 6 || length != 2) && card.Rank != 8)
                     {
                         int position = ((ArrayList)lines[seat]).IndexOf(card);
                         picks.Add(position);
                         if (length > 1)
                         {
-                            // The entry just before in line is added when its O is below 7, or is
-                            // 7 in a suit of Q 2.
+                            // The entry just before in line is added when its Rank is below 7, or is
+                            // 7 in a suit of CountOf 2.
                             card = lines[seat][position - 1];
-                            if ((card.O == 7 && length == 2) || card.O < 7)
+                            if ((card.Rank == 7 && length == 2) || card.Rank < 7)
                             {
                                 picks.Add(position - 1);
                             }
@@ -701,7 +701,7 @@ namespace Game
         }
 
         /// <summary>
-        /// Appends source's O values for suit to ranks and re-sorts, so ScoreCandidates treats
+        /// Appends source's Rank values for suit to ranks and re-sorts, so ScoreCandidates treats
         /// played entries as the seat's own.
         /// </summary>
         public static void CollectInto(Line source, ref ArrayList ranks, bool enabled, int suit)
@@ -712,9 +712,9 @@ namespace Game
             }
             foreach (ColorPalette item in (ArrayList)source)
             {
-                if (item.P == suit)
+                if (item.Suit == suit)
                 {
-                    ranks.Add(item.O);
+                    ranks.Add(item.Rank);
                 }
             }
             ranks.Sort();

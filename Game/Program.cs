@@ -13,7 +13,7 @@ namespace Game
 		public static void Main( string[] args )
 		{
 			Application.EnableVisualStyles();
-			Application.Run( new D.F( args.Length > 0 ) );
+			Application.Run( new D.MainForm( args.Length > 0 ) );
 		}
 	}
 }

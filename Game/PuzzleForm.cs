@@ -1,10 +1,10 @@
 /*
- * Drives a three-seat card table on top of D.I. UpdateFrame is the per-step entry point: it runs
+ * Drives a three-seat card table on top of D.CardTable. UpdateFrame is the per-step entry point: it runs
  * the bidding loop while State.Focus is not -1, the response loop while State.IsWaiting is set,
  * its own trick play in phase All, and the base class otherwise. Seats other than 0 choose bids in
  * Bid and DecideResponse, discards in Exchange, leads in ChooseGuess and ApplyHint, and follows in
  * ComputeSelection. Seat 0 acts through ChoicePanel and ScorePanel dialogs, whose Disposed
- * handlers set t and call D.F.Y.B() to resume, and through clicks routed to TryPlace. EndRound
+ * handlers set t and call D.MainForm.Current.ScheduleStep() to resume, and through clicks routed to TryPlace. EndRound
  * scores the round through ScoreRound and Scoreboard, then resets the per-round SessionState.
  */
 using System;
@@ -21,19 +21,19 @@ using ColorPalette = D.ColorPalette;
 using ColorCode = D.ColorPalette.ColorCode;
 using GameState = D.GameState;
 using PlayerView = D.PlayerView;
-using FlowState = D.F.Q;
+using FlowState = D.MainForm.FlowState;
 
 namespace Game {
-	public class PuzzleForm : D.I {
+	public class PuzzleForm : D.CardTable {
 		#region nested classes
 		/// <summary>
 		/// Per-round data kept in v and reached through PuzzleForm.State. Reset clears it between
 		/// rounds, but the static Stage survives because it is shared by every instance.
 		/// </summary>
-		public sealed class SessionState : D.I.r {
+		public sealed class SessionState : D.CardTable.RoundState {
 			public Ring Sequence;
 			internal TileMask Phase;
-			public D.O Matcher;
+			public D.Matcher Matcher;
 			internal HandAnalyzer[] Snapshots;
 			public int Rounds;
 			/// <summary>
@@ -127,10 +127,10 @@ namespace Game {
 				}
 				Sequence = null;
 				Message = "";
-				Y = Point.Empty;
+				MarkerPlace = Point.Empty;
 				// Width 70 is the same width HintBounds and SetCurrentStep use when they place a
 				// box to the left of a seat anchor.
-				Bounds = new Rectangle(0,0,70,global::D.R.i.Height);
+				Bounds = new Rectangle(0,0,70,global::D.Fonts.Label.Height);
 				Selection = -1;
 				NeedsRedraw = false;
 				if (Matcher!=null)
@@ -177,26 +177,26 @@ namespace Game {
 
 		#region protected overrides
 		/// <summary>
-		/// In phase All, the P values of the first two cards are read before any removal. When d
-		/// holds more than n.Length cards, d[0] is hidden and moved into e at index B(e.Count). g
-		/// then advances, wrapping at n.Length, once for each position that d.X(firstSuit) (or
-		/// d.X(secondSuit) when that is absent) now holds in d.
+		/// In phase All, the Suit values of the first two cards are read before any removal. When d
+		/// holds more than n.Length cards, d[0] is hidden and moved into e at index RandomBelow(e.Count). g
+		/// then advances, wrapping at n.Length, once for each position that d.Highest(firstSuit) (or
+		/// d.Highest(secondSuit) when that is absent) now holds in d.
 		/// </summary>
 		protected override void AdvanceRound()
 		{
 			if (State.Phase == TileMask.All) {
-				int firstSuit = d[0].P;
-				int secondSuit = d[1].P;
+				int firstSuit = d[0].Suit;
+				int secondSuit = d[1].Suit;
 				if (d.Count>n.Length) {
 					ColorPalette card = d[0];
-					card.N = false;
+					card.FaceUp = false;
 					d.RemoveAt(0);
-					Invalidate(card.L);
-					e.Insert(B(e.Count),card);
+					Invalidate(card.Bounds);
+					e.Insert(RandomBelow(e.Count),card);
 				}
-				int steps = d.IndexOf(d.X(firstSuit));
+				int steps = d.IndexOf(d.Highest(firstSuit));
 				if (steps<0)
-					steps = d.IndexOf(d.X(secondSuit));
+					steps = d.IndexOf(d.Highest(secondSuit));
 				while (steps!=0) {
 					if (++g==n.Length)
 						g = 0;
@@ -221,7 +221,7 @@ namespace Game {
 		{
 			if (State.Phase == TileMask.All) {
 				if (g==0)
-					A_(O_);
+					ShowMarker(markerPlace);
 				if (g==0 && f.Count==0
 				    && !IsHandEmpty)
 				{
@@ -233,7 +233,7 @@ namespace Game {
 			} else {
 				bool result = ResolveWait(true, base.TryFinishRound());
 				if (g==0 && t!=FlowState.Playing)
-					A_(O_);
+					ShowMarker(markerPlace);
 				return result;
 			}
 		}
@@ -257,24 +257,24 @@ namespace Game {
 
 		/// <summary>
 		/// Shifts bind looser than the arithmetic here, so top is
-		/// ((Height-k.Height)&gt;&gt;1)-GameState.b. The d row is set after base.LayoutControls at
-		/// y (top+Height-GameState.b-2)&gt;&gt;1, midway between the side hands and the bottom
+		/// ((Height-k.Height)&gt;&gt;1)-GameState.CardHeight. The d row is set after base.LayoutControls at
+		/// y (top+Height-GameState.CardHeight-2)&gt;&gt;1, midway between the side hands and the bottom
 		/// hand.
 		/// </summary>
 		protected override void LayoutControls()
 		{
-			int offset = (int)global::D.I.A(2,5);
-			int top = (Height-k.Height>>1) - GameState.b;
-			i[1].E(new Point(2,top),
+			int offset = (int)global::D.CardTable.StepWidth(2,5);
+			int top = (Height-k.Height>>1) - GameState.CardHeight;
+			i[1].Arrange(new Point(2,top),
 			       2,2,0);
-			i[PlayerCount].E(new Point(496-GameState.a-2,top),2,
+			i[PlayerCount].Arrange(new Point(496-GameState.CardWidth-2,top),2,
 			       -2,0);
-			f.E(new Point(496-(2+GameState.a<<1),2),
-			    1,(float)(2+GameState.a),0);
-			i[0].E(new Point(2,Height-GameState.b-2),
-			       1,(int)global::D.I.A(PlayerCount,o.a/SlotCount),0);
+			f.Arrange(new Point(496-(2+GameState.CardWidth<<1),2),
+			    1,(float)(2+GameState.CardWidth),0);
+			i[0].Arrange(new Point(2,Height-GameState.CardHeight-2),
+			       1,(int)global::D.CardTable.StepWidth(PlayerCount,o.Cards/SlotCount),0);
 			base.LayoutControls();
-			d.E(new Point(2+offset,top+Height-GameState.b-2>>1),
+			d.Arrange(new Point(2+offset,top+Height-GameState.CardHeight-2>>1),
 			     1,(float)offset,0);
 		}
 		/// <summary>
@@ -302,24 +302,24 @@ namespace Game {
 		}
 		/// <summary>
 		/// index is a position in the counts list, so suit is index+1; -1 means no suit and adds
-		/// nothing. The loop starts at the list position of i[g].P(suit), moves one position down
-		/// per step for at most Q(suit) cards, and stops at the first card protected by the o.b,
-		/// o.d/o.c or o.c/o.b tests. It returns true while fewer than two picks exist, so callers
+		/// nothing. The loop starts at the list position of i[g].Lowest(suit), moves one position down
+		/// per step for at most CountOf(suit) cards, and stops at the first card protected by the o.Ace,
+		/// o.Queen/o.King or o.King/o.Ace tests. It returns true while fewer than two picks exist, so callers
 		/// chain calls until two are collected.
 		/// </summary>
 		private bool CollectDiscards (int index, ref ArrayList picks)
 		{
 			if (index!=-1) {
 				int suit = index+1;
-				ColorPalette lowest = i[g].P(suit);
+				ColorPalette lowest = i[g].Lowest(suit);
 				if (lowest!=null) {
-					int remaining = i[g].Q(suit);
+					int remaining = i[g].CountOf(suit);
 					int position = i[g].IndexOf(lowest);
 					while (picks.Count!=2 && remaining>0) {
 						ColorPalette card = i[g][position];
-						if (card.O==o.b
-						    || (card.O==o.d && HasCard(suit,o.c))
-						    || (card.O==o.c && HasCard(suit,o.b))) break;
+						if (card.Rank==o.Ace
+						    || (card.Rank==o.Queen && HasCard(suit,o.King))
+						    || (card.Rank==o.King && HasCard(suit,o.Ace))) break;
 						if (!picks.Contains(position))
 							picks.Add(position);
 						--remaining;
@@ -340,51 +340,51 @@ namespace Game {
 		{
 			// Maps the -1 that FindZeroes uses for "absent" to 0, so missing entries add nothing
 			// to AssessHand's sum.
-			return index==-1 ? 0 : i[g].Q(index+1);
+			return index==-1 ? 0 : i[g].CountOf(index+1);
 		}
 		/// <summary>
 		/// In early play with more than two cards on d, the first card is skipped when the led
-		/// value is read. Matcher.W is told about g and led when the last card's P differs from it,
+		/// value is read. Matcher.ShowVoid is told about g and led when the last card's Suit differs from it,
 		/// and then about v.A too when that card is not v.A either and State has attempts. Unless
-		/// seat 0 must act next, play continues after a 50 ms pause through D.F.Y.B().
+		/// seat 0 must act next, play continues after a 50 ms pause through D.MainForm.Current.ScheduleStep().
 		/// </summary>
 		protected override void AdvanceTurn()
 		{
 			int start = IsEarlyPlay && d.Count>2 ? 1 : 0;
 			if (d.Count!=1) {
-				int led = d[start].P,
-					last = d[d.Count-1].P;
+				int led = d[start].Suit,
+					last = d[d.Count-1].Suit;
 				if (led!=last) {
-					State.Matcher.W(g,led);
+					State.Matcher.ShowVoid(g,led);
 					if (State.HasAttempts && last!=v.A)
-						State.Matcher.W(g,v.A);
+						State.Matcher.ShowVoid(g,v.A);
 				}
 			}
 			if (++g==SlotCount)
 				g = 0;
 			if (IsComplete) {
-				A_(Point.Empty);
-				X_();
+				ShowMarker(Point.Empty);
+				CloseTrick();
 			} else RefreshWaitState();
 			if (t!=FlowState.AwaitingPlayer) {
 				System.Threading.Thread.Sleep(50);
-				global::D.F.Y.B();
+				global::D.MainForm.Current.ScheduleStep();
 			}
 		}
 		/// <summary>
-		/// Only two-player early play with at least two cards on d is special. A card whose P
-		/// differs from d[0] is refused when C(first) holds, or when it also differs from d[1] and
-		/// C(second) holds.
+		/// Only two-player early play with at least two cards on d is special. A card whose Suit
+		/// differs from d[0] is refused when TurnHolds(first) holds, or when it also differs from d[1] and
+		/// TurnHolds(second) holds.
 		/// </summary>
 		protected override bool IsValidChoice(ColorPalette card)
 		{
 			if (IsTwoPlayer && d.Count>1
 			    && IsEarlyPlay) {
-				int second = d[1].P,
-					first = d[0].P;
-				if (first!=card.P) {
-					if (C(first) || (IsTwoPlayer
-					      && second!=card.P && C(second))) return false;
+				int second = d[1].Suit,
+					first = d[0].Suit;
+				if (first!=card.Suit) {
+					if (TurnHolds(first) || (IsTwoPlayer
+					      && second!=card.Suit && TurnHolds(second))) return false;
 				}
 				return true;
 			} else return base.IsValidChoice(card);
@@ -402,8 +402,8 @@ namespace Game {
 					if (--g<0) g = n.Length-1;
 					h = g;
 				}
-				State.Y = O_;
-				base.J_();
+				State.MarkerPlace = markerPlace;
+				base.Shuffle();
 			}
 			if (left==0) {
 				State.Snapshots = new HandAnalyzer[2];
@@ -415,12 +415,12 @@ namespace Game {
 			v.b = !v.b;
 			int kitty = f.Count;
 			// f takes the card when it holds exactly one, or when v.b is set, f does not hold two,
-			// at most 26 cards remain in m and m.Z is below 9.
+			// at most 26 cards remain in m and m.RandomIndex is below 9.
 			if (kitty==1 || (v.b && kitty!=2
-			    && left<=26 && m.Z<9)) {
-				f.A(ref m,--left,false);
+			    && left<=26 && m.RandomIndex<9)) {
+				f.Take(ref m,--left,false);
 			} else {
-				i[g].A(ref m,m.Count-1,
+				i[g].Take(ref m,m.Count-1,
 				       g==0);
 				if (!v.b) {
 					if (++g==SlotCount)
@@ -431,25 +431,25 @@ namespace Game {
 		/// <summary>
 		/// Valid for seat 1 or 2 only, since j holds one anchor per such seat at seat-1. Seat 1's
 		/// box sits 12 px to the right of its column. Seat 2's box sits 12 px plus the 70-px box
-		/// width to the left of its anchor, and both are 12 px below anchor.Y-GameState.b.
+		/// width to the left of its anchor, and both are 12 px below anchor.Y-GameState.CardHeight.
 		/// </summary>
 		private Rectangle HintBounds (int seat)
 		{
 			Rectangle bounds = State.Bounds;
 			Point anchor = (Point)j[seat-1];
-			int left = seat==1 ? anchor.X+GameState.a+12 : anchor.X-12-70;
-			bounds.Location = new Point(left,anchor.Y-GameState.b+12);
+			int left = seat==1 ? anchor.X+GameState.CardWidth+12 : anchor.X-12-70;
+			bounds.Location = new Point(left,anchor.Y-GameState.CardHeight+12);
 			return bounds;
 		}
 		/// <summary>
-		/// Scans O values downward from rank-1 and stops before 0. Example: rank 5 with cards at 3
+		/// Scans Rank values downward from rank-1 and stops before 0. Example: rank 5 with cards at 3
 		/// and 1 returns the card at 3.
 		/// </summary>
 		private ColorPalette FindLowerCard (int suit, int rank)
 		{
 			for (int lower=rank-1; lower!=0; --lower) {
 				if (HasCard(suit,lower))
-					return i[g].X(suit,lower);
+					return i[g].Find(suit,lower);
 			}
 			return null;
 		}
@@ -461,157 +461,157 @@ namespace Game {
 		protected override void ComputeSelection()
 		{
 			bool early = IsEarlyPlay;
-			int led = d[0].P;
+			int led = d[0].Suit;
 			Line hand = i[g];
 			ColorPalette choice = null;
 			bool first = d.Count==1,
 				second = d.Count==2;
-			if (hand.Q(led)!=0) {
-				// top starts as the O of d.X(led) and may be raised below before a card is
+			if (hand.CountOf(led)!=0) {
+				// top starts as the Rank of d.Highest(led) and may be raised below before a card is
 				// searched for above it.
-				int top = d.X(led).O;
+				int top = d.Highest(led).Rank;
 				TileMask phase = State.Phase;
 				if (phase==TileMask.Sixteen) {
 					if (q==g)
 						TryFollow(top,led,ref choice);
 					else {
 						int other = OtherPlayer;
-						ColorPalette lowest = i[g].P(led);
+						ColorPalette lowest = i[g].Lowest(led);
 						if (first) {
-							// Leading position: hand.P(led) is taken only when it and the other
-							// seat's P(led), if any, are both below top. Otherwise the card is
-							// taken when q's P(led) is above both top and g's own lowest.
+							// Leading position: hand.Lowest(led) is taken only when it and the other
+							// seat's Lowest(led), if any, are both below top. Otherwise the card is
+							// taken when q's Lowest(led) is above both top and g's own lowest.
 							if (IsBeforeDeclarer) {
-								ColorPalette otherLowest = i[other].P(led);
-								if (lowest.O<top && (otherLowest==null || otherLowest.O<top))
+								ColorPalette otherLowest = i[other].Lowest(led);
+								if (lowest.Rank<top && (otherLowest==null || otherLowest.Rank<top))
 									choice = lowest;
 							} else {
-								ColorPalette declarerLowest = i[q].P(led);
-								if (declarerLowest!=null && declarerLowest.O>top && declarerLowest.O>lowest.O)
+								ColorPalette declarerLowest = i[q].Lowest(led);
+								if (declarerLowest!=null && declarerLowest.Rank>top && declarerLowest.Rank>lowest.Rank)
 									choice = lowest;
 							}
 						} else if (PrefersHigh)
 							choice = FindLowerCard(led,top);
 					}
 					if (choice==null)
-						choice = hand.X(led);
+						choice = hand.Highest(led);
 				} else if (phase==TileMask.All) {
 					if (first && early)
-						choice = hand.P(led);
+						choice = hand.Lowest(led);
 					else {
 						if (IsTwoPlayer)
 							choice = FindLowerCard(led,top);
 						else
 							TryFollow(top,led,ref choice);
 						if (choice==null)
-							choice = hand.X(led);
+							choice = hand.Highest(led);
 					}
 				} else {
 					int next = g+1;
 					if (next==SlotCount) next = 0;
 					bool nextNotDeclarer = q!=next,
-						nextVoid = i[next].Q(led)==0,
-						nextHasTrump = i[next].Q(v.A)!=0;
-					// hand.P(led) is forced when g plays first and the next seat has no led but
+						nextVoid = i[next].CountOf(led)==0,
+						nextHasTrump = i[next].CountOf(v.A)!=0;
+					// hand.Lowest(led) is forced when g plays first and the next seat has no led but
 					// holds v.A, or when led is not v.A and d[1] already is v.A.
 					if ((first && nextVoid
 					     && nextHasTrump) || (led!=v.A
 					                  && second
-					                  && d[1].P==v.A)) choice = hand.P(led);
+					                  && d[1].Suit==v.A)) choice = hand.Lowest(led);
 					else if (q!=g && !nextVoid && first && nextNotDeclarer) {
-						bool declarerVoid = i[q].Q(led)==0;
+						bool declarerVoid = i[q].CountOf(led)==0;
 						// A card above top is kept only when the next seat cannot go higher, q has
 						// no led, the next seat is short in led but holds v.A, or q's highest led
-						// card is at least as high as the candidate. Otherwise hand.P(led) is
+						// card is at least as high as the candidate. Otherwise hand.Lowest(led) is
 						// played.
 						choice = FindHigherCard(led,top);
 						ColorPalette nextHigher = FindHigherCardOf(led,top,next);
 						bool keep = choice!=null && (nextHigher==null
-						    || nextHigher.O>=choice.O
+						    || nextHigher.Rank>=choice.Rank
 						    || declarerVoid
-						    || (i[next].Q(led)<=1 && nextHasTrump)
-						    || i[q].X(led).O>=choice.O);
+						    || (i[next].CountOf(led)<=1 && nextHasTrump)
+						    || i[q].Highest(led).Rank>=choice.Rank);
 						if (!keep)
-							choice = hand.P(led);
-					} else if (q!=g && second && d[1].P==led) {
+							choice = hand.Lowest(led);
+					} else if (q!=g && second && d[1].Suit==led) {
 						// declarerWeak holds when q has no led, or when q's highest led outranks
 						// g's highest.
-						bool declarerWeak = i[q].Q(led)==0
-							|| i[q].X(led).O>hand.X(led).O;
-						if ((nextNotDeclarer && (d[1].O==top || declarerWeak))
-						    || (!nextNotDeclarer && (d[0].O==top || declarerWeak))
+						bool declarerWeak = i[q].CountOf(led)==0
+							|| i[q].Highest(led).Rank>hand.Highest(led).Rank;
+						if ((nextNotDeclarer && (d[1].Rank==top || declarerWeak))
+						    || (!nextNotDeclarer && (d[0].Rank==top || declarerWeak))
 						    ) choice = FindHigherCard(led,top);
 						if (choice==null)
-							choice = hand.P(led);
+							choice = hand.Lowest(led);
 					} else {
 						if (IsTwoPlayer || g==q
 						    || (g!=0 && second
 						        && PrefersHigh
 						        )) {
-							// Matcher.S may raise top through the ref argument, and
-							// hand.X(led,top) then takes that card.
-							if (State.Matcher.S(g,v.A,d.Count,
+							// Matcher.Winner may raise top through the ref argument, and
+							// hand.Find(led,top) then takes that card.
+							if (State.Matcher.Winner(g,v.A,d.Count,
 							          led,ref top,true))
-								choice = hand.X(led,top);
+								choice = hand.Find(led,top);
 						} else if (first) {
 							if (IsBeforeDeclarer) {
 								int other = OtherPlayer;
-								int otherCount = i[other].Q(led);
+								int otherCount = i[other].CountOf(led);
 								if ((otherCount!=0
-								     && i[other].P(led).O<top)
+								     && i[other].Lowest(led).Rank<top)
 								    || (otherCount==0
 								        && led!=v.A
-								        && i[other].Q(v.A)==0)
+								        && i[other].CountOf(v.A)==0)
 								    ) choice = FindHigherCard(led,top);
-							} else if (i[q].Q(led)!=0) {
+							} else if (i[q].CountOf(led)!=0) {
 								// When q still holds led and its highest card outranks top, top is
 								// raised so the chosen card must beat q's highest card.
-								int declarerHigh = i[q].X(led).O;
+								int declarerHigh = i[q].Highest(led).Rank;
 								if (declarerHigh>top) top = declarerHigh;
 								choice = FindHigherCard(led,top);
-							} else if (led!=v.A && i[q].Q(v.A)==0)
+							} else if (led!=v.A && i[q].CountOf(v.A)==0)
 								choice = FindHigherCard(led,top);
 						}
 						if (choice==null)
-							choice = hand.P(led);
+							choice = hand.Lowest(led);
 					}
 				}
-			} else if (hand.Q(v.A)!=0) {
+			} else if (hand.CountOf(v.A)!=0) {
 				// g holds no led but holds v.A. Two cases follow: it goes over the next seat's
 				// highest v.A when the next seat lacks led, or it plays relative to the highest
 				// v.A already on d.
 				int next = NextPlayer(g);
-				if (first && i[next].Q(led)==0
-				    && i[next].Q(v.A)!=0) choice = FindHigherCard(v.A,i[next].X(v.A).O);
+				if (first && i[next].CountOf(led)==0
+				    && i[next].CountOf(v.A)!=0) choice = FindHigherCard(v.A,i[next].Highest(v.A).Rank);
 				else {
-					State.Matcher.W(g,led);
-					choice = d.X(v.A);
-					// trumpTop is the O of d.X(v.A), or 0 when d holds no v.A card, and choice is
+					State.Matcher.ShowVoid(g,led);
+					choice = d.Highest(v.A);
+					// trumpTop is the Rank of d.Highest(v.A), or 0 when d holds no v.A card, and choice is
 					// cleared before the real pick.
-					int trumpTop = choice==null ? 0 : choice.O;
+					int trumpTop = choice==null ? 0 : choice.Rank;
 					choice = null;
 					if (IsTwoPlayer || g==q
 					    || (g!=0 && d.Count==2
 					        && PrefersHigh))
 					{
-						if (State.Matcher.P(g,v.A,d.Count,led,ref trumpTop))
-							choice = hand.X(v.A,trumpTop);
+						if (State.Matcher.TrumpWinner(g,v.A,d.Count,led,ref trumpTop))
+							choice = hand.Find(v.A,trumpTop);
 					} else {
 						if (first && !IsBeforeDeclarer
-						    && i[q].Q(led)==0)
+						    && i[q].CountOf(led)==0)
 							choice = BeatHighest(v.A,q);
 						if (second && PrefersHigh && trumpTop!=0)
 							choice = FindHigherCard(v.A,trumpTop);
 					}
 				}
 				if (choice==null)
-					choice = hand.P(v.A);
+					choice = hand.Lowest(v.A);
 			} else {
 				// g holds neither led nor v.A, so the Matcher hears about both before a discard is
 				// picked by phase.
-				State.Matcher.W(g,led);
+				State.Matcher.ShowVoid(g,led);
 				if (State.HasAttempts)
-					State.Matcher.W(g,v.A);
+					State.Matcher.ShowVoid(g,v.A);
 				switch (State.Phase) {
 				case TileMask.Sixteen:
 					if (q!=g) {
@@ -620,16 +620,16 @@ namespace Game {
 						// seat's lowest is under q's lowest. Such a suit is taken when g's lowest
 						// is above q's lowest, or when g holds no more of it than q does.
 						for (int suit=1; suit<5; ++suit) {
-							ColorPalette declarerLowest = i[q].P(suit);
-							int count = i[g].Q(suit);
+							ColorPalette declarerLowest = i[q].Lowest(suit);
+							int count = i[g].CountOf(suit);
 							if (suit!=led && count!=0
 							    && declarerLowest!=null) {
-								ColorPalette otherLowest = i[other].P(suit);
-								ColorPalette ownLowest = i[g].P(suit);
-								if (otherLowest!=null && otherLowest.O<declarerLowest.O) {
-									if (ownLowest.O>declarerLowest.O
-									    || count<=i[q].Q(suit)) {
-										choice = hand.X(suit);
+								ColorPalette otherLowest = i[other].Lowest(suit);
+								ColorPalette ownLowest = i[g].Lowest(suit);
+								if (otherLowest!=null && otherLowest.Rank<declarerLowest.Rank) {
+									if (ownLowest.Rank>declarerLowest.Rank
+									    || count<=i[q].CountOf(suit)) {
+										choice = hand.Highest(suit);
 										break;
 									}
 								}
@@ -639,13 +639,13 @@ namespace Game {
 						choice = MatchResolver.ResolveCandidate(ref i,led,g);
 					break;
 				case TileMask.All:
-					// In two-player early play, when g holds d[1]'s P, the card goes under d[1],
-					// or is the highest of that P if nothing lower is held.
+					// In two-player early play, when g holds d[1]'s Suit, the card goes under d[1],
+					// or is the highest of that Suit if nothing lower is held.
 					if (IsTwoPlayer && d.Count>1 && early
-					    && hand.Q(d[1].P)!=0) {
-						choice = FindLowerCard(d[1].P,d[1].O);
+					    && hand.CountOf(d[1].Suit)!=0) {
+						choice = FindLowerCard(d[1].Suit,d[1].Rank);
 						if (choice==null)
-							choice = hand.X(d[1].P);
+							choice = hand.Highest(d[1].Suit);
 					} else
 						choice = IsTwoPlayer ? MatchResolver.FindOpposingNode(i[0],i[1],led) : MatchResolver.ResolveCandidate(ref i,led,g);
 					break;
@@ -654,49 +654,49 @@ namespace Game {
 					break;
 				}
 				if (choice==null)
-					choice = hand.X(F_(g,true));
+					choice = hand.Highest(DiscardSuit(g,true));
 			}
-			C(choice,ref hand);
+			PlayCard(choice,ref hand);
 		}
 		/// <summary>
 		/// A single revealed hand, or seat 1's, moves its anchor to the top-left row at (2,
-		/// GameState.b+4). Otherwise only the origin is lifted above the current anchor. Both the
-		/// old and the new anchor areas are invalidated, then every card is set N and given its
-		/// position from i[seat].B.
+		/// GameState.CardHeight+4). Otherwise only the origin is lifted above the current anchor. Both the
+		/// old and the new anchor areas are invalidated, then every card is set FaceUp and given its
+		/// position from i[seat].PlaceOf.
 		/// </summary>
 		private void RevealHand (int seat, bool single)
 		{
 			Point origin = new Point(2,2);
-			Rectangle area = new Rectangle(0,0,GameState.a,H.P.g.Height);
+			Rectangle area = new Rectangle(0,0,GameState.CardWidth,H.Fonts.Badge.Height);
 			area.Location = (Point)j[seat-1];
 			if (!single && seat!=1)
-				origin.Y = ((Point)j[seat-1]).Y-GameState.b-2;
+				origin.Y = ((Point)j[seat-1]).Y-GameState.CardHeight-2;
 			else {
-				j[seat-1] = new Point(2,GameState.b+4);
+				j[seat-1] = new Point(2,GameState.CardHeight+4);
 			}
 			Invalidate(area);
 			area.Location = (Point)j[seat-1];
 			Invalidate(area);
-			i[seat].E(origin,1,
-			          (int)global::D.I.A(PlayerCount,o.a/SlotCount),0);
+			i[seat].Arrange(origin,1,
+			          (int)global::D.CardTable.StepWidth(PlayerCount,o.Cards/SlotCount),0);
 			int index = 0;
 			foreach (ColorPalette card in i[seat]) {
-				card.N = true;
-				card.K = i[seat].B(index++);
+				card.FaceUp = true;
+				card.Place = i[seat].PlaceOf(index++);
 			}
 		}
 		/// <summary>
-		/// Rows shrink to fit: spacing is the height left after GameState.n, ten rows of
-		/// GameState.b+2 and one text line, divided by 9, plus GameState.b. Badges are drawn only
-		/// for seats whose p entry is non-zero, and base.E stacks each seat's rows upward by that
+		/// Rows shrink to fit: spacing is the height left after GameState.SheetBounds, ten rows of
+		/// GameState.CardHeight+2 and one text line, divided by 9, plus GameState.CardHeight. Badges are drawn only
+		/// for seats whose p entry is non-zero, and base.DrawTakenTricks stacks each seat's rows upward by that
 		/// spacing.
 		/// </summary>
 		public override void DrawBoard (Graphics graphics) {
-			int spacing = (Height-GameState.n.Bottom-
-			              State.MaxRounds*(GameState.b+2)-H.P.g.Height) / 9
-			    + GameState.b,
-				step = (int)global::D.I.A(15,3);
-			Rectangle badge = new Rectangle(0,0,GameState.a,H.P.g.Height);
+			int spacing = (Height-GameState.SheetBounds.Bottom-
+			              State.MaxRounds*(GameState.CardHeight+2)-H.Fonts.Badge.Height) / 9
+			    + GameState.CardHeight,
+				step = (int)global::D.CardTable.StepWidth(15,3);
+			Rectangle badge = new Rectangle(0,0,GameState.CardWidth,H.Fonts.Badge.Height);
 			Point[] origins = new Point[n.Length],
 					offsets = new Point[n.Length];
 			using (B.GraphicsWrapper wrapper = new B.GraphicsWrapper(graphics)) {
@@ -706,13 +706,13 @@ namespace Game {
 					badge.Location = new Point(15+seat*step,
 					                         Height-2-badge.Height);
 					if (p[seat]!=0)
-						wrapper.A(n[seat].D,ColorPalette.B(ColorCode.Highlight),
-							H.P.g,badge);
-					origins[seat] = new Point(15+seat*step,Height-4-badge.Height-GameState.b);
+						wrapper.DrawText(n[seat].ShortName,ColorPalette.ToColor(ColorCode.Highlight),
+							H.Fonts.Badge,badge);
+					origins[seat] = new Point(15+seat*step,Height-4-badge.Height-GameState.CardHeight);
 					offsets[seat] = new Point(0,-spacing);
 				}
 			}
-			base.E(p,origins,offsets,graphics);
+			base.DrawTakenTricks(p,origins,offsets,graphics);
 		}
 		/// <summary>
 		/// End states (Sixteen, SixtyFour) reopen the exchange with v.b set; every other phase ends
@@ -724,7 +724,7 @@ namespace Game {
 				v.b = true;
 				t = FlowState.Exchanging;
 			} else t = FlowState.RoundEnded;
-			global::D.F.Y.B();
+			global::D.MainForm.Current.ScheduleStep();
 		}
 		#endregion // protected overrides
 
@@ -741,7 +741,7 @@ namespace Game {
 			// The base overlay is called with null graphics, and only the scoreboard is drawn on
 			// the given surface.
 			base.DrawOverlay(null);
-			Scoreboard.DrawScoreboard(graphics,n,GameState.n);
+			Scoreboard.DrawScoreboard(graphics,n,GameState.SheetBounds);
 		}
 		#endregion // public methods
 
@@ -767,7 +767,7 @@ namespace Game {
 			Point anchor = new Point(2,
 			                    (Height-k.Height>>1)+2);
 			j[0] = anchor;
-			j[1] = new Point(496-(GameState.a+2),anchor.Y);
+			j[1] = new Point(496-(GameState.CardWidth+2),anchor.Y);
 		}
 		/// <summary>
 		/// Play continues only after the ScorePanel that StartRound opened has been disposed.
@@ -775,7 +775,7 @@ namespace Game {
 		private void OnScorePanelClosed (object sender,EventArgs args)
 		{
 			t = FlowState.Playing;
-			global::D.F.Y.B();
+			global::D.MainForm.Current.ScheduleStep();
 		}
 		/// <summary>
 		/// owed is taken*unit. When fewer than quota tricks remain and owed is under
@@ -812,7 +812,7 @@ namespace Game {
 		/// <summary>
 		/// Adds exactly one counts entry and one verdict per suit 1 to 4 in order, so index suit-1
 		/// in counts names the suit, which FindZeroes, CollectDiscards and Exchange rely on. A suit
-		/// held in none or all o.b ranks is fine as is. Otherwise CountMatches and either a discard
+		/// held in none or all o.Ace ranks is fine as is. Otherwise CountMatches and either a discard
 		/// check or CanSatisfy decide, and all Matcher lists go to those callees as clones. The
 		/// result is true only when no suit was rejected.
 		/// </summary>
@@ -823,17 +823,17 @@ namespace Game {
 			for (int suit=1; suit<5; ++suit) {
 				// The clone keeps CollectInto, which adds f's cards through a ref, away from the
 				// Matcher's own list.
-				ArrayList held = (ArrayList)State.Matcher.K(g,g,suit).Clone();
+				ArrayList held = (ArrayList)State.Matcher.Possible(g,g,suit).Clone();
 				MatchResolver.CollectInto(f,ref held,exchange,suit);
 				if (held.Count==0) {
 					verdicts.Add(true);
 					counts.Add(0);
-				} else if (held.Count==o.b) {
+				} else if (held.Count==o.Ace) {
 					verdicts.Add(true);
-					counts.Add(o.b);
+					counts.Add(o.Ace);
 				} else {
-					ArrayList leaderRanks = State.Matcher.K(g,0,suit);
-					ArrayList opponentRanks = State.Matcher.K(g,opponent,suit);
+					ArrayList leaderRanks = State.Matcher.Possible(g,0,suit);
+					ArrayList opponentRanks = State.Matcher.Possible(g,opponent,suit);
 					int leaderCount = leaderRanks.Count,
 						opponentCount = opponentRanks.Count;
 					int most = leaderCount>opponentCount ? leaderCount : opponentCount;
@@ -850,7 +850,7 @@ namespace Game {
 							verdicts.Add(false);
 						else {
 							foreach (int rank in held)
-								discards.Add(i[g].IndexOf(i[g].X(suit,rank)));
+								discards.Add(i[g].IndexOf(i[g].Find(suit,rank)));
 							verdicts.Add(true);
 						}
 					} else
@@ -862,28 +862,28 @@ namespace Game {
 		/// <summary>
 		/// Sets Phase and v.A, then moves State.Bounds: seat 0's box goes bottom-right above k,
 		/// seat 1's to the right of its anchor, and seat 2's 82 px (box width plus 12) to the left.
-		/// Both the old and the new bounds are invalidated, and v.X is placed 24 px right and 2 px
+		/// Both the old and the new bounds are invalidated, and v.SuitPlace is placed 24 px right and 2 px
 		/// down from the new origin.
 		/// </summary>
 		public void SetCurrentStep (int focus,TileMask phase) {
 			State.Phase = phase;
 			v.A = focus;
-			global::D.I.a = State.B;
+			global::D.CardTable.trump = State.TrickTrump;
 			Invalidate(State.Bounds);
 			if (g==0)
 				State.Bounds.Location = new Point(
 					Width-State.Bounds.Width,
-					Height-GameState.b-2-k.Height-State.Bounds.Height);
+					Height-GameState.CardHeight-2-k.Height-State.Bounds.Height);
 			else {
 				Point anchor = (Point)j[g-1];
-				int left = g==1 ? anchor.X+GameState.a+12 : anchor.X-82;
+				int left = g==1 ? anchor.X+GameState.CardWidth+12 : anchor.X-82;
 				State.Bounds.Location = new Point(left,
 				                              anchor.Y-State.Bounds.Height-12);
 			}
 			Point origin = State.Bounds.Location;
 			State.Origin = origin;
 			origin.Offset(24,2);
-			v.X = origin;
+			v.SuitPlace = origin;
 			Invalidate(State.Bounds);
 		}
 		protected override void InitializeState()
@@ -894,7 +894,7 @@ namespace Game {
 			                 base.W((short)12),
 			                 base.W((short)13));
 			base.InitializeState();
-			m.E(new Point(2,2),8,
+			m.Arrange(new Point(2,2),8,
 			    2,1);
 		}
 
@@ -910,12 +910,12 @@ namespace Game {
 		}
 		private void RefreshWaitState()
 		{
-			// Point.Empty goes to A_ while play runs without input, and O_ while waiting on a seat
+			// Point.Empty goes to ShowMarker while play runs without input, and markerPlace while waiting on a seat
 			// that can act.
 			t = CanInteract ? FlowState.AwaitingPlayer : FlowState.Playing;
 			if (t==FlowState.Playing)
-				A_(Point.Empty);
-			else A_(O_);
+				ShowMarker(Point.Empty);
+			else ShowMarker(markerPlace);
 		}
 		/// <summary>
 		/// w is cleared first. Contracts settle through ScoreContract(target, unit, quota). Sixteen
@@ -982,7 +982,7 @@ namespace Game {
 		/// </summary>
 		protected ColorPalette PickBestCandidate(int ledSuit) {
 			ColorPalette best = null;
-			ArrayList suits = global::D.I.K(State.Matcher.a);
+			ArrayList suits = global::D.CardTable.Numbers(State.Matcher.Suits);
 			suits.Remove(ledSuit);
 			suits.Remove(v.A);
 			int other = OtherPlayer;
@@ -991,13 +991,13 @@ namespace Game {
 			ArrayList fallbackCards = new ArrayList();
 			ArrayList fallbackCounts = new ArrayList();
 			foreach (int suit in suits) {
-				int count = i[g].Q(suit);
-				ColorPalette lowest = i[g].P(suit);
+				int count = i[g].CountOf(suit);
+				ColorPalette lowest = i[g].Lowest(suit);
 				if (count!=0) {
-					if (CompareHolds(suit,other,out safe,i[q].P(suit)==null,i[other].P(suit)==null)) {
+					if (CompareHolds(suit,other,out safe,i[q].Lowest(suit)==null,i[other].Lowest(suit)==null)) {
 						if (safe) return lowest;
 						if (bestCount==0 || count>bestCount || (count==bestCount
-						                          && best.O>lowest.O)) {
+						                          && best.Rank>lowest.Rank)) {
 							best = lowest;
 							bestCount = count;
 						}
@@ -1014,7 +1014,7 @@ namespace Game {
 					int count = (int)fallbackCounts[index];
 					ColorPalette card = (ColorPalette)fallbackCards[index];
 					if (bestCount<count || ((bestCount==count)
-					                 && best.O>card.O)) {
+					                 && best.Rank>card.Rank)) {
 						best = card;
 						bestCount = count;
 					}
@@ -1027,8 +1027,8 @@ namespace Game {
 		/// </summary>
 		private ArrayList RanksHeld(int suit, int seat) {
 			ArrayList ranks = new ArrayList();
-			for (int rank=1; rank<=o.b; ++rank) {
-				if (i[seat].O(suit,rank))
+			for (int rank=1; rank<=o.Ace; ++rank) {
+				if (i[seat].Holds(suit,rank))
 					ranks.Add(rank);
 			}
 			return ranks;
@@ -1068,9 +1068,9 @@ namespace Game {
 		}
 		protected override void OnConfirm()
 		{
-			// When base.T_ is set the base handles confirmation. Otherwise the discard is made and
+			// When base.PersonDeclares is set the base handles confirmation. Otherwise the discard is made and
 			// the choice flow closed as if the panel had been dismissed.
-			if (base.T_) {
+			if (base.PersonDeclares) {
 				base.OnConfirm();
 				return;
 			}
@@ -1078,16 +1078,16 @@ namespace Game {
 			OnChoiceClosed(null,EventArgs.Empty);
 		}
 		/// <summary>
-		/// Registered through H.R as the click handler of a hand. Only a card flagged N that passes
+		/// Registered through H.CardClick as the click handler of a hand. Only a card flagged FaceUp that passes
 		/// IsValidChoice is moved, after source.b is taken off its a, and the turn then advances.
 		/// Any other click leaves play waiting.
 		/// </summary>
-		protected void TryPlace(ColorPalette card,D.P position)
+		protected void TryPlace(ColorPalette card,D.ClickPoint position)
 		{
-			if (card.N && IsValidChoice(card)) {
-				Line source = card.C;
-				card.a-= source.b;
-				C(card,ref source);
+			if (card.FaceUp && IsValidChoice(card)) {
+				Line source = card.Line;
+				card.Raised-= source.Lift;
+				PlayCard(card,ref source);
 				AdvanceTurn();
 			} else t = FlowState.AwaitingPlayer;
 		}
@@ -1129,7 +1129,7 @@ namespace Game {
 			}
 		}
 		private bool HasCard(int suit, int rank) {
-			return i[g].O(suit,rank);
+			return i[g].Holds(suit,rank);
 		}
 		/// <summary>
 		/// All counters step down from the list ends together. lost is reset, then counts the steps
@@ -1168,25 +1168,25 @@ namespace Game {
 			}
 		}
 		/// <summary>
-		/// Reveals every seat from D.I.K(PlayerCount) except q, using the single-hand layout when
-		/// only one remains. Viewers 1 and 2 then receive each revealed hand through Matcher.P.
+		/// Reveals every seat from D.CardTable.Numbers(PlayerCount) except q, using the single-hand layout when
+		/// only one remains. Viewers 1 and 2 then receive each revealed hand through Matcher.Reveal.
 		/// </summary>
 		private void RevealHands ()
 		{
-			ArrayList list = global::D.I.K(PlayerCount);
+			ArrayList list = global::D.CardTable.Numbers(PlayerCount);
 			list.Remove(q);
 			foreach (int seat in list)
 				RevealHand(seat,list.Count==1);
 			for (int viewer=1; viewer<SlotCount; ++viewer) {
 				for (int seat=0; seat<SlotCount; ++seat)
 					if (list.Contains(seat))
-						State.Matcher.P(viewer,i[seat],seat);
+						State.Matcher.Reveal(viewer,i[seat],seat);
 			}
 		}
 		private ColorPalette BeatHighest (int suit, int seat) {
 			// Null when seat holds none of suit, or when g has nothing above that seat's highest
 			// card.
-			return i[seat].Q(suit)!=0 ? FindHigherCard(suit,i[seat].X(suit).O) : null;
+			return i[seat].CountOf(suit)!=0 ? FindHigherCard(suit,i[seat].Highest(suit).Rank) : null;
 		}
 		/// <summary>
 		/// secondZero is searched only from firstZero+1 to index 3. Example: counts {0,2,0,0} gives
@@ -1201,23 +1201,23 @@ namespace Game {
 		protected override void OnPaint(PaintEventArgs e)
 		{
 			base.OnPaint(e);
-			u(e);
+			DrawMarks(e);
 			// Drawn only between the Started and Closed flow states. A v.A above 2 picks the light
 			// colour, and phase OneTwentyEight's message is drawn without the 5 px indent.
 			if (t>FlowState.Started && t<FlowState.Closed) {
-				Color color = ColorPalette.B(v.A>2 ? ColorCode.Light : ColorCode.Accent);
+				Color color = ColorPalette.ToColor(v.A>2 ? ColorCode.Light : ColorCode.Accent);
 				using (Brush brush = new SolidBrush(color))
 				if (State.Phase == TileMask.OneTwentyEight)
-					e.Graphics.DrawString(State.Message,global::D.R.i,brush,
+					e.Graphics.DrawString(State.Message,global::D.Fonts.Label,brush,
 						State.Origin.X,State.Origin.Y);
 				else
-					e.Graphics.DrawString(State.Message,global::D.R.i,
+					e.Graphics.DrawString(State.Message,global::D.Fonts.Label,
 					                      brush,
 					                      State.Origin.X+5,State.Origin.Y);
 				using (B.GraphicsWrapper wrapper = new B.GraphicsWrapper(e.Graphics)) {
 					for (int seat=1; seat<3; ++seat) {
 						Rectangle bounds = HintBounds(seat);
-						wrapper.A(State.Labels[seat-1],ColorPalette.B(ColorCode.Highlight),global::D.R.i,bounds);
+						wrapper.DrawText(State.Labels[seat-1],ColorPalette.ToColor(ColorCode.Highlight),global::D.Fonts.Label,bounds);
 					}
 				}
 			}
@@ -1226,17 +1226,17 @@ namespace Game {
 		{
 			base.OnParentChanged(e);
 			// Runs once a parent exists. j gets the two seat anchors that ResetLayout then fills,
-			// and the drawable area GameState.n is fixed at 484x358.
+			// and the drawable area GameState.SheetBounds is fixed at 484x358.
 			if (Parent!=null) {
 				if (IsTwoPlayer) Parent.Text = base.W((short)2);
 				k.Location = new Point(0,
-					Height - GameState.b - 2 - k.Height);
+					Height - GameState.CardHeight - 2 - k.Height);
 				v.a = new Point(463,336);
 				j.Add(Point.Empty);
 				j.Add(Point.Empty);
-				f.Y = 2;
+				f.Limit = 2;
 				ResetLayout();
-				GameState.n = new Rectangle(6,6,
+				GameState.SheetBounds = new Rectangle(6,6,
 				                    484,358);
 			}
 		}
@@ -1312,9 +1312,9 @@ namespace Game {
 		protected override void StartRound()
 		{
 			if (State.Sequence==null) {
-				State.Matcher = new D.O();
-				State.Matcher.X(ref d);
-				State.Matcher.W(ref i,ref n);
+				State.Matcher = new D.Matcher();
+				State.Matcher.AttachTrick(ref d);
+				State.Matcher.AttachHands(ref i,ref n);
 				// The Ring starts at g, and Focus 1 sends the next UpdateFrame into StepBidding.
 				State.Sequence = new Ring(g,n.Length);
 				State.Focus = 1;
@@ -1347,7 +1347,7 @@ namespace Game {
 					State.Phase = TileMask.All;
 					SessionState.Stage++;
 					ClearLabels();
-					i[0].S(new H.R(TryPlace));
+					i[0].SetHandler(new H.CardClick(TryPlace));
 					g = h;
 					t = FlowState.Playing;
 				} else {
@@ -1361,15 +1361,15 @@ namespace Game {
 						else {
 							int remaining = f.Count;
 							while (remaining!=0)
-								e.A(ref f,--remaining,false);
+								e.Take(ref f,--remaining,false);
 							t = FlowState.Exchanging;
 							v.b = true;
 						}
-						base.w = n[peak].E+base.W((short)3)+(T_ ? "" : base.W((short)4));
+						base.w = n[peak].Name+base.W((short)3)+(PersonDeclares ? "" : base.W((short)4));
 					} else t = FlowState.Exchanging;
 				}
 			}
-			global::D.F.Y.B();
+			global::D.MainForm.Current.ScheduleStep();
 		}
 		private void SetBid (TileMask bid)
 		{
@@ -1408,14 +1408,14 @@ namespace Game {
 					return;
 				}
 				ClearLabels();
-				State.Matcher.N(q,ref e,ref n,false);
+				State.Matcher.SetAside(q,ref e,ref n,false);
 				// Seat 0 plays by clicks in end states, in the last round, or when it bid.
 				// Otherwise it is counted among those who passed.
 				TileMask opening = State.Sequence.GetSlot(0);
-				ArrayList passed = global::D.I.K(PlayerCount);
+				ArrayList passed = global::D.CardTable.Numbers(PlayerCount);
 				if (State.IsEndState || State.IsLastRound
 				    || opening!=TileMask.None) {
-					i[0].S(new H.R(TryPlace));
+					i[0].SetHandler(new H.CardClick(TryPlace));
 				} else passed.Add(0);
 				if (State.IsEndState || State.IsLastRound) {
 					// In end states and the last round a None opening slot is forced to One, which
@@ -1444,7 +1444,7 @@ namespace Game {
 					State.Rounds = passed.Count==0 ? -1 : (int)passed[0];
 				}
 				if (opening==TileMask.One && State.Rounds!=-1)
-					i[State.Rounds].S(new H.R(TryPlace));
+					i[State.Rounds].SetHandler(new H.CardClick(TryPlace));
 				g = h;
 				// At a two-player table a start from seat 0 moves to seat 2 when q is not 0.
 				if (IsTwoPlayer && g==0 && q!=0) {
@@ -1454,7 +1454,7 @@ namespace Game {
 				else RefreshWaitState();
 			} else {
 				ClearLabels();
-				State.Matcher.V(q,ref f);
+				State.Matcher.ShowTalon(q,ref f);
 				base.ProcessTurnEnd();
 			}
 		}
@@ -1522,18 +1522,18 @@ namespace Game {
 				State.IsWaiting = true;
 				++g;
 			}
-			global::D.F.Y.B();
+			global::D.MainForm.Current.ScheduleStep();
 		}
 		protected override void LayoutInitial ()
 		{
 			// Opening positions: seat 0 at the bottom centre, seats 1 and 2 at the left and right
 			// edges at mid-height.
-			i[0].E(new Point(248,Height-GameState.b-2),
+			i[0].Arrange(new Point(248,Height-GameState.CardHeight-2),
 			       1,0,0);
-			int top = (Height-k.Height>>1) - GameState.b;
-			i[1].E(new Point(2,
+			int top = (Height-k.Height>>1) - GameState.CardHeight;
+			i[1].Arrange(new Point(2,
 			                 top),1,0,0);
-			i[2].E(new Point(496-GameState.a-2,top),1,
+			i[2].Arrange(new Point(496-GameState.CardWidth-2,top),1,
 			       0,0);
 			base.LayoutInitial();
 		}
@@ -1541,7 +1541,7 @@ namespace Game {
 		{
 			++g;
 			t = FlowState.Playing;
-			global::D.F.Y.B();
+			global::D.MainForm.Current.ScheduleStep();
 		}
 		protected override void ReleaseResources ()
 		{
@@ -1575,9 +1575,9 @@ namespace Game {
 			return NextBidder;
 		}
 		/// <summary>
-		/// Scores each suit from Matcher.K(g, seat, suit). An empty list adds 1 when the suit is
-		/// not v.A and seat holds at least two v.A whose lowest is at most o.d. Otherwise the list
-		/// earns a point for o.b and one each for the pairs o.d/o.c and o.c/o.b. For seats other
+		/// Scores each suit from Matcher.Possible(g, seat, suit). An empty list adds 1 when the suit is
+		/// not v.A and seat holds at least two v.A whose lowest is at most o.Queen. Otherwise the list
+		/// earns a point for o.Ace and one each for the pairs o.Queen/o.King and o.King/o.Ace. For seats other
 		/// than g those points are halved when 8 minus g's count is under seat's count plus q's.
 		/// Example: 3 points halve to 1.
 		/// </summary>
@@ -1585,21 +1585,21 @@ namespace Game {
 			int strength = 0;
 			for (int suit=1; suit<5; ++suit) {
 				int points = 0;
-				ArrayList ranks = State.Matcher.K(g,seat,suit);
+				ArrayList ranks = State.Matcher.Possible(g,seat,suit);
 				if (ranks.Count==0) {
 					if (suit!=v.A
-					    && i[seat].Q(v.A)>=2
-					    && i[seat].P(v.A).O<=o.d) ++strength;
+					    && i[seat].CountOf(v.A)>=2
+					    && i[seat].Lowest(v.A).Rank<=o.Queen) ++strength;
 				} else {
-					if (ranks.Contains(o.b))
+					if (ranks.Contains(o.Ace))
 						++points;
-					if (ranks.Contains(o.d) && ranks.Contains(o.c))
+					if (ranks.Contains(o.Queen) && ranks.Contains(o.King))
 						++points;
-					if (ranks.Contains(o.c) && ranks.Contains(o.b))
+					if (ranks.Contains(o.King) && ranks.Contains(o.Ace))
 						++points;
 					if (g!=seat) {
-						ArrayList own = State.Matcher.K(g,g,suit);
-						ArrayList declarer = State.Matcher.K(g,q,suit);
+						ArrayList own = State.Matcher.Possible(g,g,suit);
+						ArrayList declarer = State.Matcher.Possible(g,q,suit);
 						if ((8-own.Count) < (ranks.Count+declarer.Count))
 							points>>=1;
 					}
@@ -1635,43 +1635,43 @@ namespace Game {
 			      (State.Phase>TileMask.Four && strength>0))) ||
 			    (!beforeDeclarer &&
 			     IsStrongEnough(strength,State.Phase<TileMask.ThirtyTwo ||
-			                base.B(70)<n[g].B))) {
+			                base.RandomBelow(70)<n[g].Whist))) {
 				response = TileMask.One;
 			}
 			SetBid(response);
 		}
 		/// <summary>
-		/// Matcher.S may adjust target through the ref, and card is set only when S succeeds.
+		/// Matcher.Loser may adjust target through the ref, and card is set only when Loser succeeds.
 		/// </summary>
 		private bool TryFollow (int rank,int suit,ref ColorPalette card)
 		{
 			int target = rank;
-			if (State.Matcher.S(g,suit,d.Count,ref target)) {
-				card = i[g].X(suit,target);
+			if (State.Matcher.Loser(g,suit,d.Count,ref target)) {
+				card = i[g].Find(suit,target);
 				return true;
 			}
 			return false;
 		}
 		private bool IsSuitExhausted (int suit) {
-			// True when e and g's hand together account for all o.b cards of suit.
-			return e.Q(suit)+i[g].Q(suit)==o.b;
+			// True when e and g's hand together account for all o.Ace cards of suit.
+			return e.CountOf(suit)+i[g].CountOf(suit)==o.Ace;
 		}
 		/// <summary>
-		/// Mirror of FindLowerCard: scans O values upward from rank+1 to o.b.
+		/// Mirror of FindLowerCard: scans Rank values upward from rank+1 to o.Ace.
 		/// </summary>
 		private ColorPalette FindHigherCard (int suit,int rank) {
-			for (int higher=rank+1; higher<=o.b; ++higher) {
+			for (int higher=rank+1; higher<=o.Ace; ++higher) {
 				if (HasCard(suit,higher))
-					return i[g].X(suit,higher);
+					return i[g].Find(suit,higher);
 			}
 			return null;
 		}
 		private ColorPalette FindHigherCardOf (int suit, int rank, int seat)
 		{
 			Line hand = i[seat];
-			for (int higher=rank+1; higher<=o.b; ++higher) {
-				if (hand.O(suit,higher))
-					return hand.X(suit,higher);
+			for (int higher=rank+1; higher<=o.Ace; ++higher) {
+				if (hand.Holds(suit,higher))
+					return hand.Find(suit,higher);
 			}
 			return null;
 		}
@@ -1703,9 +1703,9 @@ namespace Game {
 				&& hand.Count==State.MaxRounds) {
 				ColorPalette spare = State.Snapshots[g-1].SpareTile;
 				if (spare!=null) {
-					ColorPalette card = hand.X(spare.P,spare.O);
+					ColorPalette card = hand.Find(spare.Suit,spare.Rank);
 					if (card!=null)
-						C(card,ref i[g]);
+						PlayCard(card,ref i[g]);
 				}
 			}
 			State.Snapshots[g-1] = null;
@@ -1722,16 +1722,16 @@ namespace Game {
 			// ends the method without a card.
 			for (int suit=1; suit<5; ++suit) {
 				beaten = false;
-				if (hand.Q(suit)!=0) {
-					ColorPalette highest = hand.X(suit);
+				if (hand.CountOf(suit)!=0) {
+					ColorPalette highest = hand.Highest(suit);
 					int holders = n.Length-1;
 					for (int seat=0; seat<n.Length; ++seat) {
 						if (g==seat) continue;
-						if (i[seat].Q(suit)==0)
+						if (i[seat].CountOf(suit)==0)
 							--holders;
-						else if (highest.O<i[seat].P(suit).O) {
+						else if (highest.Rank<i[seat].Lowest(suit).Rank) {
 							beaten = true;
-							ColorPalette copy = new ColorPalette(highest.P,highest.O);
+							ColorPalette copy = new ColorPalette(highest.Suit,highest.Rank);
 							if (seat==0) {
 								beatenByLeader.Add(copy);
 								break;
@@ -1744,7 +1744,7 @@ namespace Game {
 					if (!beaten && holders!=0) {
 						if (safe!=null)
 							return;
-						safe = new ColorPalette(highest.P,highest.O);
+						safe = new ColorPalette(highest.Suit,highest.Rank);
 					}
 				}
 			}
@@ -1752,13 +1752,13 @@ namespace Game {
 			if (beaten || beatenByOther.Count!=0) {
 				// A safe suit shorter than 4 cards is led first; otherwise the first card beaten
 				// by seat 0 is preferred over one beaten by another seat.
-				if (safe!=null && hand.Q(safe.P)<4) {
-					C(hand.X(safe.P,safe.O),ref hand);
+				if (safe!=null && hand.CountOf(safe.Suit)<4) {
+					PlayCard(hand.Find(safe.Suit,safe.Rank),ref hand);
 					return;
 				}
 				if (beaten)
-					C(hand.X(beatenByLeader[0].P,beatenByLeader[0].O),ref hand);
-				else C(hand.X(beatenByOther[0].P,beatenByOther[0].O),ref hand);
+					PlayCard(hand.Find(beatenByLeader[0].Suit,beatenByLeader[0].Rank),ref hand);
+				else PlayCard(hand.Find(beatenByOther[0].Suit,beatenByOther[0].Rank),ref hand);
 			}
 		}
 		/// <summary>
@@ -1781,25 +1781,25 @@ namespace Game {
 						&& (MatchResolver.TryResolve(ref i,g,ref choice) || MatchResolver.TryFindSingle(ref i,g,ref choice)))
 						break;
 					for (int suit=1; suit<5; ++suit) {
-						ColorPalette lowest = hand.P(suit);
+						ColorPalette lowest = hand.Lowest(suit);
 						if (q==g) {
-							if (lowest!=null && !IsSuitExhausted(suit) && TryFollow(lowest.O+1,suit,ref choice))
+							if (lowest!=null && !IsSuitExhausted(suit) && TryFollow(lowest.Rank+1,suit,ref choice))
 								break;
 						} else {
-							int declarerCount = i[q].Q(suit);
+							int declarerCount = i[q].CountOf(suit);
 							if (declarerCount!=0) {
-								int ownCount = hand.Q(suit),
-									otherCount = i[other].Q(suit);
-								int declarerLowest = i[q].P(suit).O;
+								int ownCount = hand.CountOf(suit),
+									otherCount = i[other].CountOf(suit);
+								int declarerLowest = i[q].Lowest(suit).Rank;
 								if (ownCount!=0
-								    && lowest.O<declarerLowest) {
+								    && lowest.Rank<declarerLowest) {
 									if (otherCount==0
-									    || i[other].P(suit).O<declarerLowest) {
+									    || i[other].Lowest(suit).Rank<declarerLowest) {
 										choice = lowest;
 										break;
 									}
 									if (ownCount<=declarerCount && otherCount<ownCount) {
-										choice = hand.X(suit);
+										choice = hand.Highest(suit);
 										break;
 									}
 								}
@@ -1808,12 +1808,12 @@ namespace Game {
 								// below then looks in other suits for a card just under the other
 								// seat's highest.
 								if (otherCount!=0
-								    && i[other].P(suit).O<declarerLowest) {
+								    && i[other].Lowest(suit).Rank<declarerLowest) {
 									if (ownCount==0) {
 										blockedSuit = suit;
 										break;
 									} else if (otherCount<=declarerCount && ownCount<otherCount) {
-										choice = hand.X(suit);
+										choice = hand.Highest(suit);
 										break;
 									}
 								}
@@ -1823,66 +1823,66 @@ namespace Game {
 					if (blockedSuit==0) break;
 					for (int suit=1; choice==null && suit<5; ++suit) {
 						if (suit == blockedSuit) continue;
-						if (hand.P(suit)!=null && i[q].P(suit)!=null
-						    && i[other].P(suit)!=null)
-							choice = FindLowerCard(suit,i[other].X(suit).O);
+						if (hand.Lowest(suit)!=null && i[q].Lowest(suit)!=null
+						    && i[other].Lowest(suit)!=null)
+							choice = FindLowerCard(suit,i[other].Highest(suit).Rank);
 					}
 					break;
 				}
 				case TileMask.All: {
 					int opponent = g==1 ? 2 : 1;
-					ArrayList candidates = global::D.I.K(State.Matcher.a);
+					ArrayList candidates = global::D.CardTable.Numbers(State.Matcher.Suits);
 					for (int suit=1; suit<5; ++suit) {
-						ColorPalette lowest = hand.P(suit);
+						ColorPalette lowest = hand.Lowest(suit);
 						if (lowest==null)
 							candidates.Remove(suit);
 						else {
-							ColorPalette leaderLowest = i[0].P(suit);
+							ColorPalette leaderLowest = i[0].Lowest(suit);
 							// A singleton under seat 0's lowest of the same suit is led at once.
-							if (leaderLowest!=null && hand.Q(suit)==1 && lowest.O<leaderLowest.O) {
+							if (leaderLowest!=null && hand.CountOf(suit)==1 && lowest.Rank<leaderLowest.Rank) {
 								choice = lowest;
 								break;
 							}
-							ArrayList leaderRanks = State.Matcher.K(g,0,suit);
+							ArrayList leaderRanks = State.Matcher.Possible(g,0,suit);
 							int leaderCount = leaderRanks.Count;
 							if (IsTwoPlayer) {
 								if (leaderCount==0)
 									continue;
 								// At a two-player table, g's lowest is led only when it is below
 								// the last entry of the seat-0 list the Matcher holds.
-								if (lowest.O>=(int)leaderRanks[leaderCount-1])
+								if (lowest.Rank>=(int)leaderRanks[leaderCount-1])
 									continue;
 								choice = lowest;
 								break;
 							}
-							ArrayList opponentRanks = State.Matcher.K(g,opponent,suit);
+							ArrayList opponentRanks = State.Matcher.Possible(g,opponent,suit);
 							if (leaderCount==0 && opponentRanks.Count==0)
 								candidates.Remove(suit);
-							else if (TryFollow(lowest.O+1,suit,ref choice))
+							else if (TryFollow(lowest.Rank+1,suit,ref choice))
 								break;
 						}
 					}
 					if (choice==null && !IsTwoPlayer && candidates.Count!=0)
-						choice = i[g].P((int)candidates[B(candidates.Count)]);
+						choice = i[g].Lowest((int)candidates[RandomBelow(candidates.Count)]);
 					break;
 				}
 				default: {
 					// When g is q: lead the highest v.A when nobody holds a higher one and fewer
 					// than two seats are void in it. Otherwise check every other suit with
 					// IsExposed in both seat orders, and when none is exposed take a suit from
-					// Matcher.Q or a Matcher.S pick.
+					// Matcher.LowWinners or a Matcher.Winner pick.
 					if (g==q) {
 						ArrayList others = AllPlayers;
 						others.Remove(q);
 						bool safe = true;
 						int voids = 0;
-						if (hand.Q(v.A)>0) {
-							ColorPalette highestTrump = hand.X(v.A);
+						if (hand.CountOf(v.A)>0) {
+							ColorPalette highestTrump = hand.Highest(v.A);
 							foreach (int seat in others) {
-								ColorPalette theirs = i[seat].X(v.A);
+								ColorPalette theirs = i[seat].Highest(v.A);
 								if (theirs==null)
 									++voids;
-								else if (theirs.O>highestTrump.O) {
+								else if (theirs.Rank>highestTrump.Rank) {
 									safe = false;
 									break;
 								}
@@ -1894,12 +1894,12 @@ namespace Game {
 						}
 						safe = true;
 						int after = NextPlayer(next);
-						bool noTrump = hand.Q(v.A)==0;
+						bool noTrump = hand.CountOf(v.A)==0;
 						for (int suit=1; suit<5; ++suit) {
 							if (suit!=v.A) {
-								int count = hand.Q(suit);
+								int count = hand.CountOf(suit);
 								if (count!=0) {
-									choice = hand.P(suit);
+									choice = hand.Lowest(suit);
 									if (IsExposed(after,next,
 									         suit,choice,count,noTrump)
 									    || IsExposed(next,after,
@@ -1913,18 +1913,18 @@ namespace Game {
 						if (safe) {
 							choice = null;
 							ArrayList free = new ArrayList();
-							State.Matcher.Q(g,ref free);
+							State.Matcher.LowWinners(g,ref free);
 							free.Remove(v.A);
 							if (free.Count!=0) {
-								choice = hand.P((int)free[0]);
+								choice = hand.Lowest((int)free[0]);
 							} else {
 								for (int suit=1; suit<5; ++suit) {
 									if (suit!=v.A) {
-										ColorPalette highest = hand.X(suit);
+										ColorPalette highest = hand.Highest(suit);
 										if (highest!=null) {
-											int rank = highest.O - 1;
-											if (State.Matcher.S(g,v.A,0,suit,ref rank,true)) {
-												choice = hand.X(suit,rank);
+											int rank = highest.Rank - 1;
+											if (State.Matcher.Winner(g,v.A,0,suit,ref rank,true)) {
+												choice = hand.Find(suit,rank);
 												break;
 											}
 										}
@@ -1942,14 +1942,14 @@ namespace Game {
 							if (next==q) next = 1;
 							for (int suit=1; suit<5; ++suit) {
 								if (suit==v.A) continue;
-								if (hand.Q(suit)==0) continue;
-								choice = hand.P(suit);
-								ColorPalette declarerLowest = i[q].P(suit);
-								ColorPalette nextTrump = i[next].P(v.A);
-								ColorPalette declarerTrump = i[q].X(v.A);
-								if (nextTrump!=null && i[next].Q(suit)==0
-									&& declarerLowest!=null && choice.O<declarerLowest.O) {
-									if (declarerTrump==null || declarerTrump.O>nextTrump.O) {
+								if (hand.CountOf(suit)==0) continue;
+								choice = hand.Lowest(suit);
+								ColorPalette declarerLowest = i[q].Lowest(suit);
+								ColorPalette nextTrump = i[next].Lowest(v.A);
+								ColorPalette declarerTrump = i[q].Highest(v.A);
+								if (nextTrump!=null && i[next].CountOf(suit)==0
+									&& declarerLowest!=null && choice.Rank<declarerLowest.Rank) {
+									if (declarerTrump==null || declarerTrump.Rank>nextTrump.Rank) {
 										safe = false;
 										break;
 									}
@@ -1959,55 +1959,55 @@ namespace Game {
 								break;
 							choice = null;
 						}
-						if (hand.Q(v.A)>0) {
-							ColorPalette highestTrump = hand.X(v.A);
-							if (i[q].Q(v.A)!=0
-							    && i[q].X(v.A).O<highestTrump.O) {
+						if (hand.CountOf(v.A)>0) {
+							ColorPalette highestTrump = hand.Highest(v.A);
+							if (i[q].CountOf(v.A)!=0
+							    && i[q].Highest(v.A).Rank<highestTrump.Rank) {
 								choice = highestTrump;
 								break;
 							}
 						}
 						int other = OtherPlayer;
 						for (int suit=1; suit<5 && choice==null; ++suit) {
-							if (i[q].Q(suit)<1) continue;
+							if (i[q].CountOf(suit)<1) continue;
 							// Card 7 paired with card 6 in this hand, or split with the other seat
 							// holding more than one, leads the highest; a longer suit with such a
 							// split leads the lowest.
-							if ((hand.O(suit,7) && (i[other].O(suit,6)
-							     && i[other].Q(suit)>1 || hand.O(suit,6)))
-							    || (hand.O(suit,6) && i[other].O(suit,7)
-							        && i[other].Q(suit)>1))
-								choice = hand.X(suit);
-							else if (hand.Q(suit)>1) {
-								if ((hand.O(suit,7)
-								     && i[other].O(suit,6))
-								    || (hand.O(suit,6)
-								        && i[other].O(suit,7)))
-									choice = hand.P(suit);
+							if ((hand.Holds(suit,7) && (i[other].Holds(suit,6)
+							     && i[other].CountOf(suit)>1 || hand.Holds(suit,6)))
+							    || (hand.Holds(suit,6) && i[other].Holds(suit,7)
+							        && i[other].CountOf(suit)>1))
+								choice = hand.Highest(suit);
+							else if (hand.CountOf(suit)>1) {
+								if ((hand.Holds(suit,7)
+								     && i[other].Holds(suit,6))
+								    || (hand.Holds(suit,6)
+								        && i[other].Holds(suit,7)))
+									choice = hand.Lowest(suit);
 							}
 						}
 						if (choice==null) {
 							for (int suit=1; suit<5 && choice==null; ++suit) {
-								ColorPalette lowest = hand.P(suit);
+								ColorPalette lowest = hand.Lowest(suit);
 								if (lowest==null) continue;
-								ColorPalette otherHighest = i[other].X(suit);
-								ColorPalette declarerHighest = i[q].X(suit);
-								int otherTrumps = i[other].Q(v.A);
+								ColorPalette otherHighest = i[other].Highest(suit);
+								ColorPalette declarerHighest = i[q].Highest(suit);
+								int otherTrumps = i[other].CountOf(v.A);
 								if (declarerHighest==null) {
 									choice = lowest;
 									break;
 								} else if (otherHighest==null) {
 									if (otherTrumps==0)
-										choice = FindHigherCard(suit,declarerHighest.O);
+										choice = FindHigherCard(suit,declarerHighest.Rank);
 								} else if (q==(g==2 ? 0 : g+1)) {
-									ColorPalette declarerLowest = i[q].P(suit);
-									ColorPalette otherLowest = i[other].P(suit);
-									if (declarerHighest.O<otherHighest.O && declarerLowest.O<otherLowest.O
-										&& !ReferenceEquals(declarerHighest,declarerLowest) || lowest.O>declarerHighest.O)
+									ColorPalette declarerLowest = i[q].Lowest(suit);
+									ColorPalette otherLowest = i[other].Lowest(suit);
+									if (declarerHighest.Rank<otherHighest.Rank && declarerLowest.Rank<otherLowest.Rank
+										&& !ReferenceEquals(declarerHighest,declarerLowest) || lowest.Rank>declarerHighest.Rank)
 										choice = lowest;
 								} else {
-									ColorPalette highest = hand.X(suit);
-									if (highest.O>declarerHighest.O)
+									ColorPalette highest = hand.Highest(suit);
+									if (highest.Rank>declarerHighest.Rank)
 										choice = highest;
 								}
 							}
@@ -2020,23 +2020,23 @@ namespace Game {
 			// after the v.A run is moved, so the run is skipped.
 			if (choice==null) {
 				int pool = hand.Count;
-				int trumps = hand.Q(v.A);
+				int trumps = hand.CountOf(v.A);
 				if (trumps!=pool) pool-= trumps;
-				int pick = B(pool);
+				int pick = RandomBelow(pool);
 				choice = hand[pick];
 				if (pool!=hand.Count) {
-					int trumpStart = hand.IndexOf(hand.X(v.A));
-					bool isTrump = choice.P==v.A;
+					int trumpStart = hand.IndexOf(hand.Highest(v.A));
+					bool isTrump = choice.Suit==v.A;
 					if (!isTrump && trumpStart<pick)
 						choice = hand[pick+trumps];
 					else if (isTrump) {
 						int offset = pick+1-trumpStart;
-						pick = hand.IndexOf(hand.P(v.A));
+						pick = hand.IndexOf(hand.Lowest(v.A));
 						choice = hand[pick+offset];
 					}
 				}
 			}
-			C(choice,ref hand);
+			PlayCard(choice,ref hand);
 		}
 		/// <summary>
 		/// Always false at two-player tables, and for phase Two with v.A 1. Otherwise a non-empty
@@ -2080,7 +2080,7 @@ namespace Game {
 			return false;
 		}
 		/// <summary>
-		/// Discards two cards from g's hand into e at index B(e.Count). With a stored analysis, its
+		/// Discards two cards from g's hand into e at index RandomBelow(e.Count). With a stored analysis, its
 		/// group or pool is discarded and its result announced; otherwise AssessHand and
 		/// TryScoreBid choose. The hand is then re-laid out and repainted.
 		/// </summary>
@@ -2099,11 +2099,11 @@ namespace Game {
 							--focus;
 						int weight = 0;
 						int suit = focus+1;
-						int best = i[g].W(suit,ref weight);
+						int best = i[g].Strength(suit,ref weight);
 						while (suit<5) {
 							int score = snapshot.Scores[suit],
 								current = snapshot.Scores[focus];
-							int candidate = suit==4 ? 0 : i[g].W(suit+1,ref weight);
+							int candidate = suit==4 ? 0 : i[g].Strength(suit+1,ref weight);
 							if (score>current
 								|| (score==current &&
 								    suit!=4 && best<candidate)) {
@@ -2119,9 +2119,9 @@ namespace Game {
 				// Groups are indexed with focus 0 stored in slot 4 and focus n in slot n-1.
 				Line discards = phase==TileMask.Sixteen ? snapshot.Pool : (Line)snapshot.Groups[focus==0?4:focus-1];
 				foreach (ColorPalette card in discards) {
-					ColorPalette held = i[g].X(card.P,card.O);
+					ColorPalette held = i[g].Find(card.Suit,card.Rank);
 					i[g].Remove(held);
-					e.Insert(B(e.Count),held);
+					e.Insert(RandomBelow(e.Count),held);
 				}
 				Announce(snapshot.Result,focus,value);
 			} else {
@@ -2145,7 +2145,7 @@ namespace Game {
 						// Empty suits are stripped first, then suits in rising count order, never
 						// the announced focus, until two picks exist.
 						if (CollectDiscards(firstZero,ref picks) && CollectDiscards(secondZero,ref picks))
-							for (int rank=1; rank<=o.b; ++rank) {
+							for (int rank=1; rank<=o.Ace; ++rank) {
 								int index = counts.IndexOf(rank);
 								if (index!=-1 && index+1!=focus) {
 									if (!CollectDiscards(index,ref picks))
@@ -2161,14 +2161,14 @@ namespace Game {
 						picks.Remove(-1);
 				}
 				bool ascending = State.Phase!=TileMask.Sixteen;
-				int cardRank = ascending ? 1 : o.b;
+				int cardRank = ascending ? 1 : o.Ace;
 				int cardSuit = 1;
 				// The top-up takes one card per suit, skipping v.A, going through ranks upward
-				// from 1, or downward from o.b in Sixteen.
+				// from 1, or downward from o.Ace in Sixteen.
 				while (picks.Count<2) {
 					ColorPalette card = null;
 					if (cardSuit!=v.A)
-						card = i[g].X(cardSuit,cardRank);
+						card = i[g].Find(cardSuit,cardRank);
 					if (card!=null) {
 						int index = i[g].IndexOf(card);
 						if (!picks.Contains(index))
@@ -2191,17 +2191,17 @@ namespace Game {
 				foreach (int index in picks) {
 					ColorPalette card = i[g][index];
 					i[g].Remove(card);
-					e.Insert(B(e.Count),card);
+					e.Insert(RandomBelow(e.Count),card);
 				}
 			}
-			U(i[g].Count,ref i[g]);
+			ResetPlaces(i[g].Count,ref i[g]);
 			// Repaints from the first card slot to slot 10 so the discarded positions are cleared.
 			Invalidate(Rectangle.Union(new Rectangle(
-				i[g].B(0),
-				new Size(GameState.a,GameState.b)),
+				i[g].PlaceOf(0),
+				new Size(GameState.CardWidth,GameState.CardHeight)),
 				new Rectangle(
-				i[g].B(State.MaxRounds),
-				new Size(GameState.a,GameState.b))));
+				i[g].PlaceOf(State.MaxRounds),
+				new Size(GameState.CardWidth,GameState.CardHeight))));
 		}
 		public void SetText (short textId,bool clear)
 		{
@@ -2222,7 +2222,7 @@ namespace Game {
 			SetBid(TileMask.None);
 		}
 		/// <summary>
-		/// Two strategies, chosen by a stored analysis or a roll of B(100) within n[g].A.
+		/// Two strategies, chosen by a stored analysis or a roll of RandomBelow(100) within n[g].Boldness.
 		/// HandAnalyzer decides pass, raise or match against the current phase. Otherwise
 		/// AssessHand, with TryScoreBid as a fallback, decides. Every non-passing path ends in
 		/// Announce, and the first seat to get that far is stored in Selection.
@@ -2236,7 +2236,7 @@ namespace Game {
 			InvalidateHint();
 			bool hinted = ShouldHint(State.Phase);
 			bool hasSnapshot = State.Snapshots[g-1]!=null;
-			if (hasSnapshot || base.B(100)<=n[g].A) {
+			if (hasSnapshot || base.RandomBelow(100)<=n[g].Boldness) {
 				HandAnalyzer analysis = !hasSnapshot ? new HandAnalyzer(i,f,g,h==g,
 						State.Phase<TileMask.Sixteen) : State.Snapshots[g-1];
 				phase = analysis.Result;
@@ -2305,7 +2305,7 @@ namespace Game {
 				declared = AssessHand(true,out focus,out counts,out discards,out phase,out value,last || RollAggressive);
 				if (focus==-1) {
 					if (!declared || State.Phase>=TileMask.Sixteen) {
-						if (base.B(100)<=n[g].C
+						if (base.RandomBelow(100)<=n[g].Caution
 						    || !TryScoreBid(out phase,out focus,out value,hinted,ref discards)) {
 							SetBid(TileMask.None);
 							return;
@@ -2353,13 +2353,13 @@ namespace Game {
 				if (d.Count==0) {
 					// When no card is on d, f's first card is played before any seat chooses.
 					if (f.Count!=0) {
-						C(f[0],ref this.f);
+						PlayCard(f[0],ref this.f);
 						RefreshWaitState();
 						return t==FlowState.AwaitingPlayer;
 					}
-					// A roll of B(100) at least n[g].C lets ApplyHint lead; ChooseGuess runs only
+					// A roll of RandomBelow(100) at least n[g].Caution lets ApplyHint lead; ChooseGuess runs only
 					// if d is still empty afterwards.
-					if (base.B(100)>=n[g].C)
+					if (base.RandomBelow(100)>=n[g].Caution)
 						ApplyHint();
 					if (d.Count==0)
 						ChooseGuess(true);
@@ -2369,7 +2369,7 @@ namespace Game {
 					g = 0;
 				System.Threading.Thread.Sleep(50);
 				if (IsTableFull) {
-					X_();
+					CloseTrick();
 					return false;
 				}
 				return ResolveWait(IsTableOpen,false);
@@ -2391,7 +2391,7 @@ namespace Game {
 				return false;
 			return g==0 && base.HandleClick(e) ||
 			       (g==State.Rounds
-			        && i[State.Rounds].J(e.X,e.Y)!=0);
+			        && i[State.Rounds].Click(e.X,e.Y)!=0);
 		}
 		/// <summary>
 		/// f is offered as the kitty only on an aggressive roll. The result is accepted when its
@@ -2417,14 +2417,14 @@ namespace Game {
 		{
 			int sure = 0;
 			for (int suit=1; suit<5; ++suit) {
-				int guarded = Max(i[2].Q(suit),i[1].Q(suit));
+				int guarded = Max(i[2].CountOf(suit),i[1].CountOf(suit));
 				for (int rank=8; rank>0; --rank) {
 					if (guarded>0) {
-						if (i[0].O(suit,rank))
+						if (i[0].Holds(suit,rank))
 							++sure;
 						else rank = FindHeldRank(rank-1,suit);
 						--guarded;
-					} else if (i[0].O(suit,rank))
+					} else if (i[0].Holds(suit,rank))
 						++sure;
 				}
 			}
@@ -2433,7 +2433,7 @@ namespace Game {
 		private int FindHeldRank (int from,int suit) {
 			// Returns the highest rank from `from` down that seat 0 holds, or 0.
 			for (int rank = from;rank!=0;--rank)
-				if (i[0].O(suit,rank))
+				if (i[0].Holds(suit,rank))
 					return rank;
 			return 0;
 		}
@@ -2445,7 +2445,7 @@ namespace Game {
 			ScoreRound();
 			Scoreboard.BalanceScores();
 			ResetLayout();
-			Q();
+			GatherDeck();
 			for (int seat=1; seat<3; ++seat)
 				State.Labels[seat-1] = "";
 			return base.CanFinish();
@@ -2481,8 +2481,8 @@ namespace Game {
 		}
 		private bool RollAggressive {
 			get {
-				// Every read draws a new base.B(100), so two reads in one decision can disagree.
-				return base.B(100)<n[g].A;
+				// Every read draws a new base.RandomBelow(100), so two reads in one decision can disagree.
+				return base.RandomBelow(100)<n[g].Boldness;
 			}
 		}
 		private bool IsBeforeDeclarer {
@@ -2513,15 +2513,15 @@ namespace Game {
 		{
 			get
 			{
-				// Needs at least two cards on d. result is true when d[1] has d[0]'s P with a
-				// higher O, or is v.A while d[0] is not; it is inverted unless IsBeforeDeclarer.
+				// Needs at least two cards on d. result is true when d[1] has d[0]'s Suit with a
+				// higher Rank, or is v.A while d[0] is not; it is inverted unless IsBeforeDeclarer.
 				ColorPalette first = d[0];
 				ColorPalette second = d[1];
-				bool result = first.P==second.P
-				           && first.O<second.O
+				bool result = first.Suit==second.Suit
+				           && first.Rank<second.Rank
 				           ||
-				           first.P!=v.A
-				           && second.P==v.A;
+				           first.Suit!=v.A
+				           && second.Suit==v.A;
 				return IsBeforeDeclarer
 				       ? result : !result;
 			}
@@ -2544,7 +2544,7 @@ namespace Game {
 			get {
 				// Each read builds a new list with 0 in front, so callers may remove seats from it
 				// freely.
-				ArrayList seats = global::D.I.K(PlayerCount);
+				ArrayList seats = global::D.CardTable.Numbers(PlayerCount);
 				seats.Insert(0,0);
 				return seats;
 			}
@@ -2563,10 +2563,10 @@ namespace Game {
 		private bool IsExposed(int holder,int trumper,
 			int suit,ColorPalette card,int count,bool noTrump)
 		{
-			ColorPalette lowest = i[holder].P(suit);
-			return i[trumper].Q(v.A)!=0 && i[trumper].Q(suit)==0
-				&& (noTrump || (lowest!=null && (lowest.O>card.O
-										|| i[holder].Q(suit)<count)));
+			ColorPalette lowest = i[holder].Lowest(suit);
+			return i[trumper].CountOf(v.A)!=0 && i[trumper].CountOf(suit)==0
+				&& (noTrump || (lowest!=null && (lowest.Rank>card.Rank
+										|| i[holder].CountOf(suit)<count)));
 		}
 		#endregion // private methods
 	}

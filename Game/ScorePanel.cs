@@ -46,16 +46,16 @@ namespace Game
 			base.Dispose( disposing );
 		}
 		
-		public ScorePanel( params string[] texts ) : base( new Point( 0 , 0 ) , new Size( ( D.GameState.a << 2 ) - 14 , D.GameState.b ) , D.ColorPalette.B( ( D.ColorPalette.ColorCode ) 5952982 ) , D.ColorPalette.B( ( D.ColorPalette.ColorCode ) 1331 ) )
+		public ScorePanel( params string[] texts ) : base( new Point( 0 , 0 ) , new Size( ( D.GameState.CardWidth << 2 ) - 14 , D.GameState.CardHeight ) , D.ColorPalette.ToColor( ( D.ColorPalette.ColorCode ) 5952982 ) , D.ColorPalette.ToColor( ( D.ColorPalette.ColorCode ) 1331 ) )
 		{
 			// One button image is the template for every choice label; it is disposed only after
 			// the loop has rendered all of them.
-			Image buttonImage = c[4].A;
+			Image buttonImage = suitButtons[4].Image;
 			int buttonWidth = buttonImage.Width;
 			int buttonHeight = buttonImage.Height;
 			base.Height = 120;
 			// Centres the panel in a 496 px wide area: a width of 400 gives x = 48.
-			base.Location = new Point( ( 496 - base.Width ) >> 1 , 4 + D.GameState.b );
+			base.Location = new Point( ( 496 - base.Width ) >> 1 , 4 + D.GameState.CardHeight );
 			int index = 0;
 			int count = 0;
 			// Each button in c is swapped for a ChoiceButton at the same spot moved 4 px down and
@@ -63,7 +63,7 @@ namespace Game
 			// the old button is then disposed.
 			// count is passed as the button index before it is incremented, so count == 3 marks
 			// index 2, whose target 20 becomes the highlighted default.
-			foreach ( B.ButtonBase button in c )
+			foreach ( B.ButtonBase button in suitButtons )
 			{
 				Point location = button.Location;
 				location.Offset( 0 , 4 );
@@ -76,20 +76,20 @@ namespace Game
 				choice.Highlighted = isDefault;
 				if ( isDefault )
 					ChoicePanel.ChoiceButton.activeButton = choice;
-				choice.A = ( Image ) ChoicePanel.RenderLabelImage( targetValues[index].ToString() , buttonImage , new Rectangle( 0 , 0 , buttonWidth , buttonHeight ) , true );
+				choice.Image = ( Image ) ChoicePanel.RenderLabelImage( targetValues[index].ToString() , buttonImage , new Rectangle( 0 , 0 , buttonWidth , buttonHeight ) , true );
 				base.Controls.Add( choice );
 				// Writing back into c leaves c[0] pointing at the new button, whose Top and Bottom
 				// size the options area below.
-				c[index++] = choice;
+				suitButtons[index++] = choice;
 				button.Dispose();
 			}
 			buttonImage.Dispose();
-			int top = c[0].Top;
-			optionsPanel.ForeColor = D.ColorPalette.B( ( D.ColorPalette.ColorCode ) 2448096 );
-			optionsPanel.BackColor = D.ColorPalette.B( ( D.ColorPalette.ColorCode ) 1331 );
+			int top = suitButtons[0].Top;
+			optionsPanel.ForeColor = D.ColorPalette.ToColor( ( D.ColorPalette.ColorCode ) 2448096 );
+			optionsPanel.BackColor = D.ColorPalette.ToColor( ( D.ColorPalette.ColorCode ) 1331 );
 			// The options area starts below the first button row by the same gap that row has from
 			// the top, plus 1 px, and ends 12 px above the panel bottom.
-			int panelTop = c[0].Bottom + top + 1;
+			int panelTop = suitButtons[0].Bottom + top + 1;
 			optionsPanel.Location = new Point( 6 , panelTop );
 			optionsPanel.Size = new Size( buttonWidth * 5 - 2 , base.Height - 12 - panelTop );
 			// A quarter of the height left after three button heights sets the first caption's
@@ -104,7 +104,7 @@ namespace Game
 				// third is the note.
 				label.Text = texts[index];
 				label.Location = new Point( 25 , labelTop + 17 );
-				label.ForeColor = D.ColorPalette.B( ( D.ColorPalette.ColorCode ) 5952982 );
+				label.ForeColor = D.ColorPalette.ToColor( ( D.ColorPalette.ColorCode ) 5952982 );
 				label.Size = new Size( ( base.Width >> 1 ) - 11 , ChoicePanel.LabelFont.Height );
 				label.TextAlign = ContentAlignment.TopLeft;
 				label.Font = ChoicePanel.LabelFont;
@@ -121,7 +121,7 @@ namespace Game
 			note.Size = new Size( optionsPanel.Width >> 1 , optionsPanel.Height - 6 );
 			note.Font = new Font( ChoicePanel.LabelFont.Name , ChoicePanel.LabelFont.Size , FontStyle.Italic );
 			note.Disposed += ( sender , e ) => note.Font.Dispose();
-			note.ForeColor = D.ColorPalette.B( ( D.ColorPalette.ColorCode ) 29696 );
+			note.ForeColor = D.ColorPalette.ToColor( ( D.ColorPalette.ColorCode ) 29696 );
 			note.Text = texts[2];
 			note.TextAlign = ContentAlignment.MiddleCenter;
 			optionsPanel.Controls.Add( note );
@@ -130,8 +130,8 @@ namespace Game
 			confirmButton = new B.ButtonBase();
 			Bitmap image = null;
 			using ( var loader = new E.ImageLoader() )
-				image = loader.G( 0 );
-			confirmButton.A = image;
+				image = loader.ButtonImage( 0 );
+			confirmButton.Image = image;
 			confirmButton.Size = image.Size;
 			// The confirm button sits 42 px in from the panel's right and bottom edges.
 			confirmButton.Location = new Point( base.Width - 42 , base.Height - 42 );
@@ -164,10 +164,10 @@ namespace Game
 		
 		protected override void OnPaint( PaintEventArgs e )
 		{
-			Color border = D.ColorPalette.B( ( D.ColorPalette.ColorCode ) 23296 );
+			Color border = D.ColorPalette.ToColor( ( D.ColorPalette.ColorCode ) 23296 );
 			using ( B.GraphicsWrapper wrapper = new B.GraphicsWrapper( e.Graphics ) )
 			{
-				wrapper.B( new Rectangle( 0 , 0 , base.Width - 1 , base.Height - 1 ) , border , this.BackColor , true );
+				wrapper.DrawBox( new Rectangle( 0 , 0 , base.Width - 1 , base.Height - 1 ) , border , this.BackColor , true );
 			}
 			// Frames the options panel with a 1 px border just outside its bounds, drawn on this
 			// control because the panel's own area starts inside that border.
@@ -182,9 +182,9 @@ namespace Game
 			{
 				for ( int i = 0 ; i < 2 ; i++ )
 				{
-					wrapper.B( toggleBounds[i] , D.ColorPalette.B( ( D.ColorPalette.ColorCode ) 23296 ) , D.ColorPalette.B( ( D.ColorPalette.ColorCode ) 657931 ) , false );
+					wrapper.DrawBox( toggleBounds[i] , D.ColorPalette.ToColor( ( D.ColorPalette.ColorCode ) 23296 ) , D.ColorPalette.ToColor( ( D.ColorPalette.ColorCode ) 657931 ) , false );
 					if ( toggles[i] )
-						e.Graphics.DrawIcon( D.GameState.o , toggleBounds[i].X + 2 , toggleBounds[i].Y - 6 );
+						e.Graphics.DrawIcon( D.GameState.Mark , toggleBounds[i].X + 2 , toggleBounds[i].Y - 6 );
 				}
 			}
 		}
@@ -197,7 +197,7 @@ namespace Game
 			Scoreboard.CurrentTotal = targetValues[ChoicePanel.ChoiceButton.activeButton.Index];
 			ChoicePanel.ChoiceButton.activeButton = null;
 			FirstToggleOn = toggles[0];
-			D.GameState.K();
+			D.GameState.Apply();
 			// Disposing the panel also disposes its child controls and runs the Dispose override
 			// above.
 			base.Dispose();

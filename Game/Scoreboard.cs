@@ -29,11 +29,11 @@ namespace Game
 		private static bool allFinished;
 		
 		private static Font scoreFont = new Font( FontFamily.GenericSansSerif , 11f , FontStyle.Italic );
-		private static Pen linePen = new Pen( D.ColorPalette.B( ( D.ColorPalette.ColorCode ) 5952982 ) );
-		private static SolidBrush backgroundBrush = new SolidBrush( D.ColorPalette.B( ( D.ColorPalette.ColorCode ) 1331 ) );
-		private static SolidBrush labelBrush = new SolidBrush( D.ColorPalette.B( ( D.ColorPalette.ColorCode ) 5952982 ) );
-		private static SolidBrush plusBrush = new SolidBrush( D.ColorPalette.B( ( D.ColorPalette.ColorCode ) 65536 ) );
-		private static SolidBrush minusBrush = new SolidBrush( D.ColorPalette.B( ( D.ColorPalette.ColorCode ) 16776961 ) );
+		private static Pen linePen = new Pen( D.ColorPalette.ToColor( ( D.ColorPalette.ColorCode ) 5952982 ) );
+		private static SolidBrush backgroundBrush = new SolidBrush( D.ColorPalette.ToColor( ( D.ColorPalette.ColorCode ) 1331 ) );
+		private static SolidBrush labelBrush = new SolidBrush( D.ColorPalette.ToColor( ( D.ColorPalette.ColorCode ) 5952982 ) );
+		private static SolidBrush plusBrush = new SolidBrush( D.ColorPalette.ToColor( ( D.ColorPalette.ColorCode ) 65536 ) );
+		private static SolidBrush minusBrush = new SolidBrush( D.ColorPalette.ToColor( ( D.ColorPalette.ColorCode ) 16776961 ) );
 		/// <summary>
 		/// Y positions of the five horizontal grid lines; index 2 is the middle line that both
 		/// layouts split on.
@@ -81,9 +81,9 @@ namespace Game
 				// The first view's text sits just under the middle line on the left; the second
 				// goes through DrawTextBox toward a point above the middle line at x 390.
 				Rectangle nameBounds = new Rectangle( 6 , RowPositions[2] + 2 , 100 , scoreFont.Height );
-				wrapper.A( views[0].E , D.ColorPalette.B( ( D.ColorPalette.ColorCode ) 65536 ) , scoreFont , nameBounds );
+				wrapper.DrawText( views[0].Name , D.ColorPalette.ToColor( ( D.ColorPalette.ColorCode ) 65536 ) , scoreFont , nameBounds );
 				nameBounds.Location = LabelBounds.Location;
-				DrawTextBox( wrapper , views[1].E , nameBounds , new Point( 390 , RowPositions[2] - scoreFont.Height - 2 ) , D.ColorPalette.B( ( D.ColorPalette.ColorCode ) 65536 ) , graphics );
+				DrawTextBox( wrapper , views[1].Name , nameBounds , new Point( 390 , RowPositions[2] - scoreFont.Height - 2 ) , D.ColorPalette.ToColor( ( D.ColorPalette.ColorCode ) 65536 ) , graphics );
 			}
 			if ( results != null )
 			{
@@ -165,14 +165,14 @@ namespace Game
 				center = GetPlayerLabelPosition( 0 , 1 );
 				graphics.DrawString( text , scoreFont , brush , center.X , center.Y );
 			}
-			Color textColor = D.ColorPalette.B( ( D.ColorPalette.ColorCode ) 65536 );
+			Color textColor = D.ColorPalette.ToColor( ( D.ColorPalette.ColorCode ) 65536 );
 			using ( B.GraphicsWrapper wrapper = new B.GraphicsWrapper( graphics ) )
 			{
 				Rectangle nameBounds = new Rectangle( 6 , RowPositions[2] + 2 , 100 , scoreFont.Height );
-				wrapper.A( views[0].E , textColor , scoreFont , nameBounds );
+				wrapper.DrawText( views[0].Name , textColor , scoreFont , nameBounds );
 				nameBounds.Location = LabelBounds.Location;
-				DrawTextBox( wrapper , views[1].E , nameBounds , new Point( RowPositions[3] - 106 , RowPositions[2] - scoreFont.Height - 2 ) , textColor , graphics );
-				DrawBadgeLabel( wrapper , views[2].E , nameBounds , new Point( ColumnPositions[3] + 1 , RowPositions[3] + 1 ) , textColor , graphics );
+				DrawTextBox( wrapper , views[1].Name , nameBounds , new Point( RowPositions[3] - 106 , RowPositions[2] - scoreFont.Height - 2 ) , textColor , graphics );
+				DrawBadgeLabel( wrapper , views[2].Name , nameBounds , new Point( ColumnPositions[3] + 1 , RowPositions[3] + 1 ) , textColor , graphics );
 			}
 			if ( results != null )
 			{
@@ -185,8 +185,8 @@ namespace Game
 		
 		public static void DrawTextBox( B.GraphicsWrapper wrapper , string text , Rectangle bounds , Point target , Color color , Graphics graphics )
 		{
-			wrapper.A( text , color , scoreFont , bounds );
-			B.DrawHelper.X( bounds , target , graphics , backgroundBrush );
+			wrapper.DrawText( text , color , scoreFont , bounds );
+			B.DrawHelper.TurnHalf( bounds , target , graphics , backgroundBrush );
 		}
 		
 		private static void DrawLabels( PlayerColumn.LabelProvider provider , Graphics graphics )
@@ -233,10 +233,10 @@ namespace Game
 			DrawIfNotEmpty( text , new TextDrawer( DrawLinkedLabel ) , GetPlayerLabelPosition( 1 , 0 ) , brush , graphics );
 			if ( won )
 			{
-				H.ResultNotifier.D();
+				H.ResultNotifier.Won();
 				return;
 			}
-			H.ResultNotifier.E();
+			H.ResultNotifier.Lost();
 		}
 		
 		public static void RecordScore( int player , int value )
@@ -377,13 +377,13 @@ namespace Game
 			// sized for this text by DrawIfNotEmpty or by the provider's AdvancePosition before
 			// each call.
 			graphics.DrawString( text , scoreFont , brush , LabelBounds.X , LabelBounds.Y );
-			B.DrawHelper.X( LabelBounds , position , graphics , backgroundBrush );
+			B.DrawHelper.TurnHalf( LabelBounds , position , graphics , backgroundBrush );
 		}
 		
 		private static void DrawSideLinkedLabel( Point position , Brush brush , Graphics graphics , string text )
 		{
 			graphics.DrawString( text , scoreFont , brush , LabelBounds.X , LabelBounds.Y );
-			B.DrawHelper.Y( LabelBounds , position , graphics , backgroundBrush );
+			B.DrawHelper.TurnQuarter( LabelBounds , position , graphics , backgroundBrush );
 		}
 		
 		public static void SetWidthForLength( int length )
@@ -429,14 +429,14 @@ namespace Game
 			graphics.DrawEllipse( linePen , badge );
 			using ( B.GraphicsWrapper wrapper = new B.GraphicsWrapper( graphics ) )
 			{
-				wrapper.A( CurrentTotal.ToString() , D.ColorPalette.B( ( D.ColorPalette.ColorCode ) 65536 ) , scoreFont , badge );
+				wrapper.DrawText( CurrentTotal.ToString() , D.ColorPalette.ToColor( ( D.ColorPalette.ColorCode ) 65536 ) , scoreFont , badge );
 			}
 		}
 		
 		public static void DrawBadgeLabel( B.GraphicsWrapper wrapper , string text , Rectangle bounds , Point target , Color color , Graphics graphics )
 		{
-			wrapper.A( text , color , scoreFont , bounds );
-			B.DrawHelper.Y( bounds , target , graphics , backgroundBrush );
+			wrapper.DrawText( text , color , scoreFont , bounds );
+			B.DrawHelper.TurnQuarter( bounds , target , graphics , backgroundBrush );
 		}
 		
 		private static Point GetPlayerLabelPosition( int player , int slot )

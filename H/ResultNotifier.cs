@@ -1,5 +1,5 @@
 /*
- * The notice at the game's end: D the person won, E it lost. The score sheet calls them on every
+ * The notice at the game's end: Won the person won, Lost it lost. The score sheet calls them on every
  * paint, so the notice is shown once only, as a small non-modal window posted to the main window's
  * queue, never from inside a paint and never blocking. Its texts are hidden strings: the stand-ins
  * "#D" and "#E" show in their place. Without a main window there is nothing to show it over.
@@ -13,19 +13,19 @@ namespace H
 	{
 		private static bool shown;
 
-		public static void D()
+		public static void Won()
 		{
 			Show( "#D" );
 		}
 
-		public static void E()
+		public static void Lost()
 		{
 			Show( "#E" );
 		}
 
 		private static void Show( string text )
 		{
-			Form owner = global::D.F.Y;
+			Form owner = global::D.MainForm.Current;
 			if ( shown || owner == null || !owner.IsHandleCreated )
 				return;
 			shown = true;

@@ -17,7 +17,7 @@ public class AnalysisTests
 
 	static Line[] Deal( string seat0 , string seat1 , string seat2 ) => new[] { Hand( seat0 ) , Hand( seat1 ) , Hand( seat2 ) };
 
-	static string Cards( IEnumerable cards ) => string.Join( " " , cards.Cast<ColorPalette>().Select( card => card.P * 10 + card.O ) );
+	static string Cards( IEnumerable cards ) => string.Join( " " , cards.Cast<ColorPalette>().Select( card => card.Suit * 10 + card.Rank ) );
 
 	static string Card( ColorPalette card ) => card == null ? "" : Cards( new[] { card } );
 

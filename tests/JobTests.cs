@@ -17,8 +17,8 @@ public class JobTests
 	public void StartOpensTheTableForThreeOrTwoSeats()
 	{
 		// Closed at the end, so that their running timers step no table in a later test.
-		using ( var window = new F( false ) )
-		using ( var twoSeats = new F( true ) )
+		using ( var window = new MainForm( false ) )
+		using ( var twoSeats = new MainForm( true ) )
 		{
 			Assert.IsType<PuzzleForm>( window.Table );
 			Assert.Equal( 3 , ( ( PlayerView[] ) Get( window.Table , "n" ) ).Length );
@@ -33,13 +33,13 @@ public class JobTests
 		PuzzleForm table = Dealt();
 		var panel = Panel<ScorePanel>( table );
 		Assert.NotNull( panel );
-		Click( ( Control ) ( ( Array ) Get( panel , "c" ) ).GetValue( 3 ) );
+		Click( ( Control ) ( ( Array ) Get( panel , "suitButtons" ) ).GetValue( 3 ) );
 		Invoke( panel , "OnPanelMouseDown" , null , new MouseEventArgs( MouseButtons.Left , 1 , 10 , 33 , 0 ) );
 		Click( Button( panel , "confirmButton" ) );
 		Assert.Equal( 30 , Scoreboard.CurrentTotal );
 		Assert.False( ScorePanel.FirstToggleOn );
 		Assert.True( panel.IsDisposed );
-		Assert.Equal( F.Q.Playing , State( table ) );
+		Assert.Equal( MainForm.FlowState.Playing , State( table ) );
 	}
 
 	[Fact]
@@ -50,27 +50,27 @@ public class JobTests
 		Assert.All( hands , hand => Assert.Equal( 10 , hand.Count ) );
 		Assert.Equal( 2 , ( ( Line ) Get( table , "f" ) ).Count );
 		Assert.Empty( ( Line ) Get( table , "m" ) );
-		Assert.All( hands[0].Cast<ColorPalette>() , card => Assert.True( card.N ) );
-		Assert.All( hands[1].Cast<ColorPalette>() , card => Assert.False( card.N ) );
-		Assert.Equal( 32 , hands.SelectMany( hand => hand.Cast<ColorPalette>() ).Concat( ( ( Line ) Get( table , "f" ) ).Cast<ColorPalette>() ).Select( card => card.P * 10 + card.O ).Distinct().Count() );
+		Assert.All( hands[0].Cast<ColorPalette>() , card => Assert.True( card.FaceUp ) );
+		Assert.All( hands[1].Cast<ColorPalette>() , card => Assert.False( card.FaceUp ) );
+		Assert.Equal( 32 , hands.SelectMany( hand => hand.Cast<ColorPalette>() ).Concat( ( ( Line ) Get( table , "f" ) ).Cast<ColorPalette>() ).Select( card => card.Suit * 10 + card.Rank ).Distinct().Count() );
 	}
 
 	[Fact]
 	public void PersonPlaysOnlyWhatTheRulesAllow()
 	{
 		PuzzleForm table = Dealt();
-		Run( table , () => State( table ) == F.Q.AwaitingPlayer && ( ( Line ) Get( table , "d" ) ).Count != 0 && ( int ) Get( table , "g" ) == 0 , Answer );
+		Run( table , () => State( table ) == MainForm.FlowState.AwaitingPlayer && ( ( Line ) Get( table , "d" ) ).Count != 0 && ( int ) Get( table , "g" ) == 0 , Answer );
 		Line hand = Hands( table )[0];
 		Line trick = ( Line ) Get( table , "d" );
-		int led = trick[0].P;
-		ColorPalette wrong = hand.Cast<ColorPalette>().FirstOrDefault( card => card.P != led && hand.Q( led ) != 0 );
+		int led = trick[0].Suit;
+		ColorPalette wrong = hand.Cast<ColorPalette>().FirstOrDefault( card => card.Suit != led && hand.CountOf( led ) != 0 );
 		if ( wrong != null )
 		{
 			ClickCard( table , wrong );
 			Assert.True( hand.Contains( wrong ) );
-			Assert.Equal( F.Q.AwaitingPlayer , State( table ) );
+			Assert.Equal( MainForm.FlowState.AwaitingPlayer , State( table ) );
 		}
-		ColorPalette right = hand.Cast<ColorPalette>().First( card => card.P == led || hand.Q( led ) == 0 );
+		ColorPalette right = hand.Cast<ColorPalette>().First( card => card.Suit == led || hand.CountOf( led ) == 0 );
 		int before = hand.Count;
 		ClickCard( table , right );
 		Assert.False( hand.Contains( right ) );
@@ -81,7 +81,7 @@ public class JobTests
 	public void AllPassRoundLetsTheTalonLeadAndRaisesTheStage()
 	{
 		PuzzleForm table = Dealt();
-		Run( table , () => State( table ) == F.Q.RoundEnded && table.State.Focus == -1 , Pass );
+		Run( table , () => State( table ) == MainForm.FlowState.RoundEnded && table.State.Focus == -1 , Pass );
 		for ( int seat = 0 ; seat < 3 ; seat++ )
 			table.State.Sequence.SetSlot( seat , TileMask.None );
 		Line talon = ( Line ) Get( table , "f" );
@@ -91,7 +91,7 @@ public class JobTests
 		Assert.Equal( 1 , PuzzleForm.SessionState.Stage );
 		Run( table , () => ( ( Line ) Get( table , "d" ) ).Contains( first ) , Pass );
 		Assert.Same( first , ( ( Line ) Get( table , "d" ) )[0] );
-		Run( table , () => State( table ) == F.Q.Scoring , Pass );
+		Run( table , () => State( table ) == MainForm.FlowState.Scoring , Pass );
 		int[] tricks = ( int[] ) Get( table , "p" );
 		Assert.Equal( 10 , tricks.Sum() );
 	}
@@ -100,14 +100,14 @@ public class JobTests
 	public void RoundEndShowsTheScoreSheetOverTheTable()
 	{
 		PuzzleForm table = Dealt();
-		Run( table , () => State( table ) == F.Q.Scoring , Answer );
+		Run( table , () => State( table ) == MainForm.FlowState.Scoring , Answer );
 		using ( var bitmap = new Bitmap( table.Width , table.Height ) )
 		{
 			table.DrawToBitmap( bitmap , new Rectangle( Point.Empty , table.Size ) );
 			Assert.Equal( Color.FromArgb( 0 , 5 , 51 ).ToArgb() , bitmap.GetPixel( 20 , 20 ).ToArgb() );
 		}
 		ClickAt( table , new Point( 10 , 10 ) );
-		Assert.Equal( F.Q.Started , State( table ) );
+		Assert.Equal( MainForm.FlowState.Started , State( table ) );
 	}
 
 	[Fact]
@@ -115,7 +115,7 @@ public class JobTests
 	{
 		PuzzleForm table = Dealt();
 		Run( table , () => false , Answer );
-		Assert.Equal( F.Q.Closed , State( table ) );
+		Assert.Equal( MainForm.FlowState.Closed , State( table ) );
 		Assert.True( Scoreboard.AreAllFinished() );
 	}
 
@@ -124,7 +124,7 @@ public class JobTests
 	{
 		PuzzleForm table = Dealt( true );
 		Run( table , () => false , Answer );
-		Assert.Equal( F.Q.Closed , State( table ) );
+		Assert.Equal( MainForm.FlowState.Closed , State( table ) );
 	}
 
 	[Fact]
@@ -138,10 +138,10 @@ public class JobTests
 			table.DrawToBitmap( bitmap , new Rectangle( Point.Empty , table.Size ) );
 			ColorPalette face = hands[0][hands[0].Count - 1];
 			ColorPalette back = hands[1][hands[1].Count - 1];
-			Point inFace = new Point( face.L.X + face.L.Width / 2 , face.L.Y + face.L.Height / 2 );
-			Point inBack = new Point( back.L.X + back.L.Width / 2 , back.L.Bottom - 4 );
-			Assert.Equal( renderer.ComposeTile( face.P , face.O + 6 ).GetPixel( face.L.Width / 2 , face.L.Height / 2 ).ToArgb() , bitmap.GetPixel( inFace.X , inFace.Y ).ToArgb() );
-			Assert.Equal( renderer.AlternateTile( 0 ).GetPixel( back.L.Width / 2 , back.L.Height - 4 ).ToArgb() , bitmap.GetPixel( inBack.X , inBack.Y ).ToArgb() );
+			Point inFace = new Point( face.Bounds.X + face.Bounds.Width / 2 , face.Bounds.Y + face.Bounds.Height / 2 );
+			Point inBack = new Point( back.Bounds.X + back.Bounds.Width / 2 , back.Bounds.Bottom - 4 );
+			Assert.Equal( renderer.ComposeTile( face.Suit , face.Rank + 6 ).GetPixel( face.Bounds.Width / 2 , face.Bounds.Height / 2 ).ToArgb() , bitmap.GetPixel( inFace.X , inFace.Y ).ToArgb() );
+			Assert.Equal( renderer.AlternateTile( 0 ).GetPixel( back.Bounds.Width / 2 , back.Bounds.Height - 4 ).ToArgb() , bitmap.GetPixel( inBack.X , inBack.Y ).ToArgb() );
 		}
 	}
 
@@ -151,7 +151,7 @@ public class JobTests
 		return Panel<ChoicePanel>( table );
 	}
 
-	static Control Denomination( ChoicePanel panel , int index ) => ( Control ) ( ( Array ) Get( panel , "c" ) ).GetValue( index );
+	static Control Denomination( ChoicePanel panel , int index ) => ( Control ) ( ( Array ) Get( panel , "suitButtons" ) ).GetValue( index );
 
 	[Fact]
 	public void PersonBidsThroughThePanelWhichRefusesAnIncompleteChoice()
@@ -177,7 +177,7 @@ public class JobTests
 		Click( Choice( panel , 4 ) );
 		Click( Denomination( panel , 4 ) );
 		Line hand = Hands( table )[0];
-		Run( table , () => State( table ) == F.Q.AwaitingPlayer && hand.Count == 12 , Answer );
+		Run( table , () => State( table ) == MainForm.FlowState.AwaitingPlayer && hand.Count == 12 , Answer );
 		Assert.Equal( 0 , Get( table , "q" ) );
 		Assert.Empty( ( Line ) Get( table , "f" ) );
 		ColorPalette first = hand[0] , second = hand[5];
@@ -219,10 +219,10 @@ public class JobTests
 	public void WhistOpensThePassersHandForThePerson()
 	{
 		PuzzleForm table = Whisting();
-		Run( table , () => table.State.Rounds > 0 && !table.State.NeedsRedraw && State( table ) == F.Q.AwaitingPlayer && ( int ) Get( table , "g" ) == table.State.Rounds , Pass , 3000 );
+		Run( table , () => table.State.Rounds > 0 && !table.State.NeedsRedraw && State( table ) == MainForm.FlowState.AwaitingPlayer && ( int ) Get( table , "g" ) == table.State.Rounds , Pass , 3000 );
 		Assert.True( table.State.Rounds > 0 );
 		Line passer = Hands( table )[table.State.Rounds];
-		Assert.All( passer.Cast<ColorPalette>() , card => Assert.True( card.N ) );
+		Assert.All( passer.Cast<ColorPalette>() , card => Assert.True( card.FaceUp ) );
 		int before = passer.Count;
 		Run( table , () => passer.Count < before , Pass );
 		Assert.Equal( before - 1 , passer.Count );
@@ -237,7 +237,7 @@ public class JobTests
 		Assert.Equal( TileMask.Sixteen , table.State.Sequence.GetSlot( 0 ) );
 		Run( table , () => ( ( Line ) Get( table , "d" ) ).Count != 0 , Answer );
 		Assert.Equal( TileMask.Sixteen , ( TileMask ) Get( table.State , "Phase" ) );
-		Run( table , () => State( table ) == F.Q.Scoring , Answer );
+		Run( table , () => State( table ) == MainForm.FlowState.Scoring , Answer );
 		Assert.Equal( 0 , Hands( table )[0].Count + Hands( table )[1].Count + Hands( table )[2].Count );
 	}
 }

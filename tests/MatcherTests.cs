@@ -9,7 +9,7 @@ public class MatcherTests
 {
 	Line trick = new Line();
 	Line[] hands;
-	O matcher = new O();
+	Matcher matcher = new Matcher();
 
 	static Line Hand( params int[] cards )
 	{
@@ -23,8 +23,8 @@ public class MatcherTests
 	{
 		hands = dealt;
 		var views = new PlayerView[3];
-		matcher.X( ref trick );
-		matcher.W( ref hands , ref views );
+		matcher.AttachTrick( ref trick );
+		matcher.AttachHands( ref hands , ref views );
 	}
 
 	void Standard() => Deal( Hand( 18 , 13 ) , Hand( 17 , 12 , 21 ) , Hand( 15 , 28 ) );
@@ -35,33 +35,33 @@ public class MatcherTests
 	public void KAfterDeal()
 	{
 		Standard();
-		Assert.Equal( new[] { 2 , 7 } , Ranks( matcher.K( 1 , 1 , 1 ) ) );
-		Assert.Equal( new[] { 1 , 3 , 4 , 5 , 6 , 8 } , Ranks( matcher.K( 1 , 2 , 1 ) ) );
+		Assert.Equal( new[] { 2 , 7 } , Ranks( matcher.Possible( 1 , 1 , 1 ) ) );
+		Assert.Equal( new[] { 1 , 3 , 4 , 5 , 6 , 8 } , Ranks( matcher.Possible( 1 , 2 , 1 ) ) );
 		trick.Add( hands[0][0] );
 		hands[0].RemoveAt( 0 );
 		trick.Add( new ColorPalette( 1 , 6 ) );
-		Assert.Equal( new[] { 1 , 3 , 4 , 5 } , Ranks( matcher.K( 1 , 2 , 1 ) ) );
+		Assert.Equal( new[] { 1 , 3 , 4 , 5 } , Ranks( matcher.Possible( 1 , 2 , 1 ) ) );
 		trick.Clear();
-		Assert.Equal( new[] { 1 , 3 , 4 , 5 } , Ranks( matcher.K( 1 , 2 , 1 ) ) );
+		Assert.Equal( new[] { 1 , 3 , 4 , 5 } , Ranks( matcher.Possible( 1 , 2 , 1 ) ) );
 	}
 
 	[Fact]
 	public void KAfterVoid()
 	{
 		Standard();
-		matcher.W( 2 , 1 );
-		Assert.Empty( matcher.K( 1 , 2 , 1 ) );
-		Assert.Equal( new[] { 1 , 3 , 4 , 5 , 6 , 8 } , Ranks( matcher.K( 1 , 0 , 1 ) ) );
+		matcher.ShowVoid( 2 , 1 );
+		Assert.Empty( matcher.Possible( 1 , 2 , 1 ) );
+		Assert.Equal( new[] { 1 , 3 , 4 , 5 , 6 , 8 } , Ranks( matcher.Possible( 1 , 0 , 1 ) ) );
 	}
 
 	[Fact]
 	public void KAfterReveal()
 	{
 		Standard();
-		matcher.P( 1 , hands[2] , 2 );
-		Assert.Equal( new[] { 5 } , Ranks( matcher.K( 1 , 2 , 1 ) ) );
-		Assert.Equal( new[] { 1 , 3 , 4 , 6 , 8 } , Ranks( matcher.K( 1 , 0 , 1 ) ) );
-		Assert.Equal( new[] { 1 , 2 , 4 , 5 , 6 , 7 } , Ranks( matcher.K( 0 , 2 , 1 ) ) );
+		matcher.Reveal( 1 , hands[2] , 2 );
+		Assert.Equal( new[] { 5 } , Ranks( matcher.Possible( 1 , 2 , 1 ) ) );
+		Assert.Equal( new[] { 1 , 3 , 4 , 6 , 8 } , Ranks( matcher.Possible( 1 , 0 , 1 ) ) );
+		Assert.Equal( new[] { 1 , 2 , 4 , 5 , 6 , 7 } , Ranks( matcher.Possible( 0 , 2 , 1 ) ) );
 	}
 
 	[Fact]
@@ -69,16 +69,16 @@ public class MatcherTests
 	{
 		Standard();
 		Line talon = Hand( 16 , 14 );
-		matcher.V( 0 , ref talon );
+		matcher.ShowTalon( 0 , ref talon );
 		hands[0] = Hand( 18 , 16 , 14 , 13 );
-		Assert.Equal( new[] { 1 , 3 , 5 , 8 } , Ranks( matcher.K( 1 , 2 , 1 ) ) );
-		Assert.Equal( new[] { 1 , 3 , 4 , 5 , 6 , 8 } , Ranks( matcher.K( 1 , 0 , 1 ) ) );
+		Assert.Equal( new[] { 1 , 3 , 5 , 8 } , Ranks( matcher.Possible( 1 , 2 , 1 ) ) );
+		Assert.Equal( new[] { 1 , 3 , 4 , 5 , 6 , 8 } , Ranks( matcher.Possible( 1 , 0 , 1 ) ) );
 		hands[0] = Hand( 18 , 16 );
 		Line discards = Hand( 14 , 13 );
 		var views = new PlayerView[3];
-		matcher.N( 0 , ref discards , ref views , false );
-		Assert.Equal( new[] { 1 , 2 , 5 , 7 } , Ranks( matcher.K( 0 , 2 , 1 ) ) );
-		Assert.Equal( new[] { 1 , 3 , 4 , 5 , 6 , 8 } , Ranks( matcher.K( 1 , 0 , 1 ) ) );
+		matcher.SetAside( 0 , ref discards , ref views , false );
+		Assert.Equal( new[] { 1 , 2 , 5 , 7 } , Ranks( matcher.Possible( 0 , 2 , 1 ) ) );
+		Assert.Equal( new[] { 1 , 3 , 4 , 5 , 6 , 8 } , Ranks( matcher.Possible( 1 , 0 , 1 ) ) );
 	}
 
 	[Fact]
@@ -86,11 +86,11 @@ public class MatcherTests
 	{
 		Deal( Hand( 18 , 13 ) , Hand( 17 , 12 ) , Hand( 15 ) );
 		int rank = 8;
-		Assert.True( matcher.S( 1 , 1 , 0 , ref rank ) );
+		Assert.True( matcher.Loser( 1 , 1 , 0 , ref rank ) );
 		Assert.Equal( 7 , rank );
 		hands[0].RemoveAt( 0 );
 		rank = 8;
-		Assert.True( matcher.S( 1 , 1 , 0 , ref rank ) );
+		Assert.True( matcher.Loser( 1 , 1 , 0 , ref rank ) );
 		Assert.Equal( 2 , rank );
 	}
 
@@ -100,11 +100,11 @@ public class MatcherTests
 		Deal( Hand() , Hand( 18 , 15 ) , Hand( 16 , 24 ) );
 		trick.Add( new ColorPalette( 1 , 3 ) );
 		int top = 3;
-		Assert.True( matcher.S( 1 , 2 , 1 , 1 , ref top , true ) );
+		Assert.True( matcher.Winner( 1 , 2 , 1 , 1 , ref top , true ) );
 		Assert.Equal( 8 , top );
-		matcher.W( 2 , 1 );
+		matcher.ShowVoid( 2 , 1 );
 		top = 3;
-		Assert.False( matcher.S( 1 , 2 , 1 , 1 , ref top , true ) );
+		Assert.False( matcher.Winner( 1 , 2 , 1 , 1 , ref top , true ) );
 	}
 
 	[Fact]
@@ -113,11 +113,11 @@ public class MatcherTests
 		Deal( Hand() , Hand( 28 , 22 ) , Hand( 14 , 26 ) );
 		trick.Add( new ColorPalette( 1 , 3 ) );
 		int top = 0;
-		Assert.True( matcher.P( 1 , 2 , 1 , 1 , ref top ) );
+		Assert.True( matcher.TrumpWinner( 1 , 2 , 1 , 1 , ref top ) );
 		Assert.Equal( 2 , top );
-		matcher.W( 2 , 1 );
+		matcher.ShowVoid( 2 , 1 );
 		top = 0;
-		Assert.True( matcher.P( 1 , 2 , 1 , 1 , ref top ) );
+		Assert.True( matcher.TrumpWinner( 1 , 2 , 1 , 1 , ref top ) );
 		Assert.Equal( 8 , top );
 	}
 
@@ -126,12 +126,12 @@ public class MatcherTests
 	{
 		Deal( Hand( 13 ) , Hand( 18 , 17 , 25 ) , Hand( 26 ) );
 		var suits = new ArrayList();
-		matcher.Q( 1 , ref suits );
+		matcher.LowWinners( 1 , ref suits );
 		Assert.Equal( new[] { 1 } , Ranks( suits ) );
-		matcher.W( 0 , 1 );
-		matcher.W( 2 , 1 );
+		matcher.ShowVoid( 0 , 1 );
+		matcher.ShowVoid( 2 , 1 );
 		suits.Clear();
-		matcher.Q( 1 , ref suits );
+		matcher.LowWinners( 1 , ref suits );
 		Assert.Empty( suits );
 	}
 }

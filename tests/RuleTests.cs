@@ -15,9 +15,9 @@ public class RuleTests
 		Line[] hands = Hands( table );
 		Set( table , "g" , 1 );
 		table.SetCurrentStep( 0 , TileMask.Sixteen );
-		ColorPalette spare = hands[1].Cast<ColorPalette>().First( card => card.O > 4 );
+		ColorPalette spare = hands[1].Cast<ColorPalette>().First( card => card.Rank > 4 );
 		var analysis = new HandAnalyzer( hands , new Line() , 1 , true , true );
-		analysis.SpareTile = new ColorPalette( spare.P , spare.O );
+		analysis.SpareTile = new ColorPalette( spare.Suit , spare.Rank );
 		table.State.Snapshots[0] = analysis;
 		Invoke( table , "ApplyHint" );
 		Assert.Same( spare , ( ( Line ) Get( table , "d" ) )[0] );
@@ -36,14 +36,14 @@ public class RuleTests
 	{
 		PuzzleForm table = Dealt();
 		Line[] hands = Hands( table );
-		int led = Enumerable.Range( 1 , 4 ).First( suit => hands[1].Q( suit ) != 0 && hands[2].Q( suit ) != 0 );
-		int trump = Enumerable.Range( 1 , 4 ).First( suit => suit != led && hands[2].Q( suit ) != 0 );
+		int led = Enumerable.Range( 1 , 4 ).First( suit => hands[1].CountOf( suit ) != 0 && hands[2].CountOf( suit ) != 0 );
+		int trump = Enumerable.Range( 1 , 4 ).First( suit => suit != led && hands[2].CountOf( suit ) != 0 );
 		table.SetCurrentStep( trump , TileMask.Two );
-		Invoke( table , "C" , hands[1].X( led ) , hands[1] );
-		Invoke( table , "C" , hands[2].X( led ) , hands[2] );
+		Invoke( table , "PlayCard" , hands[1].Highest( led ) , hands[1] );
+		Invoke( table , "PlayCard" , hands[2].Highest( led ) , hands[2] );
 		Set( table , "g" , 2 );
 		Invoke( table , "AdvanceTurn" );
-		Assert.NotEmpty( table.State.Matcher.K( 0 , 2 , trump ) );
+		Assert.NotEmpty( table.State.Matcher.Possible( 0 , 2 , trump ) );
 	}
 
 	/// <summary>
@@ -58,7 +58,7 @@ public class RuleTests
 			foreach ( int card in cards[seat] )
 			{
 				var source = new Line { new ColorPalette( card / 10 , card % 10 ) };
-				hands[seat].A( ref source , 0 , true );
+				hands[seat].Take( ref source , 0 , true );
 			}
 		}
 		return hands;
@@ -70,11 +70,11 @@ public class RuleTests
 		PuzzleForm table = Dealt();
 		Line[] hands = Holding( table , new[] { 18 , 27 } , new[] { 31 , 22 , 43 } , new[] { 12 , 35 } );
 		table.SetCurrentStep( 2 , TileMask.Two );
-		Invoke( table , "C" , hands[0][0] , hands[0] );
-		Assert.False( ( bool ) Invoke( table , "IsValidChoice" , hands[1].X( 3 ) ) );
-		Assert.True( ( bool ) Invoke( table , "IsValidChoice" , hands[1].X( 2 ) ) );
-		Assert.False( ( bool ) Invoke( table , "IsValidChoice" , hands[2].X( 3 ) ) );
-		Assert.True( ( bool ) Invoke( table , "IsValidChoice" , hands[2].X( 1 ) ) );
+		Invoke( table , "PlayCard" , hands[0][0] , hands[0] );
+		Assert.False( ( bool ) Invoke( table , "IsValidChoice" , hands[1].Highest( 3 ) ) );
+		Assert.True( ( bool ) Invoke( table , "IsValidChoice" , hands[1].Highest( 2 ) ) );
+		Assert.False( ( bool ) Invoke( table , "IsValidChoice" , hands[2].Highest( 3 ) ) );
+		Assert.True( ( bool ) Invoke( table , "IsValidChoice" , hands[2].Highest( 1 ) ) );
 	}
 
 	[Theory]
@@ -86,7 +86,7 @@ public class RuleTests
 		Line[] hands = Holding( table , new[] { 17 , 41 } , new[] { 22 , 42 } , new[] { 14 , 43 } );
 		table.SetCurrentStep( trump , TileMask.Two );
 		for ( int seat = leader , played = 0 ; played < 3 ; played++ , seat = ( seat + 1 ) % 3 )
-			Invoke( table , "C" , hands[seat][0] , hands[seat] );
+			Invoke( table , "PlayCard" , hands[seat][0] , hands[seat] );
 		Set( table , "g" , leader );
 		int[] tricks = ( int[] ) Get( table , "p" );
 		Invoke( table , "AdvanceRound" );

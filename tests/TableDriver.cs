@@ -43,9 +43,9 @@ static class TableDriver
 		throw new MissingMemberException( name );
 	}
 
-	public static F.Q State( I table ) => ( F.Q ) Get( table , "t" );
+	public static MainForm.FlowState State( CardTable table ) => ( MainForm.FlowState ) Get( table , "t" );
 
-	public static Line[] Hands( I table ) => ( Line[] ) Get( table , "i" );
+	public static Line[] Hands( CardTable table ) => ( Line[] ) Get( table , "i" );
 
 	/// <summary>
 	/// Raises Click on a control the way a mouse click would.
@@ -55,18 +55,18 @@ static class TableDriver
 		typeof( Control ).GetMethod( "OnClick" , Any ).Invoke( control , new object[] { EventArgs.Empty } );
 	}
 
-	public static void ClickAt( I table , Point point )
+	public static void ClickAt( CardTable table , Point point )
 	{
 		typeof( Control ).GetMethod( "OnMouseDown" , Any ).Invoke( table , new object[] { new MouseEventArgs( MouseButtons.Left , 1 , point.X , point.Y , 0 ) } );
 	}
 
-	public static void ClickCard( I table , ColorPalette card )
+	public static void ClickCard( CardTable table , ColorPalette card )
 	{
-		Rectangle area = card.L;
+		Rectangle area = card.Bounds;
 		ClickAt( table , new Point( area.Right - 3 , area.Top + 3 ) );
 	}
 
-	public static T Panel<T>( I table ) where T : Control => table.Controls.OfType<T>().FirstOrDefault( c => !c.IsDisposed );
+	public static T Panel<T>( CardTable table ) where T : Control => table.Controls.OfType<T>().FirstOrDefault( c => !c.IsDisposed );
 
 	public static Control Button( Control panel , string name ) => ( Control ) Get( panel , name );
 
@@ -90,14 +90,14 @@ static class TableDriver
 	/// </summary>
 	public static PuzzleForm Dealt( bool twoSeats = false , int seed = 1 )
 	{
-		var window = new F( twoSeats );
+		var window = new MainForm( twoSeats );
 		( ( Timer ) Get( window , "timer" ) ).Interval = int.MaxValue;
-		I table = window.Table;
-		typeof( I ).GetField( "random" , BindingFlags.NonPublic | BindingFlags.Static ).SetValue( null , new Random( seed ) );
+		CardTable table = window.Table;
+		typeof( CardTable ).GetField( "random" , BindingFlags.NonPublic | BindingFlags.Static ).SetValue( null , new Random( seed ) );
 		typeof( Line ).GetField( "random" , BindingFlags.NonPublic | BindingFlags.Static ).SetValue( null , new Random( seed ) );
 		Set( table , "g" , 0 );
 		Set( table , "h" , 0 );
-		while ( State( table ) == F.Q.Started )
+		while ( State( table ) == MainForm.FlowState.Started )
 			table.Step();
 		return ( PuzzleForm ) table;
 	}
@@ -107,18 +107,18 @@ static class TableDriver
 	/// choice panels, the person discards its first two cards and plays its first card that the
 	/// table takes, and a click goes on after each score sheet.
 	/// </summary>
-	public static void Run( I table , Func<bool> done , Action<ChoicePanel> answer , int steps = 20000 )
+	public static void Run( CardTable table , Func<bool> done , Action<ChoicePanel> answer , int steps = 20000 )
 	{
-		while ( !done() && State( table ) != F.Q.Closed && steps-- > 0 )
+		while ( !done() && State( table ) != MainForm.FlowState.Closed && steps-- > 0 )
 		{
-			switch ( Panel<ChoicePanel>( table ) != null || Panel<ScorePanel>( table ) != null ? F.Q.AwaitingDialog : State( table ) )
+			switch ( Panel<ChoicePanel>( table ) != null || Panel<ScorePanel>( table ) != null ? MainForm.FlowState.AwaitingDialog : State( table ) )
 			{
-				case F.Q.AwaitingDialog:
+				case MainForm.FlowState.AwaitingDialog:
 					var score = Panel<ScorePanel>( table );
 					var choice = Panel<ChoicePanel>( table );
 					if ( score != null )
 					{
-						Click( ( Control ) ( ( Array ) Get( score , "c" ) ).GetValue( 0 ) );
+						Click( ( Control ) ( ( Array ) Get( score , "suitButtons" ) ).GetValue( 0 ) );
 						Click( Button( score , "confirmButton" ) );
 					}
 					else if ( choice != null )
@@ -126,7 +126,7 @@ static class TableDriver
 					else
 						table.Step();
 					break;
-				case F.Q.AwaitingPlayer:
+				case MainForm.FlowState.AwaitingPlayer:
 					Line hand = Hands( table )[( int ) Get( table , "g" )];
 					if ( hand.Count == 0 )
 						ClickAt( table , new Point( 10 , 10 ) );
@@ -146,7 +146,7 @@ static class TableDriver
 						}
 					}
 					break;
-				case F.Q.Scoring:
+				case MainForm.FlowState.Scoring:
 					ClickAt( table , new Point( 10 , 10 ) );
 					break;
 				default:
@@ -178,7 +178,7 @@ static class TableDriver
 			if ( Choice( panel , level ) == null || !Choice( panel , level ).Enabled )
 				continue;
 			Click( Choice( panel , level ) );
-			var denominations = ( Array ) Get( panel , "c" );
+			var denominations = ( Array ) Get( panel , "suitButtons" );
 			for ( int suit = 0 ; suit < 5 && !panel.IsDisposed ; suit++ )
 				Click( ( Control ) denominations.GetValue( suit ) );
 		}

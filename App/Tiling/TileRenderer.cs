@@ -23,16 +23,16 @@ namespace App.Tiling
         {
             try
             {
-                e = 2;
-                Q(e);
+                scale = 2;
+                SetScale(scale);
                 if (loadSheet)
                 {
-                    U(18, e, e, ref h, ref g).Close();
+                    OpenSheet(18, scale, scale, ref sheet, ref overlay).Close();
                 }
             }
             catch
             {
-                P();
+                DrawBlankSheet();
             }
         }
 
@@ -63,32 +63,32 @@ namespace App.Tiling
                         // even types shift by 9, so type 4, index 5 gives column 12.
                         if (type > 2)
                         {
-                            offsetY = F;
+                            offsetY = tileHeight;
                         }
                         column = index - 2;
                         if (type % 2 == 0)
                         {
                             column += 9;
                         }
-                        Bitmap tile = new Bitmap(E, F);
+                        Bitmap tile = new Bitmap(tileWidth, tileHeight);
                         using (Graphics graphics = Graphics.FromImage(tile))
                         {
-                            graphics.DrawImage(h, n, new Rectangle(E * column, offsetY, E, F), GraphicsUnit.Pixel);
+                            graphics.DrawImage(sheet, tileBounds, new Rectangle(tileWidth * column, offsetY, tileWidth, tileHeight), GraphicsUnit.Pixel);
                             // The overlay must be drawn second so it lands on top of the base
                             // tile.
-                            graphics.DrawImage(l, n, 0, 0, E, F, GraphicsUnit.Pixel, i);
+                            graphics.DrawImage(tileOverlay, tileBounds, 0, 0, tileWidth, tileHeight, GraphicsUnit.Pixel, attributes);
                         }
                         return tile;
                     }
                 }
             }
-            return R(column, offsetY, ref s);
+            return Tile(column, offsetY, ref tiles);
         }
 
         protected override Bitmap GetAlternateTile(int variant)
         {
             // Variants start at column 20, offset 0.
-            return R(20 + variant, 0, ref s);
+            return Tile(20 + variant, 0, ref tiles);
         }
     }
 }

@@ -9,14 +9,14 @@ using System.Collections;
 
 namespace D
 {
-	public class O : IDisposable
+	public class Matcher : IDisposable
 	{
 		private const int Seats = 3;
 		private const int Ranks = 8;
 		/// <summary>
 		/// The number of suits.
 		/// </summary>
-		public int a = 4;
+		public int Suits = 4;
 		private Line trick;
 		private Line[] hands;
 		private Line undealt = new Line();
@@ -27,7 +27,7 @@ namespace D
 		private bool[,] voids = new bool[Seats , 5];
 		private int declarer = -1;
 
-		public void X( ref Line trick )
+		public void AttachTrick( ref Line trick )
 		{
 			this.trick = trick;
 		}
@@ -35,10 +35,10 @@ namespace D
 		/// <summary>
 		/// Attaches the hands right after the deal: the cards then in no hand are the talon.
 		/// </summary>
-		public void W( ref Line[] hands , ref PlayerView[] views )
+		public void AttachHands( ref Line[] hands , ref PlayerView[] views )
 		{
 			this.hands = hands;
-			for ( int suit = 1 ; suit <= a ; suit++ )
+			for ( int suit = 1 ; suit <= Suits ; suit++ )
 			{
 				for ( int rank = 1 ; rank <= Ranks ; rank++ )
 				{
@@ -51,7 +51,7 @@ namespace D
 		/// <summary>
 		/// seat showed that it holds no card of suit.
 		/// </summary>
-		public void W( int seat , int suit )
+		public void ShowVoid( int seat , int suit )
 		{
 			Look();
 			voids[seat , suit] = true;
@@ -61,14 +61,14 @@ namespace D
 		/// A new list of ranks, ascending: those viewer holds in suit when viewer is seat, else
 		/// those seat may hold as far as viewer knows, exactly a hand's cards once viewer saw it.
 		/// </summary>
-		public ArrayList K( int viewer , int seat , int suit )
+		public ArrayList Possible( int viewer , int seat , int suit )
 		{
 			Look();
 			Line known = viewer == seat ? hands[seat] : revealed[viewer , seat];
 			ArrayList ranks = new ArrayList();
 			for ( int rank = 1 ; rank <= Ranks ; rank++ )
 			{
-				if ( known != null ? known.O( suit , rank ) : May( viewer , seat , suit , rank ) )
+				if ( known != null ? known.Holds( suit , rank ) : May( viewer , seat , suit , rank ) )
 					ranks.Add( rank );
 			}
 			return ranks;
@@ -77,7 +77,7 @@ namespace D
 		/// <summary>
 		/// viewer has seen seat's hand, and follows it from now on.
 		/// </summary>
-		public void P( int viewer , Line hand , int seat )
+		public void Reveal( int viewer , Line hand , int seat )
 		{
 			revealed[viewer , seat] = hand;
 		}
@@ -85,7 +85,7 @@ namespace D
 		/// <summary>
 		/// The talon was shown to all, and goes into declarer's hand.
 		/// </summary>
-		public void V( int declarer , ref Line talon )
+		public void ShowTalon( int declarer , ref Line talon )
 		{
 			this.declarer = declarer;
 			opened.AddRange( talon );
@@ -94,7 +94,7 @@ namespace D
 		/// <summary>
 		/// discards holds the cards declarer set aside, which declarer alone knows.
 		/// </summary>
-		public void N( int declarer , ref Line discards , ref PlayerView[] views , bool shown )
+		public void SetAside( int declarer , ref Line discards , ref PlayerView[] views , bool shown )
 		{
 			this.declarer = declarer;
 			aside.AddRange( discards );
@@ -104,14 +104,14 @@ namespace D
 		/// The highest card of suit that seat holds below rank and that need not take the trick:
 		/// a card on the trick or a seat still to play may beat it. count cards lie on the trick.
 		/// </summary>
-		public bool S( int seat , int suit , int count , ref int rank )
+		public bool Loser( int seat , int suit , int count , ref int rank )
 		{
 			for ( int lower = rank - 1 ; lower > 0 ; lower-- )
 			{
-				if ( !hands[seat].O( suit , lower ) )
+				if ( !hands[seat].Holds( suit , lower ) )
 					continue;
-				ColorPalette top = trick.X( suit );
-				if ( ( top != null && top.O > lower ) || !Safe( seat , 0 , count , suit , suit , lower , false ) )
+				ColorPalette top = trick.Highest( suit );
+				if ( ( top != null && top.Rank > lower ) || !Safe( seat , 0 , count , suit , suit , lower , false ) )
 				{
 					rank = lower;
 					return true;
@@ -124,7 +124,7 @@ namespace D
 		/// The lowest card of led that seat holds above top and that no seat still to play can
 		/// beat, by a higher card of led or, when ruffs is set, by a trump.
 		/// </summary>
-		public bool S( int seat , int trump , int count , int led , ref int top , bool ruffs )
+		public bool Winner( int seat , int trump , int count , int led , ref int top , bool ruffs )
 		{
 			return Lowest( seat , trump , count , led , led , ref top , ruffs );
 		}
@@ -132,7 +132,7 @@ namespace D
 		/// <summary>
 		/// The lowest trump that seat holds above top and that no seat still to play can beat.
 		/// </summary>
-		public bool P( int seat , int trump , int count , int led , ref int top )
+		public bool TrumpWinner( int seat , int trump , int count , int led , ref int top )
 		{
 			return Lowest( seat , trump , count , led , trump , ref top , true );
 		}
@@ -141,20 +141,20 @@ namespace D
 		/// Adds the suits where seat's lowest card beats all that the other seats may hold, while
 		/// one of them may still hold the suit.
 		/// </summary>
-		public void Q( int seat , ref ArrayList suits )
+		public void LowWinners( int seat , ref ArrayList suits )
 		{
-			for ( int suit = 1 ; suit <= a ; suit++ )
+			for ( int suit = 1 ; suit <= Suits ; suit++ )
 			{
-				ColorPalette lowest = hands[seat].P( suit );
+				ColorPalette lowest = hands[seat].Lowest( suit );
 				if ( lowest == null )
 					continue;
 				bool held = false;
 				bool beaten = false;
 				foreach ( int other in Later( seat , 0 ) )
 				{
-					ArrayList ranks = K( seat , other , suit );
+					ArrayList ranks = Possible( seat , other , suit );
 					held |= ranks.Count != 0;
-					beaten |= Above( ranks , lowest.O );
+					beaten |= Above( ranks , lowest.Rank );
 				}
 				if ( held && !beaten )
 					suits.Add( suit );
@@ -175,7 +175,7 @@ namespace D
 		{
 			foreach ( ColorPalette card in trick )
 			{
-				if ( !seen.O( card.P , card.O ) )
+				if ( !seen.Holds( card.Suit , card.Rank ) )
 					seen.Add( card );
 			}
 		}
@@ -184,7 +184,7 @@ namespace D
 		{
 			foreach ( Line hand in hands )
 			{
-				if ( hand.O( suit , rank ) )
+				if ( hand.Holds( suit , rank ) )
 					return true;
 			}
 			return false;
@@ -196,20 +196,20 @@ namespace D
 		/// </summary>
 		private bool Gone( int suit , int rank )
 		{
-			return seen.O( suit , rank ) || ( !Held( suit , rank ) && !aside.O( suit , rank )
-				&& ( !undealt.O( suit , rank ) || opened.O( suit , rank ) ) );
+			return seen.Holds( suit , rank ) || ( !Held( suit , rank ) && !aside.Holds( suit , rank )
+				&& ( !undealt.Holds( suit , rank ) || opened.Holds( suit , rank ) ) );
 		}
 
 		private bool May( int viewer , int seat , int suit , int rank )
 		{
-			if ( voids[seat , suit] || hands[viewer].O( suit , rank ) || Gone( suit , rank ) )
+			if ( voids[seat , suit] || hands[viewer].Holds( suit , rank ) || Gone( suit , rank ) )
 				return false;
-			if ( ( viewer == declarer && aside.O( suit , rank ) ) || ( seat != declarer && opened.O( suit , rank ) ) )
+			if ( ( viewer == declarer && aside.Holds( suit , rank ) ) || ( seat != declarer && opened.Holds( suit , rank ) ) )
 				return false;
 			for ( int other = 0 ; other < Seats ; other++ )
 			{
 				Line hand = revealed[viewer , other];
-				if ( other != seat && hand != null && hand.O( suit , rank ) )
+				if ( other != seat && hand != null && hand.Holds( suit , rank ) )
 					return false;
 			}
 			return true;
@@ -237,12 +237,12 @@ namespace D
 		/// </summary>
 		private bool Beats( int seat , int other , int trump , int led , int suit , int rank , bool ruffs )
 		{
-			ArrayList following = K( seat , other , led );
+			ArrayList following = Possible( seat , other , led );
 			if ( following.Count != 0 )
 				return suit == led && Above( following , rank );
 			if ( !ruffs || trump == 0 || led == trump )
 				return false;
-			ArrayList trumps = K( seat , other , trump );
+			ArrayList trumps = Possible( seat , other , trump );
 			return suit == trump ? Above( trumps , rank ) : trumps.Count != 0;
 		}
 
@@ -263,7 +263,7 @@ namespace D
 		{
 			for ( int higher = top + 1 ; higher <= Ranks ; higher++ )
 			{
-				if ( hands[seat].O( suit , higher ) && Safe( seat , trump , count , led , suit , higher , ruffs ) )
+				if ( hands[seat].Holds( suit , higher ) && Safe( seat , trump , count , led , suit , higher , ruffs ) )
 				{
 					top = higher;
 					return true;

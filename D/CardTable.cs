@@ -1,12 +1,13 @@
 /*
  * The card table, base of PuzzleForm. It holds the deck m, the talon f, the trick d, the pile e of
  * taken and discarded cards and one hand per seat in i, and it runs a game one step at a time:
- * F's timer calls Step, and Step does what the flow state t asks. Started deals one card per step
- * through UndoOrRemove, Playing hands the step to UpdateFrame, Declaring shows the talon and gives
- * it away through ProcessTurnEnd, Exchanging waits for the person's two discards or lets a computer
- * declarer discard through OnConfirm, and RoundEnded hands over to StartRound. A trick that is
- * complete goes to its winner in X_; an empty hand ends the round through CanFinish, which shows
- * the score sheet and either waits for a click to deal again or closes the game. Every card is
+ * MainForm's timer calls Step, and Step does what the flow state t asks. Started deals one card
+ * per step through UndoOrRemove, Playing hands the step to UpdateFrame, Declaring shows the talon
+ * and gives it away through ProcessTurnEnd, Exchanging waits for the person's two discards or lets
+ * a computer declarer discard through OnConfirm, and RoundEnded hands over to StartRound. A trick
+ * that is complete goes to its winner in CloseTrick; an empty hand ends the round through
+ * CanFinish, which shows the score sheet and either waits for a click to deal again or closes the
+ * game. Every card is
  * drawn through App.Tiling's TileRenderer.
  */
 using System;
@@ -17,24 +18,25 @@ using App.Tiling;
 
 namespace D
 {
-	public abstract class I : UserControl
+	public abstract class CardTable : UserControl
 	{
 		/// <summary>
 		/// The state of one round. A is the contract's trump (0 for none), b marks the exchange,
-		/// X is where the contract's suit is shown and Y where the turn marker stands.
+		/// SuitPlace is where the contract's suit is shown and MarkerPlace where the turn marker
+		/// stands.
 		/// </summary>
-		public class r
+		public class RoundState
 		{
 			public int A;
 			public bool b;
-			public Point X;
-			public Point Y;
+			public Point SuitPlace;
+			public Point MarkerPlace;
 			public Point a;
 
 			/// <summary>
 			/// The trump as the trick winner reads it.
 			/// </summary>
-			public int B
+			public int TrickTrump
 			{
 				get
 				{
@@ -44,20 +46,20 @@ namespace D
 		}
 
 		/// <summary>
-		/// The deck's figures: a cards in all, b ranks a suit (the ace), c the king, d the queen.
+		/// The deck's figures: Cards in all, Ace ranks a suit (the ace), King, Queen.
 		/// </summary>
 		public class Figures
 		{
-			public int a;
-			public int b;
-			public int c;
-			public int d;
+			public int Cards;
+			public int Ace;
+			public int King;
+			public int Queen;
 		}
 
 		/// <summary>
 		/// The trump the trick winner uses; SetCurrentStep sets it.
 		/// </summary>
-		public static int a;
+		public static int trump;
 
 		private static Random random = new Random();
 		protected Line d = new Line();
@@ -73,10 +75,10 @@ namespace D
 		protected PlayerView[] n;
 		protected Figures o = new Figures();
 		protected int[] p;
-		protected F.Q t;
-		protected r v;
+		protected MainForm.FlowState t;
+		protected RoundState v;
 		protected string w = "";
-		protected Point O_;
+		protected Point markerPlace;
 		private System.Reflection.Module module;
 		private TileRenderer renderer = new TileRenderer();
 		private Hashtable faces = new Hashtable();
@@ -90,88 +92,88 @@ namespace D
 		/// </summary>
 		private bool sheetShown;
 
-		protected I( PlayerView[] views , int firstHand , System.Reflection.Module module )
+		protected CardTable( PlayerView[] views , int firstHand , System.Reflection.Module module )
 		{
 			this.module = module;
 			n = views;
 			g = h = firstHand;
-			GameState.a = renderer.Width;
-			GameState.b = renderer.Height;
+			GameState.CardWidth = renderer.Width;
+			GameState.CardHeight = renderer.Height;
 			Size = new Size( 496 , 480 );
 			BackColor = Color.DarkGreen;
 			DoubleBuffered = true;
 			i = CreateSlots();
-			k.Size = new Size( 496 , R.i.Height + 4 );
-			k.BackColor = ColorPalette.B( ColorPalette.ColorCode.B );
+			k.Size = new Size( 496 , Fonts.Label.Height + 4 );
+			k.BackColor = ColorPalette.ToColor( ColorPalette.ColorCode.B );
 			k.Paint += new PaintEventHandler( OnBarPaint );
 			Controls.Add( k );
 			using ( E.ImageLoader loader = new E.ImageLoader() )
-				confirm.A = loader.G( 0 );
-			confirm.Size = confirm.A.Size;
+				confirm.Image = loader.ButtonImage( 0 );
+			confirm.Size = confirm.Image.Size;
 			confirm.Visible = false;
 			confirm.Click += new EventHandler( OnConfirmClick );
 			Controls.Add( confirm );
 			InitializeState();
-			t = F.Q.Started;
+			t = MainForm.FlowState.Started;
 		}
 
 		#region steps
 		/// <summary>
-		/// One step of the game; the next is scheduled through F.Y unless the table waits for the
+		/// One step of the game; the next is scheduled through MainForm.Current unless the table waits for the
 		/// person, a panel or a click on the score sheet.
 		/// </summary>
 		public void Step()
 		{
-			F.Q state = t;
+			MainForm.FlowState state = t;
 			switch ( t )
 			{
-				case F.Q.Started:
-					if ( m.Count == o.a )
+				case MainForm.FlowState.Started:
+					if ( m.Count == o.Cards )
 						LayoutInitial();
 					UndoOrRemove();
 					break;
-				case F.Q.Playing:
+				case MainForm.FlowState.Playing:
 					if ( !IsPlayedOut )
 						UpdateFrame();
 					break;
-				case F.Q.Declaring:
-					if ( f.Count != 0 && !f[0].N )
+				case MainForm.FlowState.Declaring:
+					if ( f.Count != 0 && !f[0].FaceUp )
 					{
 						foreach ( ColorPalette card in ( ArrayList ) f )
-							card.N = true;
+							card.FaceUp = true;
 						Pause( 800 );
 					}
 					else
 						ProcessTurnEnd();
 					break;
-				case F.Q.Exchanging:
+				case MainForm.FlowState.Exchanging:
 					if ( v.b )
 						ProcessTurnEnd();
-					else if ( T_ )
+					else if ( PersonDeclares )
 					{
 						picked.Clear();
-						i[q].S( new H.R( Pick ) );
-						t = F.Q.AwaitingPlayer;
-						A_( O_ );
+						i[q].SetHandler( new H.CardClick( Pick ) );
+						t = MainForm.FlowState.AwaitingPlayer;
+						ShowMarker( markerPlace );
 					}
 					else
 						OnConfirm();
 					break;
-				case F.Q.RoundEnded:
+				case MainForm.FlowState.RoundEnded:
 					StartRound();
 					break;
 			}
 			Invalidate( true );
 			// StartRound schedules the next step itself, or leaves it to the panel it opened.
-			if ( state != F.Q.RoundEnded && !IsIdle )
-				F.Y.B();
+			if ( state != MainForm.FlowState.RoundEnded && !IsIdle )
+				MainForm.Current.ScheduleStep();
 		}
 
 		private bool IsIdle
 		{
 			get
 			{
-				return t == F.Q.AwaitingPlayer || t == F.Q.AwaitingDialog || t == F.Q.Scoring || t == F.Q.Closed;
+				return t == MainForm.FlowState.AwaitingPlayer || t == MainForm.FlowState.AwaitingDialog || t == MainForm.FlowState.Scoring || t == MainForm.FlowState.Closed;
 			}
 		}
 
@@ -207,12 +209,12 @@ namespace D
 			h = ( h + 1 ) % n.Length;
 			g = h;
 			p = new int[SlotCount];
-			a = v.B;
-			v.X = Point.Empty;
+			trump = v.TrickTrump;
+			v.SuitPlace = Point.Empty;
 			foreach ( Line hand in i )
-				hand.S( null );
-			t = F.Q.Started;
-			F.Y.B();
+				hand.SetHandler( null );
+			t = MainForm.FlowState.Started;
+			MainForm.Current.ScheduleStep();
 		}
 		#endregion
 
@@ -220,14 +222,14 @@ namespace D
 		protected virtual void InitializeState()
 		{
 			if ( v == null )
-				v = new r();
-			o.a = ( int ) ( ( ArrayList ) InitialSlots[0] )[0];
-			o.b = o.a >> 2;
-			o.c = o.b - 1;
-			o.d = o.b - 2;
+				v = new RoundState();
+			o.Cards = ( int ) ( ( ArrayList ) InitialSlots[0] )[0];
+			o.Ace = o.Cards >> 2;
+			o.King = o.Ace - 1;
+			o.Queen = o.Ace - 2;
 			for ( int suit = 1 ; suit <= 4 ; suit++ )
 			{
-				for ( int rank = 1 ; rank <= o.b ; rank++ )
+				for ( int rank = 1 ; rank <= o.Ace ; rank++ )
 					m.Add( new ColorPalette( suit , rank ) );
 			}
 			p = new int[SlotCount];
@@ -247,8 +249,8 @@ namespace D
 		/// </summary>
 		protected virtual void LayoutInitial()
 		{
-			f.E( new Point( 496 - ( 2 + GameState.a << 1 ) , 2 ) , 1 , 0 , 0 );
-			O_ = new Point( ( Width >> 1 ) - 6 , k.Top - 14 );
+			f.Arrange( new Point( 496 - ( 2 + GameState.CardWidth << 1 ) , 2 ) , 1 , 0 , 0 );
+			markerPlace = new Point( ( Width >> 1 ) - 6 , k.Top - 14 );
 		}
 
 		protected virtual void LayoutControls()
@@ -282,7 +284,7 @@ namespace D
 			else
 				ComputeSelection();
 			AdvanceTurn();
-			return t == F.Q.AwaitingPlayer;
+			return t == MainForm.FlowState.AwaitingPlayer;
 		}
 
 		protected abstract void ApplyHint();
@@ -296,12 +298,12 @@ namespace D
 		/// </summary>
 		protected virtual bool IsValidChoice( ColorPalette card )
 		{
-			if ( d.Count == 0 || card.P == d[0].P )
+			if ( d.Count == 0 || card.Suit == d[0].Suit )
 				return true;
-			Line hand = card.C;
-			if ( hand.Q( d[0].P ) != 0 )
+			Line hand = card.Line;
+			if ( hand.CountOf( d[0].Suit ) != 0 )
 				return false;
-			return card.P == a || hand.Q( a ) == 0;
+			return card.Suit == trump || hand.CountOf( trump ) == 0;
 		}
 
 		protected virtual void AdvanceTurn()
@@ -309,7 +311,7 @@ namespace D
 			if ( ++g == SlotCount )
 				g = 0;
 			if ( IsComplete )
-				X_();
+				CloseTrick();
 		}
 
 		protected virtual bool IsComplete
@@ -330,7 +332,7 @@ namespace D
 			{
 				ColorPalette card = d[index];
 				ColorPalette top = d[best];
-				if ( card.P == top.P && card.O > top.O || card.P == a && top.P != a )
+				if ( card.Suit == top.Suit && card.Rank > top.Rank || card.Suit == trump && top.Suit != trump )
 					best = index;
 			}
 			g = ( g + best ) % SlotCount;
@@ -346,7 +348,7 @@ namespace D
 			{
 				ColorPalette card = d[0];
 				d.RemoveAt( 0 );
-				card.N = false;
+				card.FaceUp = false;
 				e.Add( card );
 			}
 			Invalidate();
@@ -368,8 +370,8 @@ namespace D
 		protected virtual bool CanFinish()
 		{
 			sheetShown = true;
-			A_( Point.Empty );
-			t = IsWaiting ? F.Q.Scoring : F.Q.Closed;
+			ShowMarker( Point.Empty );
+			t = IsWaiting ? MainForm.FlowState.Scoring : MainForm.FlowState.Closed;
 			Invalidate();
 			return true;
 		}
@@ -382,8 +384,8 @@ namespace D
 		protected virtual void ProcessTurnEnd()
 		{
 			while ( f.Count != 0 )
-				i[q].A( ref f , f.Count - 1 , q == 0 );
-			t = F.Q.Exchanging;
+				i[q].Take( ref f , f.Count - 1 , q == 0 );
+			t = MainForm.FlowState.Exchanging;
 		}
 
 		/// <summary>
@@ -394,14 +396,14 @@ namespace D
 			foreach ( ColorPalette card in picked )
 			{
 				i[q].Remove( card );
-				card.N = false;
-				card.a = 0;
-				e.Insert( B( e.Count ) , card );
+				card.FaceUp = false;
+				card.Raised = 0;
+				e.Insert( RandomBelow( e.Count ) , card );
 			}
 			picked.Clear();
 			confirm.Visible = false;
-			i[q].S( null );
-			U( i[q].Count , ref i[q] );
+			i[q].SetHandler( null );
+			ResetPlaces( i[q].Count , ref i[q] );
 			FinishGame();
 		}
 
@@ -409,7 +411,7 @@ namespace D
 
 		protected virtual bool HandleClick( MouseEventArgs e )
 		{
-			return i[0].J( e.X , e.Y ) != 0;
+			return i[0].Click( e.X , e.Y ) != 0;
 		}
 
 		public abstract void DrawBoard( Graphics graphics );
@@ -420,7 +422,7 @@ namespace D
 		public virtual void DrawOverlay( Graphics graphics )
 		{
 			if ( graphics != null )
-				graphics.FillRectangle( Brushes.Black , GameState.n );
+				graphics.FillRectangle( Brushes.Black , GameState.SheetBounds );
 		}
 
 		protected virtual void ReleaseResources()
@@ -440,7 +442,7 @@ namespace D
 		/// <summary>
 		/// The person acts in this exchange when it is the declarer.
 		/// </summary>
-		protected bool T_
+		protected bool PersonDeclares
 		{
 			get
 			{
@@ -451,42 +453,42 @@ namespace D
 		/// <summary>
 		/// A random number from 0 to count - 1, and 0 for 0.
 		/// </summary>
-		protected int B( int count )
+		protected int RandomBelow( int count )
 		{
 			return count > 0 ? random.Next( count ) : 0;
 		}
 
-		protected bool C( int suit )
+		protected bool TurnHolds( int suit )
 		{
-			return i[g].Q( suit ) != 0;
+			return i[g].CountOf( suit ) != 0;
 		}
 
 		/// <summary>
 		/// Plays card from its line onto the trick, face up.
 		/// </summary>
-		protected void C( ColorPalette card , ref Line from )
+		protected void PlayCard( ColorPalette card , ref Line from )
 		{
 			from.Remove( card );
-			card.N = true;
+			card.FaceUp = true;
 			d.Add( card );
-			U( d.Count , ref d );
-			U( from.Count , ref from );
+			ResetPlaces( d.Count , ref d );
+			ResetPlaces( from.Count , ref from );
 		}
 
 		/// <summary>
 		/// The suit seat discards from: its shortest, a trump only when avoidTrump is off or
 		/// nothing else is held.
 		/// </summary>
-		protected int F_( int seat , bool avoidTrump )
+		protected int DiscardSuit( int seat , bool avoidTrump )
 		{
 			int best = 0;
 			for ( int suit = 1 ; suit <= 4 ; suit++ )
 			{
-				int count = i[seat].Q( suit );
-				if ( count != 0 && !( avoidTrump && suit == a ) && ( best == 0 || count < i[seat].Q( best ) ) )
+				int count = i[seat].CountOf( suit );
+				if ( count != 0 && !( avoidTrump && suit == trump ) && ( best == 0 || count < i[seat].CountOf( best ) ) )
 					best = suit;
 			}
-			return best != 0 ? best : i[seat][0].P;
+			return best != 0 ? best : i[seat][0].Suit;
 		}
 
 		/// <summary>
@@ -500,12 +502,12 @@ namespace D
 		/// <summary>
 		/// Puts the first count cards of hand back in their places, none raised.
 		/// </summary>
-		protected void U( int count , ref Line hand )
+		protected void ResetPlaces( int count , ref Line hand )
 		{
 			for ( int index = 0 ; index < count ; index++ )
 			{
-				hand[index].K = hand.B( index );
-				hand[index].a = 0;
+				hand[index].Place = hand.PlaceOf( index );
+				hand[index].Raised = 0;
 			}
 			Invalidate();
 		}
@@ -513,7 +515,7 @@ namespace D
 		/// <summary>
 		/// Gathers every card back into the deck, face down.
 		/// </summary>
-		protected void Q()
+		protected void GatherDeck()
 		{
 			Line[] lines = new Line[i.Length + 3];
 			i.CopyTo( lines , 0 );
@@ -524,36 +526,36 @@ namespace D
 			{
 				foreach ( ColorPalette card in ( ArrayList ) line )
 				{
-					card.N = false;
+					card.FaceUp = false;
 					m.Add( card );
 				}
 				line.Clear();
 			}
-			U( m.Count , ref m );
+			ResetPlaces( m.Count , ref m );
 		}
 
 		/// <summary>
 		/// Shuffles the deck.
 		/// </summary>
-		protected void J_()
+		protected void Shuffle()
 		{
 			for ( int index = m.Count - 1 ; index > 0 ; index-- )
 			{
-				int other = B( index + 1 );
+				int other = RandomBelow( index + 1 );
 				ColorPalette card = m[index];
 				m[index] = m[other];
 				m[other] = card;
 			}
-			U( m.Count , ref m );
+			ResetPlaces( m.Count , ref m );
 		}
 
 		/// <summary>
 		/// Shows the turn marker at place; Point.Empty hides it.
 		/// </summary>
-		protected void A_( Point place )
+		protected void ShowMarker( Point place )
 		{
 			Invalidate( MarkerBounds );
-			v.Y = place;
+			v.MarkerPlace = place;
 			Invalidate( MarkerBounds );
 		}
 
@@ -561,14 +563,14 @@ namespace D
 		{
 			get
 			{
-				return new Rectangle( v.Y , new Size( 12 , 12 ) );
+				return new Rectangle( v.MarkerPlace , new Size( 12 , 12 ) );
 			}
 		}
 
 		/// <summary>
 		/// The trick is complete: it goes to its winner, who acts next.
 		/// </summary>
-		protected void X_()
+		protected void CloseTrick()
 		{
 			Pause( 400 );
 			AdvanceRound();
@@ -580,13 +582,13 @@ namespace D
 		/// Draws the turn marker, the contract's suit, and the score sheet with the taken tricks
 		/// while the sheet is shown.
 		/// </summary>
-		protected void u( PaintEventArgs e )
+		protected void DrawMarks( PaintEventArgs e )
 		{
 			Graphics graphics = e.Graphics;
-			if ( v.Y != Point.Empty )
-				graphics.FillEllipse( new SolidBrush( ColorPalette.B( ColorPalette.ColorCode.Highlight ) ) , MarkerBounds );
-			if ( t > F.Q.Started && t < F.Q.Scoring && v.X != Point.Empty )
-				graphics.DrawImage( Face( 5 , v.A ) , new Rectangle( v.X , new Size( 14 , 14 ) ) );
+			if ( v.MarkerPlace != Point.Empty )
+				graphics.FillEllipse( new SolidBrush( ColorPalette.ToColor( ColorPalette.ColorCode.Highlight ) ) , MarkerBounds );
+			if ( t > MainForm.FlowState.Started && t < MainForm.FlowState.Scoring && v.SuitPlace != Point.Empty )
+				graphics.DrawImage( Face( 5 , v.A ) , new Rectangle( v.SuitPlace , new Size( 14 , 14 ) ) );
 			if ( sheetShown )
 			{
 				DrawOverlay( graphics );
@@ -597,7 +599,7 @@ namespace D
 		/// <summary>
 		/// Draws each seat's taken tricks as a stack of backs, one step of offsets a trick.
 		/// </summary>
-		protected void E( int[] counts , Point[] origins , Point[] offsets , Graphics graphics )
+		protected void DrawTakenTricks( int[] counts , Point[] origins , Point[] offsets , Graphics graphics )
 		{
 			Bitmap back = renderer.AlternateTile( 0 );
 			for ( int seat = 0 ; seat < origins.Length ; seat++ )
@@ -605,7 +607,7 @@ namespace D
 				Point place = origins[seat];
 				for ( int trick = 0 ; trick < counts[seat] ; trick++ )
 				{
-					graphics.DrawImage( back , new Rectangle( place , new Size( GameState.a , GameState.b ) ) );
+					graphics.DrawImage( back , new Rectangle( place , new Size( GameState.CardWidth , GameState.CardHeight ) ) );
 					place.Offset( offsets[seat] );
 				}
 			}
@@ -614,15 +616,15 @@ namespace D
 		/// <summary>
 		/// The width left after a margin on both sides and one card, in y + 1 steps.
 		/// </summary>
-		public static float A( int x , int y )
+		public static float StepWidth( int x , int y )
 		{
-			return ( float ) ( 496 - 2 * x - GameState.a ) / ( y + 1 );
+			return ( float ) ( 496 - 2 * x - GameState.CardWidth ) / ( y + 1 );
 		}
 
 		/// <summary>
 		/// The list 1 to count.
 		/// </summary>
-		public static ArrayList K( int count )
+		public static ArrayList Numbers( int count )
 		{
 			ArrayList list = new ArrayList();
 			for ( int index = 1 ; index <= count ; index++ )
@@ -656,8 +658,8 @@ namespace D
 			{
 				foreach ( ColorPalette card in ( ArrayList ) line )
 				{
-					Bitmap tile = card.N ? Face( card.P , card.O + 6 ) : renderer.AlternateTile( 0 );
-					e.Graphics.DrawImage( tile , card.L );
+					Bitmap tile = card.FaceUp ? Face( card.Suit , card.Rank + 6 ) : renderer.AlternateTile( 0 );
+					e.Graphics.DrawImage( tile , card.Bounds );
 				}
 			}
 		}
@@ -665,15 +667,15 @@ namespace D
 		private void OnBarPaint( object sender , PaintEventArgs e )
 		{
 			using ( B.GraphicsWrapper wrapper = new B.GraphicsWrapper( e.Graphics ) )
-				wrapper.A( w , ColorPalette.B( ColorPalette.ColorCode.Highlight ) , R.i , k.ClientRectangle );
+				wrapper.DrawText( w , ColorPalette.ToColor( ColorPalette.ColorCode.Highlight ) , Fonts.Label , k.ClientRectangle );
 		}
 
 		protected override void OnMouseDown( MouseEventArgs e )
 		{
 			base.OnMouseDown( e );
-			if ( t == F.Q.Scoring )
+			if ( t == MainForm.FlowState.Scoring )
 				Deal();
-			else if ( t == F.Q.AwaitingPlayer && ( IsPlayedOut || HandleClick( e ) ) )
+			else if ( t == MainForm.FlowState.AwaitingPlayer && ( IsPlayedOut || HandleClick( e ) ) )
 				Invalidate( true );
 		}
 
@@ -681,17 +683,17 @@ namespace D
 		/// The person's click on a card while it exchanges: up to two cards stay raised, a second
 		/// click lowers one again.
 		/// </summary>
-		private void Pick( ColorPalette card , P position )
+		private void Pick( ColorPalette card , ClickPoint position )
 		{
 			if ( picked.Contains( card ) )
 			{
 				picked.Remove( card );
-				card.a = 0;
+				card.Raised = 0;
 			}
 			else if ( picked.Count < 2 )
 				picked.Add( card );
 			else
-				card.a = 0;
+				card.Raised = 0;
 			confirm.Visible = picked.Count == 2;
 			Invalidate();
 		}
@@ -700,7 +702,7 @@ namespace D
 		{
 			if ( picked.Count == 2 )
 			{
-				A_( Point.Empty );
+				ShowMarker( Point.Empty );
 				OnConfirm();
 				Invalidate( true );
 			}

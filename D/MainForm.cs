@@ -1,8 +1,8 @@
 /*
  * The main window. It creates the table, a PuzzleForm for three seats or for two seats and the
- * third hand, and sets the game going. Y is the window of the running game: B schedules the
- * table's next step on the window's timer, and a step asked for while one is pending is the same
- * step.
+ * third hand, and sets the game going. Current is the window of the running game: ScheduleStep
+ * schedules the table's next step on the window's timer, and a step asked for while one is
+ * pending is the same step.
  */
 using System;
 using System.Drawing;
@@ -10,12 +10,12 @@ using System.Windows.Forms;
 
 namespace D
 {
-	public class F : Form
+	public class MainForm : Form
 	{
 		/// <summary>
-		/// The flow state of the table, t.
+		/// The flow state of the table, CardTable.t.
 		/// </summary>
-		public enum Q
+		public enum FlowState
 		{
 			Started,
 			Playing,
@@ -28,13 +28,13 @@ namespace D
 			Closed,
 		}
 
-		public static F Y;
+		public static MainForm Current;
 		private Timer timer = new Timer();
-		private I table;
+		private CardTable table;
 
-		public F( bool twoSeats )
+		public MainForm( bool twoSeats )
 		{
-			Y = this;
+			Current = this;
 			PlayerView[] views = new PlayerView[twoSeats ? 2 : 3];
 			views[0] = new PlayerView( "0" , "0" , 0 , 0 , 0 );
 			views[1] = new PlayerView( "1" , "1" , 60 , 50 , 30 );
@@ -47,10 +47,10 @@ namespace D
 			Controls.Add( table );
 			timer.Interval = 100;
 			timer.Tick += new EventHandler( OnTick );
-			B();
+			ScheduleStep();
 		}
 
-		public I Table
+		public CardTable Table
 		{
 			get
 			{
@@ -58,7 +58,7 @@ namespace D
 			}
 		}
 
-		public void B()
+		public void ScheduleStep()
 		{
 			timer.Start();
 		}
