@@ -103,7 +103,7 @@ namespace D
 			BackColor = Color.DarkGreen;
 			DoubleBuffered = true;
 			i = CreateSlots();
-			k.Size = new Size( 496 , Fonts.Label.Height + 4 );
+			k.Size = new Size( Width , Fonts.Label.Height + 4 );
 			k.BackColor = ColorPalette.ToColor( ColorPalette.ColorCode.B );
 			k.Paint += new PaintEventHandler( OnBarPaint );
 			Controls.Add( k );
@@ -139,7 +139,7 @@ namespace D
 				case MainForm.FlowState.Declaring:
 					if ( f.Count != 0 && !f[0].FaceUp )
 					{
-						foreach ( ColorPalette card in ( ArrayList ) f )
+						foreach ( ColorPalette card in f )
 							card.FaceUp = true;
 						Pause( 800 );
 					}
@@ -249,7 +249,7 @@ namespace D
 		/// </summary>
 		protected virtual void LayoutInitial()
 		{
-			f.Arrange( new Point( 496 - ( 2 + GameState.CardWidth << 1 ) , 2 ) , 1 , 0 , 0 );
+			f.Arrange( new Point( Width - ( 2 + GameState.CardWidth << 1 ) , 2 ) , 1 , 0 , 0 );
 			markerPlace = new Point( ( Width >> 1 ) - 6 , k.Top - 14 );
 		}
 
@@ -524,7 +524,7 @@ namespace D
 			lines[i.Length + 2] = f;
 			foreach ( Line line in lines )
 			{
-				foreach ( ColorPalette card in ( ArrayList ) line )
+				foreach ( ColorPalette card in line )
 				{
 					card.FaceUp = false;
 					m.Add( card );
@@ -656,7 +656,7 @@ namespace D
 			lines[lines.Length - 1] = d;
 			foreach ( Line line in lines )
 			{
-				foreach ( ColorPalette card in ( ArrayList ) line )
+				foreach ( ColorPalette card in line )
 				{
 					Bitmap tile = card.FaceUp ? Face( card.Suit , card.Rank + 6 ) : renderer.AlternateTile( 0 );
 					e.Graphics.DrawImage( tile , card.Bounds );

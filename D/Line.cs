@@ -54,7 +54,7 @@ namespace D
 		public int CountOf( int suit )
 		{
 			int count = 0;
-			foreach ( ColorPalette card in ( ArrayList ) this )
+			foreach ( ColorPalette card in this )
 			{
 				if ( card.Suit == suit )
 					count++;
@@ -68,7 +68,7 @@ namespace D
 		public ColorPalette Highest( int suit )
 		{
 			ColorPalette best = null;
-			foreach ( ColorPalette card in ( ArrayList ) this )
+			foreach ( ColorPalette card in this )
 			{
 				if ( card.Suit == suit && ( best == null || card.Rank > best.Rank ) )
 					best = card;
@@ -82,7 +82,7 @@ namespace D
 		public ColorPalette Lowest( int suit )
 		{
 			ColorPalette best = null;
-			foreach ( ColorPalette card in ( ArrayList ) this )
+			foreach ( ColorPalette card in this )
 			{
 				if ( card.Suit == suit && ( best == null || card.Rank < best.Rank ) )
 					best = card;
@@ -92,7 +92,7 @@ namespace D
 
 		public ColorPalette Find( int suit , int rank )
 		{
-			foreach ( ColorPalette card in ( ArrayList ) this )
+			foreach ( ColorPalette card in this )
 			{
 				if ( card.Suit == suit && card.Rank == rank )
 					return card;
@@ -112,7 +112,7 @@ namespace D
 		public int Strength( int suit , ref int extra )
 		{
 			int strength = 0;
-			foreach ( ColorPalette card in ( ArrayList ) this )
+			foreach ( ColorPalette card in this )
 			{
 				if ( card.Suit == suit )
 				{
