@@ -40,8 +40,7 @@ namespace Game
                 int secondAbove = FirstAbove(second, item);
                 if (firstAbove == 0 && secondAbove == 0)
                 {
-                    first.Remove(Lowest(first));
-                    second.Remove(Lowest(second));
+                    DropFirst(ref first, ref second);
                     total++;
                 }
                 else if (firstAbove > secondAbove)
