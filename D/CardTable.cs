@@ -7,8 +7,7 @@
  * a computer declarer discard through OnConfirm, and RoundEnded hands over to StartRound. A trick
  * that is complete goes to its winner in CloseTrick; an empty hand ends the round through
  * CanFinish, which shows the score sheet and either waits for a click to deal again or closes the
- * game. Every card is
- * drawn through App.Tiling's TileRenderer.
+ * game. Every card is drawn through App.Tiling's TileRenderer.
  */
 using System;
 using System.Collections;
